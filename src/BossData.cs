@@ -1,0 +1,6 @@
+using System;
+
+[Serializable]
+internal class BossData {
+    public bool hasReachedCenter;
+}

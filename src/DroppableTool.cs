@@ -1,0 +1,6 @@
+/// <summary>
+/// Marker subtype that adds no behaviour to Droppable.
+/// </summary>
+public class DroppableTool : Droppable
+{
+}

@@ -1,0 +1,9 @@
+#if !PLATFORM_IOS
+namespace GooglePlayGames.BasicApi
+{
+    public enum DataSource
+    {
+        ReadCacheOrNetwork, ReadNetworkOnly
+    }
+}
+#endif

@@ -1,0 +1,6 @@
+#if (UNITY_ANDROID || UNITY_IPHONE)
+namespace GooglePlayGames.BasicApi
+{
+    public delegate void InvitationReceivedDelegate(GooglePlayGames.BasicApi.Multiplayer.Invitation invitation, bool shouldAutoAccept);
+}
+#endif

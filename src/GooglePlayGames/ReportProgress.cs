@@ -1,0 +1,8 @@
+#if !PLATFORM_IOS
+using System;
+
+namespace GooglePlayGames
+{
+    internal delegate void ReportProgress(string id, double progress, Action<bool> callback);
+}
+#endif

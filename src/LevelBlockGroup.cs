@@ -1,0 +1,51 @@
+using UnityEngine;
+
+public enum LevelBlockGroup {
+	/// <summary>
+	/// None is 0, which makes it the default for any unset field. Append new groups at the end so
+	/// stored numbers keep their meaning.
+	/// </summary>
+	None,
+	StartingArea,
+	StartingAreaTight,
+	Forest,
+	Bridge,
+	Clearing,
+	Portal,
+	PlayerSpawnTitle,
+	PlayerSpawn,
+	Boat,
+	StatueArcher,
+	StatueWorker,
+	StatueFarmer,
+	StatueKnight,
+	Chest,
+	BeggarCamp,
+	MasonShrine,
+	Merchant,
+	BeachLeft,
+	BeachRight,
+	CliffLeft,
+	CliffRight,
+	Meadow,
+	Cave,
+	Sakura,
+	Grave,
+	Waterfall,
+	HermitHouseBallista,
+	HermitHouseBaker,
+	HermitHouseKnight,
+	EndLeft,
+	EndRight,
+	Cliff,
+	Beach,
+	Statues,
+	Steeds,
+	Hermits,
+	Dog,
+	Signpost,
+	Mansion,
+	SantaHouse,
+	Snowman,
+	ChristmasTree
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Has no members in this file.
+/// </summary>
+public class SteamPlatformManager : MonoBehaviour
+{
+
+}

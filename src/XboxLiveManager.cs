@@ -1,0 +1,90 @@
+using System.IO;
+using UnityEngine;
+
+/// <summary>
+/// Every query returns false or null and every action does nothing.
+/// </summary>
+public class XboxLiveManager : MonoBehaviour, IUserDataPlatform, IUserProfilePlatform 
+{
+	public bool IsUserDataAvailable()
+	{
+		bool retVal = false;
+
+		return retVal;
+	}
+	
+	public void ReadUserFile(string filename, Filer.ReadCallback callback)
+	{
+
+	}
+
+	public void WriteUserFile(string filename, MemoryStream memoryStream, Filer.WriteCallback callback)
+	{
+		
+	}
+
+	public bool IsWriteInProgress()
+	{
+		return false;	
+	}
+
+	public void DeleteUserFile(string filename)
+	{
+	}
+
+	public event System.Action OnSignInComplete;
+
+	public bool IsUserSignedIn()
+	{
+		bool success = false;
+
+		return success;
+	}
+
+	public void InitiateSignIn()
+	{
+		
+	}
+
+	public string GetUsername()
+	{
+		string success = null;
+
+		return success;
+	}
+
+	public string GetUserID()
+	{
+		string success = null;
+		return success;
+	}
+
+	public void ShowAchievements()
+	{
+
+	}
+
+	public void ShowLeaderboards()
+	{
+	}
+
+	public bool NeedsLeaderboardsButton()
+	{
+		return false;
+	}
+
+	public bool NeedsAchievementsButton()
+	{
+		return false;
+	}
+
+	public bool NeedsSwitchPlayerButton()
+	{
+		// Like XboxManager, the switch-player button is the only one requested.
+		return true;
+	}
+	public void LogLine(string line)
+	{
+		
+	}
+}
