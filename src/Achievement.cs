@@ -73,7 +73,7 @@ public class Achievement : ScriptableObject
 
 	private bool DoComparison(float a, StatComparison op, float b)
 	{
-		if (op == StatComparison.GreaterThan && a > b) return true;
+		if (op == StatComparison.Greater && a > b) return true;
 		if (op == StatComparison.LessThan && a < b) return true;
 		// Exact float equality; an unmatched operator fails.
 		if (op == StatComparison.Equal && a == b) return true;

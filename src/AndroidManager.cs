@@ -203,7 +203,7 @@ public class AndroidManager : MonoBehaviour, IUserDataPlatform, IUserProfilePlat
 		Stats.OnStatChanged -= HandleOnStatChanged;
 	}
 
-	void OnApplicationPaused(bool pauseStatus)
+	void OnApplicationPause(bool pauseStatus)
 	{
 		if(pauseStatus == true)
 		{

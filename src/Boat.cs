@@ -92,7 +92,7 @@ public class Boat : Workable, IPersistent {
         // pushed and when sailing.
         transform.localScale = new Vector3(Mathf.Sign(deltaX), 1f, 1f);
 
-        side = deltaX < 0f ? Side.West : Side.East;
+        side = deltaX < 0f ? Side.Left : Side.Right;
 
         _pushPositions = GetComponentsInChildren<BoatPushPosition>();
 

@@ -176,7 +176,7 @@ public class Catapult : Workable, IPersistent {
 			arm.Rotate(0f,0f, crankRate * ArmMaxAngle);
 
 			if (_windingUpEmitter == null || !_windingUpEmitter.isPlaying) {
-				_windingUpEmitter = windingUpSound.Play(transform.position, loops : -1);
+				_windingUpEmitter = windingUpSound.Play(transform.position, -1);
 			}
 		}
 		
@@ -219,7 +219,7 @@ public class Catapult : Workable, IPersistent {
 		case State.Firing:
 			_animator.enabled = true;
 			_animator.SetTrigger("Fire");
-			fireSound.Play(transform.position, loops : -1);
+			fireSound.Play(transform.position, -1);
 			break;
 		}
 	}

@@ -214,7 +214,7 @@ public class Character : MonoBehaviour, IPersistent
 				// Each coin drops with coinDropProbability, and half of the dropped ones fall in
 				// the water.
 				if(UnityEngine.Random.value < coinDropProbability) {
-					Coin newCoin = _wallet.DropCoin(defaultedDirection * dropForce.Random());
+					Coin newCoin = _wallet.DropCoin(defaultedDirection * dropForce.Random(), Droppable.PickUpPolicy.AnybodyExceptDropper);
 					if(UnityEngine.Random.value < 0.5f) {
 						newCoin.DropInWater();
 					}

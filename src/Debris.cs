@@ -101,7 +101,7 @@ public class Debris : MonoBehaviour
             {
                 Vector3 dustPosition = collision.contacts[0].point;
                 dustPosition.z = transform.position.z;
-                var dust = Pool.SpawnGO(dustParticlesPrefab, dustPosition);
+                var dust = Pool.SpawnGO(dustParticlesPrefab, dustPosition, Quaternion.identity);
                 dust.transform.SetParent(Managers.world.gameLayer);
                 dust.SetActive(true);
             }

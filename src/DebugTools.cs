@@ -540,7 +540,7 @@ public class DebugTools : MonoBehaviour {
 		player.GetComponent<Wallet>().coins += 20;
 
 		foreach (Portal portal in FindObjectsOfType<Portal>()) {
-			if (portal.type == Portal.Type.Normal) {
+			if (portal.type == Portal.Type.Regular) {
 				Destroy(portal.gameObject);
 			}
 		}
@@ -588,14 +588,14 @@ public class DebugTools : MonoBehaviour {
 	}
 
 	public void OnButtonResetToSummer() {
-		Managers.director.AddFirstDayOfSeason(Season.Summer);
+		Managers.director.AddFirstDayOfSeason(Season.Summer, Managers.director.regularWave);
 		Managers.world.GoToSeason(Season.Summer);
 	}
 	
 	public void OnButtonStartAutumn() {
 		Debug.LogWarning("Season override, events cleared");
 		Managers.director.ClearAllEvents();
-		Managers.director.AddFirstDayOfSeason(Season.Autumn);
+		Managers.director.AddFirstDayOfSeason(Season.Autumn, Managers.director.regularWave);
 		// Half a day, so the season change plays out quickly.
 		Managers.world.seasonChangeDays = 0.5f;
 	}
@@ -603,7 +603,7 @@ public class DebugTools : MonoBehaviour {
 	public void OnButtonStartWinter() {
 		Debug.LogWarning("Season override, events cleared");
 		Managers.director.ClearAllEvents();
-		Managers.director.AddFirstDayOfSeason(Season.Winter);
+		Managers.director.AddFirstDayOfSeason(Season.Winter, Managers.director.regularWave);
 		Managers.world.seasonChangeDays = 0.5f;
 	}
 

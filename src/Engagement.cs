@@ -69,7 +69,7 @@ public class Engagement : MonoBehaviour {
     private void HandleOnLanguageChanged() {
         Animator iconAnimator = glyph.GetComponent<Animator>();
         iconAnimator.SetInteger(AnimatorParam.ControlScheme, (int)Language.controlScheme);
-        iconAnimator.SetInteger(AnimatorParam.Action, (int)Action.Begin);
+        iconAnimator.SetInteger(AnimatorParam.Action, (int)GlyphAction.Begin);
     }
 
     private IEnumerator LoadIfNoEngagement() {
@@ -111,7 +111,7 @@ public class Engagement : MonoBehaviour {
 
         // Show menu to avoid letting the player pause the game during engagement
         if (Managers.game != null) {
-            if (Managers.game.menuState == MenuState.Closed) {
+            if (Managers.game.menuState == Game.MenuState.None) {
                 Managers.game.ShowMenu();
             }
 
@@ -252,7 +252,7 @@ public class Engagement : MonoBehaviour {
 
     private void Hide() {
         // Interactivity is restored only when the menu is still open.
-        if (Managers.game != null && Managers.game.menuState != MenuState.Closed) {
+        if (Managers.game != null && Managers.game.menuState != Game.MenuState.None) {
             Managers.game.SetMenuInteractable(true);
         }
 

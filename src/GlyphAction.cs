@@ -1,6 +1,6 @@
 public enum GlyphAction {
 	/// <summary>
-	/// Run is pinned to 4, so no member has 3. SkipIntro is 5 and PayAlt is 6.
+	/// Begin is 3 and Run 4, both pinned. SkipIntro is 5 and PayAlt is 6.
 	/// </summary>
-	Move, Throw, Pay, Run = 4, SkipIntro, PayAlt
+	Move, Throw, Pay, Begin = 3, Run = 4, SkipIntro, PayAlt
 }

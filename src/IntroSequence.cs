@@ -48,7 +48,7 @@ public class IntroSequence : MonoBehaviour
         Managers.director.playing = false;
         Managers.audioManager.PlayTrack(introSoundTrack);
         _cameraTarget = Require.UniqueGameObjectWithTag("CameraTargetIntro");
-        _mainCamera.SetTarget(_cameraTarget, snap: true, verticalOffset: false);
+        _mainCamera.SetTarget(_cameraTarget, snap: true, useLead: false);
         _deers = new List<Deer>();
         for (int i = 0; i < 2; i++)
         {
@@ -89,7 +89,7 @@ public class IntroSequence : MonoBehaviour
         _introEnded = true;
         // Stops RunSequence so no later tutorial step starts after the intro.
         StopAllCoroutines();
-        _mainCamera.SetTarget(Managers.kingdom.player.gameObject, verticalOffset: true, snap: true);
+        _mainCamera.SetTarget(Managers.kingdom.player.gameObject, useLead: true, snap: true);
         Managers.audioManager.FadeCurrentTrack();
     }
 
@@ -109,7 +109,7 @@ public class IntroSequence : MonoBehaviour
     private IEnumerator EndIntroInternal()
     {
         yield return new WaitForSeconds(panDelay);
-        _mainCamera.SetTarget(Managers.kingdom.player.gameObject, snap: false, verticalOffset: true);
+        _mainCamera.SetTarget(Managers.kingdom.player.gameObject, snap: false, useLead: true);
         Managers.game.SetState(Game.State.Playing);
     }
 

@@ -161,7 +161,7 @@ public class Kingdom : Manager, IPersistent
         // Dropped crown
         if (droppedCrown != null)
         {
-           Camera.main.GetComponent<MainCamera>().SetTarget(this.droppedCrown.gameObject, smooth: true, zoom: false);
+           Camera.main.GetComponent<MainCamera>().SetTarget(this.droppedCrown.gameObject, snap: false, useLead: false);
         }
 
         CheckBecomeSafe();

@@ -172,7 +172,7 @@ public class LevelLayout {
 		int side = 1;
 		if (block.side == LevelBlockSide.Left) {
 			side = -1;
-		} else if (block.side == LevelBlockSide.Either) {
+		} else if (block.side == LevelBlockSide.Any) {
 			if (UnityEngine.Random.value < 0.5) {
 				side = -1;
 			}

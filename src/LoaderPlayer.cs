@@ -47,7 +47,7 @@ public class LoaderPlayer : MonoBehaviour {
 		}
 		_steed = Instantiate(steed);
 		// Moved to the UI layer so the preview draws with the loader screen.
-		_steed.gameObject.SetLayerRecursively(LayerMask.NameToLayer("UI"));
+		Util.SetLayerRecursively(_steed.gameObject, LayerMask.NameToLayer("UI"));
 		_steed.transform.SetParent(transform);
 		_steed.transform.localScale = Vector3.one;
 		// Small z offset, set on purpose as the preview's depth.

@@ -45,7 +45,7 @@ public class MapLand : MonoBehaviour {
 	public void SetCurrent() {
 		boat.gameObject.SetActive(true);
 		// The boat shows as wrecked unless the game ended with result Left.
-		if (Managers.game.state == Game.State.Ended && Managers.game.result == Direction.Left) {
+		if (Managers.game.state == Game.State.Ended && Managers.game.result == Game.Result.Won) {
 			boat.SetBool(APWreck, false);
 		} else {
 			boat.SetBool(APWreck, true);

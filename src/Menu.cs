@@ -154,7 +154,7 @@ public class Menu : MonoBehaviour
   private GameObject _lastSelected;
   private CanvasScaler _canvasScaler;
   private EventSystem _eventSystem;
-  private Player _rewired;
+  private Rewired.Player _rewired;
   private CanvasGroup _canvasGroup;
   private Animator _animator;
   private AudioEmitter _menuMusicEmitter;
@@ -445,7 +445,7 @@ public class Menu : MonoBehaviour
 
     // Input from the menu device restores a selection if the mouse cleared it. The selection
     // target is the panel, Continue, or the map's action button, depending on what is showing.
-    if (_rewired.GetAxis((int)Game.Axis.MenuDevice) != 0)
+    if (_rewired.GetAxis(RewiredAxis.Vertical) != 0)
     {
       if (_eventSystem.currentSelectedGameObject == null)
       {

@@ -2,13 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 
-[System.Serializable]
-public class MerchantData {
-	public int cargo;
-	public int state;
-	public Side side;
-}
-
 /// <summary>
 /// Walks to the campfire, drops its cargo as coins near a standing player once the kingdom is safe,
 /// then waits at a free spot to be paid; payment sends it to the spawner, and it returns to the

@@ -207,7 +207,7 @@ public class Peasant : MonoBehaviour
         {
             var portal = closest.GetComponent<Portal>();
             // A portal counts as a threat only while active; any other enemy always does.
-            if (portal == null || portal.state == Portal.State.Active)
+            if (portal == null || portal.state == Portal.State.Open)
                 return true;
         }
         return false;

@@ -175,7 +175,7 @@ public class PersistentManager : Manager
     Persistent CreateOrFind(ObjectData objectData)
     {
         Persistent loadInto = null;
-        if (objectData.mode == PersistMode.Instantiate)
+        if (objectData.mode == PersistMode.CreateObject)
         {
             Log("Creating {0} (ID: {1}) @{2}", objectData.name, objectData.uniqueID, objectData.hierarchyPath);
             GameObject prefab;

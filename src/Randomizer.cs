@@ -1,10 +1,5 @@
 using UnityEngine;
 
-public interface IRandomizer
-{
-	void Randomize();
-}
-
 public class Randomizer
 {
 	/// <summary>

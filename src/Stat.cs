@@ -37,7 +37,8 @@ public enum Stat {
 	IntroDone,
 	BowsBought,
 	HammersBought,
-	WallsBuilt
+	WallsBuilt,
+	BestScore
 }
 
 public enum StatComparison {

@@ -141,7 +141,7 @@ public class Statue : Payable, IPersistent
         }
         else
         {
-            buffSound.Play(transform.position, fromBeat: newCharge - 1);
+            buffSound.Play(transform.position, clipIndex: newCharge - 1);
         }
 
         _currentCharge = newCharge;

@@ -119,7 +119,7 @@ public class TouchControls : Manager {
         swipe = ClassPool<Gesture>.Spawn() ?? new Gesture();
         swipe.Init(Time.time, touch.position);
         
-        if (Managers.game.state == Game.State.WaitingForIntro) {
+        if (Managers.game.state == Game.State.Loading) {
           // Get new character
           Managers.game.RerollPlayer();
         } else {
@@ -140,7 +140,7 @@ public class TouchControls : Manager {
               tapRadius);
             // Any other tap result leaves the type as Unknown, and such gestures never trigger
             // anything.
-            if (worldInteraction == Game.WorldTapObject.None)
+            if (worldInteraction == Game.WorldTapObject.OpenSpace)
               swipe.type = GestureType.Generic;
             if (worldInteraction == Game.WorldTapObject.Payable)
               swipe.type = GestureType.Pay;

@@ -131,9 +131,9 @@ public class Troll : MonoBehaviour, IPersistent
 		_lootScanner = new Scanner(transform, LayerMask.GetMask(new string[]{ "Coins", "Tools", "Payable" }), 
 			lootRange, 1f, 1f);
 
-		_fsm = new StateMachine(State.Chase, this, debug: false);
+		_fsm = new StateMachine(State.Chase, this, verbose: false);
 		_fsm.AddState(State.Chase, null, Chase, State.Chase);
-		_fsm.AddState(State.Retreat, onTick: Retreat);
+		_fsm.AddState(State.Retreat, actionCoroutine: Retreat);
 		_fsm.AddState(State.GrabLoot, null, GrabLoot, State.Chase);
 		_fsm.AddState(State.Charge, null, Charge, State.Chase);
 

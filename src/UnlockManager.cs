@@ -257,7 +257,7 @@ public class UnlockManager : Manager, IPersistent {
     }
     
     // The next land is queued only when the result equals the GameResult default.
-    if (Managers.game.result == default(GameResult)) {
+    if (Managers.game.result == default(Game.Result)) {
       Land next;
       // After the last land the game is marked finished and wraps round to land One.
       if (Managers.game.currentLand < Land.Five) {

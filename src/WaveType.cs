@@ -6,5 +6,6 @@ public enum WaveType {
 	/// </summary>
 	None,
 	Regular,
-	BossWave
+	BossWave,
+	Kaiju
 }

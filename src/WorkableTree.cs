@@ -113,7 +113,7 @@ public class WorkableTree : Workable, IPersistent
         {
             if (spriteFX.gameObject.activeInHierarchy)
             {
-                spriteFX.FadeOut();
+                spriteFX.FadeOut(1f);
             }
         }
 

@@ -1,0 +1,8 @@
+// Stand-in for Google Play Games: ConflictResolutionStrategy.
+namespace GooglePlayGames.BasicApi.SavedGame
+{
+    public enum ConflictResolutionStrategy
+    {
+        UseLongestPlaytime,
+    }
+}

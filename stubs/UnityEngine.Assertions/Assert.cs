@@ -1,0 +1,8 @@
+// Stand-in for the Unity engine: Assert, the assertion switch.
+namespace UnityEngine.Assertions
+{
+    public static class Assert
+    {
+        public static bool raiseExceptions = true;
+    }
+}

@@ -1,0 +1,8 @@
+// Stand-in for the Unity engine: RenderTextureFormat.
+namespace UnityEngine
+{
+    public enum RenderTextureFormat
+    {
+        ARGB32 = 0
+    }
+}
