@@ -32,8 +32,11 @@ public class AudioManager : Manager {
 	public float soundVolume {
 		get { return _soundVolume; }
 		set {
-			_soundVolume = ToVolumeStep(value);
-			PrefsStore.SetFloat(PPSoundVolume, _soundVolume);
+			float volume = ToVolumeStep(value);
+			// Stored first: a first use of the preferences loads them and reapplies the stored
+			// value, which this assignment then replaces.
+			PrefsStore.SetFloat(PPSoundVolume, volume);
+			_soundVolume = volume;
 		}
 	}
 
@@ -43,8 +46,11 @@ public class AudioManager : Manager {
 	public float musicVolume {
 		get { return _musicVolume; }
 		set {
-			_musicVolume = ToVolumeStep(value);
-			PrefsStore.SetFloat(PPMusicVolume, _musicVolume);
+			float volume = ToVolumeStep(value);
+			// Stored first: a first use of the preferences loads them and reapplies the stored
+			// value, which this assignment then replaces.
+			PrefsStore.SetFloat(PPMusicVolume, volume);
+			_musicVolume = volume;
 		}
 	}
 

@@ -154,7 +154,7 @@ public class Boulder : MonoBehaviour
                                         target.transform.parent.GetComponent<Damageable>();
                 if (damageable != null)
                 {
-                    DamageSource damageSource = _launchedByEnemies ? DamageSource.BoulderEnemy : DamageSource.BoulderFriendly;
+                    DamageSource damageSource = _launchedByEnemies ? DamageSource.Catapult : DamageSource.Boulder;
                     if (damageable.IsDamagedBy(damageSource))
                     {
                         damageable.ReceiveDamage(hitDamage, gameObject, damageSource);

@@ -43,8 +43,11 @@ public class ScreenManager : MonoBehaviour {
 	public int zoom {
 		get { return _zoom; }
 		set {
-			_chosenZoom = Mathf.Clamp(value, minZoom, maxZoom);
-			PrefsStore.SetInt(PPZoom, _chosenZoom);
+			int chosen = Mathf.Clamp(value, minZoom, maxZoom);
+			// Stored first: a first use of the preferences loads them and reapplies the stored
+			// zoom, which this assignment then replaces.
+			PrefsStore.SetInt(PPZoom, chosen);
+			_chosenZoom = chosen;
 			MeasureAndNotify();
 		}
 	}

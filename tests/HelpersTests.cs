@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-[Collection("Engine")]
 public class HelpersTests
 {
     [Theory]

@@ -1,4 +1,4 @@
-// Stand-in for Unity UI: Graphic, the base of UI texts and images; stores colour, material and cross-fade alpha.
+// Stand-in for Unity UI: Graphic, the base of UI texts and images; stores colour and material; cross-fades draw nothing.
 using UnityEngine;
 
 namespace UnityEngine.UI
@@ -9,7 +9,6 @@ namespace UnityEngine.UI
 
         private Color _color = Color.white;
         private Material _material;
-        private float _crossFadeAlpha = 1f;
 
         public Color color
         {
@@ -32,7 +31,6 @@ namespace UnityEngine.UI
 
         public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale)
         {
-            _crossFadeAlpha = alpha;
         }
     }
 }

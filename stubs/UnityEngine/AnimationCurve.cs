@@ -8,29 +8,14 @@ namespace UnityEngine
     {
         [SerializeField] private Keyframe[] _keys;
 
-        public AnimationCurve()
+        public AnimationCurve() : this(new Keyframe[0])
         {
-            _keys = new Keyframe[0];
         }
 
         public AnimationCurve(params Keyframe[] keys)
         {
-            this.keys = keys;
-        }
-
-        public Keyframe[] keys
-        {
-            get { return (Keyframe[])_keys.Clone(); }
-            set
-            {
-                _keys = value == null ? new Keyframe[0] : (Keyframe[])value.Clone();
-                Array.Sort(_keys, (a, b) => a.time.CompareTo(b.time));
-            }
-        }
-
-        public int length
-        {
-            get { return _keys.Length; }
+            _keys = (Keyframe[])keys.Clone();
+            Array.Sort(_keys, (a, b) => a.time.CompareTo(b.time));
         }
 
         public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
@@ -39,9 +24,9 @@ namespace UnityEngine
             return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, tangent), new Keyframe(timeEnd, valueEnd, tangent, 0f));
         }
 
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
+        public int length
         {
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f), new Keyframe(timeEnd, valueEnd, 0f, 0f));
+            get { return _keys.Length; }
         }
 
         public int MoveKey(int index, Keyframe key)

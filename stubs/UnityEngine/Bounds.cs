@@ -24,13 +24,11 @@ namespace UnityEngine
         public Vector3 extents
         {
             get { return _extents; }
-            set { _extents = value; }
         }
 
         public Vector3 size
         {
             get { return _extents * 2f; }
-            set { _extents = value * 0.5f; }
         }
 
         public Vector3 min

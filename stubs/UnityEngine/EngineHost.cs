@@ -35,6 +35,12 @@ namespace UnityEngine
 
         public static Vector3 mousePosition;
 
+        /// <summary>True once the game has called Application.Quit.</summary>
+        public static bool QuitRequested
+        {
+            get { return Application.quitRequested; }
+        }
+
         internal static event Action OnReset;
         internal static event Action BeforeUpdate;
         internal static event Action<float> FixedStep;

@@ -95,6 +95,9 @@ namespace UnityEngine
 
         public Component AddComponent(Type type)
         {
+            foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
+                if (!req.m_Type0.IsAbstract && GetComponent(req.m_Type0) == null)
+                    AddComponent(req.m_Type0);
             Component c = (Component)Activator.CreateInstance(type, true);
             if (c is Transform t)
             {
@@ -102,6 +105,8 @@ namespace UnityEngine
                 return t;
             }
             Attach(c);
+            if (EngineHost._buildingScene != null || IsAsset)
+                Cloner.FillDefaults(c);
             if (c is MonoBehaviour mb && activeInHierarchy)
                 EngineHost.Activate(mb);
             return c;

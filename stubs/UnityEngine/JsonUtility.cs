@@ -105,7 +105,7 @@ namespace UnityEngine
                         .OrderBy(f => f.MetadataToken);
                     foreach (FieldInfo f in declared)
                     {
-                        if (f.IsInitOnly || f.IsNotSerialized)
+                        if (f.IsInitOnly || (f.Attributes & FieldAttributes.NotSerialized) != 0)
                             continue;
                         if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), false))
                             continue;

@@ -13,6 +13,7 @@ namespace UnityEngine
         public static ScriptableObject CreateInstance(Type type)
         {
             ScriptableObject so = (ScriptableObject)Activator.CreateInstance(type, true);
+            Cloner.FillDefaults(so);
             EngineHost.Call(so, EngineHost.FindMessage(type, "Awake", 0), new object[0]);
             EngineHost.Call(so, EngineHost.FindMessage(type, "OnEnable", 0), new object[0]);
             return so;

@@ -5,11 +5,6 @@ namespace UnityEngine
     {
         private string _text;
 
-        public TextAsset()
-        {
-            _text = "";
-        }
-
         public TextAsset(string text)
         {
             _text = text;
