@@ -54,10 +54,10 @@ public class Beggar : MonoBehaviour, IPersistent
 
         _fsm = new StateMachine(State.Idle, this);
 
-        _fsm.AddState(State.Idle       , null, Idle);
-        _fsm.AddState(State.GrabCoin   , null, GrabCoin);
-        _fsm.AddState(State.Duck       , null, Duck);
-        _fsm.AddState(State.GoToBaker  , null, GoToBaker);
+        _fsm.AddState(State.Idle       , null, Idle, State.Idle);
+        _fsm.AddState(State.GrabCoin   , null, GrabCoin, State.Idle);
+        _fsm.AddState(State.Duck       , null, Duck, State.Idle);
+        _fsm.AddState(State.GoToBaker  , null, GoToBaker, State.Idle);
 
         // A beggar on the way to the baker still breaks off to grab a player coin it spots.
         _fsm.AddTransition(State.GoToBaker, ShouldGrabCoin, State.GrabCoin);

@@ -74,10 +74,10 @@ public class Boss : MonoBehaviour, IPersistent
         _enemy = Require.Component<Enemy>(this);
         // Starts in Chase; the three transitions below are only checked while in Chase.
         _fsm = new StateMachine (State.Chase, this, false);
-        _fsm.AddState(State.Chase, null, Chase);
-        _fsm.AddState(State.Bash, null, Bash);
-        _fsm.AddState(State.Throw, null, Throw);
-        _fsm.AddState(State.Puke, null, Puke);
+        _fsm.AddState(State.Chase, null, Chase, State.Chase);
+        _fsm.AddState(State.Bash, null, Bash, State.Chase);
+        _fsm.AddState(State.Throw, null, Throw, State.Chase);
+        _fsm.AddState(State.Puke, null, Puke, State.Chase);
         _fsm.AddTransition(State.Chase, ShouldPuke, State.Puke);
         _fsm.AddTransition(State.Chase, ShouldThrow, State.Throw);
         _fsm.AddTransition(State.Chase, ShouldBash, State.Bash);

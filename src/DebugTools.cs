@@ -106,11 +106,11 @@ public class DebugTools : MonoBehaviour {
 		inGameButton.alpha = _hidden ? 0 : 1;
 
 		// Spawn panel
-		Button prototype = spawnPanel.GetComponentInChildren<Button>();
+		Button prototype = spawnPanel.GetComponentInChildren<Button>(true);
 		InitializeMultiButtonPanel(prototype, spawnablePrefabs, SpawnPrefab);
 
 		// Blender panel
-		Button blenderPrototype = blenderPanel.GetComponentInChildren<Button>();
+		Button blenderPrototype = blenderPanel.GetComponentInChildren<Button>(true);
 		List<BlenderState> blenderStates = new List<BlenderState>(Resources.LoadAll<BlenderState>("Blender"));
 		// Only weather states get buttons; every other blender category is dropped.
 		blenderStates.RemoveAll(state => state.category != BlenderState.Category.Weather);
@@ -154,7 +154,7 @@ public class DebugTools : MonoBehaviour {
 				newButton.transform.SetParent(prototype.transform.parent, false);
 				string name = option.name;
 				newButton.name = name + " Button";
-				newButton.GetComponentInChildren<Text>().text = name.ToUpper();
+				newButton.GetComponentInChildren<Text>(true).text = name.ToUpper();
                 // A per-iteration copy, so each listener keeps its own option.
                 var lambdaCapture = option;
 				newButton.onClick.AddListener(() => onClick(lambdaCapture));
@@ -176,17 +176,17 @@ public class DebugTools : MonoBehaviour {
 	void ReloadSavePanel() {
 		// After a reload the prototype has already been destroyed, so this picks one of the
 		// previous SAVE buttons as the template and reuses its instantiated copy.
-		Button prototype = savesPanel.GetComponentInChildren<Button>();
+		Button prototype = savesPanel.GetComponentInChildren<Button>(true);
 
 		// The existing buttons, the prototype among them, are collected before any new ones are
 		// added, so only the old set is destroyed below.
-		Button[] previousButtons = prototype.transform.parent.GetComponentsInChildren<Button>();
+		Button[] previousButtons = prototype.transform.parent.GetComponentsInChildren<Button>(true);
 
 		string[] slotNames = { "AUTO", "SLOT1", "SLOT2", "SLOT3", "SLOT4", "SLOT5", "SLOT6" };
 		foreach (string slotName in slotNames) {
 			Button newButton = Instantiate(prototype);
 			newButton.transform.SetParent(prototype.transform.parent, false);
-			Text t = newButton.GetComponentInChildren<Text>();
+			Text t = newButton.GetComponentInChildren<Text>(true);
 			string name = "SAVE " + slotName;
 			newButton.name = name;
 			t.text = name;
@@ -197,7 +197,7 @@ public class DebugTools : MonoBehaviour {
 		foreach (string slotName in slotNames) {
 			Button newButton = Instantiate(prototype);
 			newButton.transform.SetParent(prototype.transform.parent, false);
-			Text t = newButton.GetComponentInChildren<Text>();
+			Text t = newButton.GetComponentInChildren<Text>(true);
 			string name = "LOAD " + slotName;
 			newButton.name = name;
 			t.text = name;

@@ -233,7 +233,7 @@ public class Grass : MonoBehaviour {
             Vector2 rightCorner = leftCorner + new Vector2(spacing * 0.5f, 1);
 
             // check against the world bounds
-            if (leftCorner.x > Managers.world.worldBounds.left || rightCorner.x < Managers.world.worldBounds.right) {
+            if (leftCorner.x > Managers.world.worldBounds.left && rightCorner.x < Managers.world.worldBounds.right) {
                 // A hit on the NotGrassable layer blocks a new patch; the hit is then read as
                 // grass through its parent.
                 Collider2D existingObject = Physics2D.OverlapArea(leftCorner, rightCorner, LayerMask.GetMask("NotGrassable"));

@@ -48,9 +48,9 @@ public class Peasant : MonoBehaviour
         _toolScanner.SetTags("Bow", "Shield", "Scythe", "Hammer");
 
         _fsm = new StateMachine((int)State.Idle, this);
-        _fsm.AddState((int)State.Idle, null, Idle);
-        _fsm.AddState((int)State.GrabTool, null, GrabTool);
-        _fsm.AddState((int)State.Flee, null, Flee);
+        _fsm.AddState((int)State.Idle, null, Idle, (int)State.Idle);
+        _fsm.AddState((int)State.GrabTool, null, GrabTool, (int)State.Idle);
+        _fsm.AddState((int)State.Flee, null, Flee, (int)State.Idle);
         // A null source state makes this transition apply from any state, so fleeing outranks
         // idling and tool grabbing.
         _fsm.AddTransition(null, ShouldFlee, (int)State.Flee);

@@ -111,7 +111,7 @@ public class StateMachine
 		_states[state] = new State(actionFunction, actionCoroutine, nextState, interruptable);
 	}
 	
-	public void AddTransition(int? fromState, Condition condition, int toState, bool canInterrupt = false) {
+	public void AddTransition(int? fromState, Condition condition, int toState, bool canInterrupt = true) {
 		if(!fromState.HasValue) {
 			_transitionsFromAnyState.Add(new Transition(condition, toState, canInterrupt));
 		} else {

@@ -130,7 +130,7 @@ public class Wallet : MonoBehaviour, IPersistent
     {
         coin.fake = true;
         coin.pickedUp = true;
-        coin.MoveTo(transform, position);
+        coin.MoveTo(transform, position, true);
         // Checked again because the coin is already marked picked up. At the cap it is absorbed
         // without counting.
         if (_coins < maxCoins)

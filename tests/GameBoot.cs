@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -16,9 +17,22 @@ static class GameBoot
         dataPath = dataPath ?? Path.Combine(Path.GetTempPath(), "kingdom-tests", Guid.NewGuid().ToString("N"));
         Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", dataPath);
         EngineHost.Reset(seed);
+        ClearStaticEvents();
         GameScenes.Register();
         EngineHost.LoadScene(GameScenes.Loader);
         return dataPath;
+    }
+
+    /// <summary>
+    /// A new process starts with no handlers on the game's static events; the objects of an earlier
+    /// boot in this process must not get them.
+    /// </summary>
+    static void ClearStaticEvents()
+    {
+        foreach (Type type in typeof(Game).Assembly.GetTypes())
+            foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+                if (type.GetEvent(field.Name, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic) != null)
+                    field.SetValue(null, null);
     }
 
     /// <summary>Runs frames until the condition holds or the seconds run out; true if it holds.</summary>

@@ -9,7 +9,8 @@ public class StartTests
     {
         GameBoot.Start();
 
-        Assert.True(GameBoot.RunUntil(GameBoot.InPlay));
+        // The first land's starting area holds a TriggerGameStart, so a new game begins with its intro.
+        Assert.True(GameBoot.RunUntil(() => Managers.game != null && Managers.game.state == Game.State.Intro));
 
         Assert.NotNull(Object.FindObjectOfType<Player>());
         var campfire = GameObject.FindGameObjectWithTag("Campfire");

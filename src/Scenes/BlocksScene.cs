@@ -11,6 +11,23 @@ public static class BlocksScene
 
 	static readonly Dictionary<LevelBlockGroup, IntRange> Counts = new Dictionary<LevelBlockGroup, IntRange> {
 		{ LevelBlockGroup.StartingArea, new IntRange(1, 1) },
+		{ LevelBlockGroup.Steeds, new IntRange(1, 1) },
+		{ LevelBlockGroup.Beach, new IntRange(1, 1) },
+		{ LevelBlockGroup.Boat, new IntRange(1, 1) },
+		{ LevelBlockGroup.Portal, new IntRange(2, 2) },
+		{ LevelBlockGroup.CliffLeft, new IntRange(1, 1) },
+		{ LevelBlockGroup.CliffRight, new IntRange(1, 1) },
+		{ LevelBlockGroup.BeggarCamp, new IntRange(1, 1) },
+		{ LevelBlockGroup.Forest, new IntRange(2, 2) },
+		{ LevelBlockGroup.Clearing, new IntRange(2, 2) },
+		{ LevelBlockGroup.Statues, new IntRange(1, 1) },
+		{ LevelBlockGroup.Hermits, new IntRange(1, 1) },
+		{ LevelBlockGroup.Chest, new IntRange(1, 1) },
+		{ LevelBlockGroup.Merchant, new IntRange(1, 1) },
+		{ LevelBlockGroup.Dog, new IntRange(1, 1) },
+		{ LevelBlockGroup.SantaHouse, new IntRange(1, 1) },
+		{ LevelBlockGroup.Snowman, new IntRange(1, 1) },
+		{ LevelBlockGroup.ChristmasTree, new IntRange(1, 1) },
 	};
 
 	public static void Build()
@@ -20,11 +37,19 @@ public static class BlocksScene
 
 		var start = Block("Starting Area", root, LevelBlockGroup.StartingArea, 10);
 		start.absoluteCenter = true;
+		start.maxDistance = 0f;
 		var game = start.transform.Find(ContentLayers.GameLayer.ToString()).gameObject;
 		var player = Object.Instantiate(GameAssets.player).gameObject;
 		player.name = "Player";
 		Place(player, game, -2f);
-		Place(SceneKit.Make("Campfire", game), game, 0f).tag = "Campfire";
+		TownContent.BuildStart(game);
+		MenuContent.BuildStart(game);
+		TownContent.BuildBlocks(root);
+		DayContent.AddAmbientRegion(game, AmbientManager.Region.Castle, 40f);
+		EnemyContent.BuildBlocks(root);
+		SpecialsContent.BuildBlocks(root);
+		LandsContent.BuildBlocks(root);
+		RulerContent.BuildBlocks(root);
 	}
 
 	/// <summary>
@@ -40,7 +65,7 @@ public static class BlocksScene
 	/// <summary>
 	/// A block of the group, centred on x = 0, with its content layers and a row of ground tiles.
 	/// </summary>
-	static LevelBlock Block(string name, GameObject root, LevelBlockGroup group, int tiles)
+	public static LevelBlock Block(string name, GameObject root, LevelBlockGroup group, int tiles)
 	{
 		var go = SceneKit.Make(name, root);
 		foreach (ContentLayers layer in System.Enum.GetValues(typeof(ContentLayers))) {
@@ -57,7 +82,7 @@ public static class BlocksScene
 		return block;
 	}
 
-	static GameObject Place(GameObject go, GameObject layer, float x)
+	public static GameObject Place(GameObject go, GameObject layer, float x)
 	{
 		go.transform.SetParent(layer.transform, false);
 		go.transform.localPosition = new Vector3(x, 0f, 0f);

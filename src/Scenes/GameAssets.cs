@@ -17,8 +17,6 @@ public static class GameAssets
 	public static Coin coin;
 	public static SpriteRenderer coinIndicator;
 	public static BagCoin bagCoin;
-	public static Day day;
-	public static BlenderState forestState;
 
 	public static void Register()
 	{
@@ -36,29 +34,12 @@ public static class GameAssets
 		player = Player();
 		coinIndicator = SceneKit.Prefab("Coin Indicator", typeof(SpriteRenderer)).GetComponent<SpriteRenderer>();
 		bagCoin = SceneKit.Prefab("Bag Coin", typeof(SpriteRenderer), typeof(BagCoin)).GetComponent<BagCoin>();
-		day = SceneKit.Asset<Day>("Day");
-		EngineHost.RegisterResource("Days/Day", day);
-
-		forestState = Blender("Forest", BlenderState.Category.Forest);
-		foreach (Season season in new[] { Season.Summer, Season.Autumn, Season.Winter }) {
-			foreach (BlenderState.PartOfDay part in Enum.GetValues(typeof(BlenderState.PartOfDay))) {
-				var state = Blender(season + " " + part, BlenderState.Category.Weather);
-				state.season = season;
-				state.partOfDay = part;
-				state.weather = BlenderState.Weather.Clear;
-			}
-		}
-	}
-
-	/// <summary>
-	/// A lighting state with every parameter left out of the blend, registered under Blender/.
-	/// </summary>
-	static BlenderState Blender(string name, BlenderState.Category category)
-	{
-		var state = SceneKit.Asset<BlenderState>(name);
-		state.category = category;
-		EngineHost.RegisterResource("Blender/" + name, state);
-		return state;
+		RulerContent.Register();
+		SpecialsContent.Register();
+		LandsContent.Register();
+		TownContent.Register();
+		DayContent.Register();
+		EnemyContent.Register();
 	}
 
 	/// <summary>
@@ -170,11 +151,14 @@ public static class GameAssets
 		texts.regularFont = FontSettings("Regular", "Fonts/Kingdom", 16);
 		texts.bigTextFont = FontSettings("BigText", "Fonts/stgotic", 32);
 		texts.menuFont = FontSettings("Menu", "Fonts/KingdomMenu", 16);
+		MetaContent.English(texts);
+		MenuContent.English(texts);
 
 		var setup = SceneKit.Asset<LanguageSetup>("_SETUP");
 		setup.defaultTexts = texts;
 		setup.languages = new List<LanguageSetup.SystemLanguageMapping> {
-			new LanguageSetup.SystemLanguageMapping { included = true, texts = texts, systemLanguage = SystemLanguage.English }
+			new LanguageSetup.SystemLanguageMapping { included = true, texts = texts, systemLanguage = SystemLanguage.English },
+			MetaContent.French(texts)
 		};
 		return setup;
 	}
@@ -200,7 +184,7 @@ public static class GameAssets
 	/// A steed with its riders: the King and Queen (each with a Crown), the passenger seat and
 	/// the physical collider that stands on the ground.
 	/// </summary>
-	static Steed Steed(string name, string path)
+	public static Steed Steed(string name, string path)
 	{
 		var go = SceneKit.Prefab(name, typeof(SpriteFX), typeof(BoxCollider2D), typeof(Rigidbody2D), typeof(Animator), typeof(FixedTransform), typeof(Mover));
 		go.layer = LayerMask.NameToLayer(Layers.Player);

@@ -28,6 +28,8 @@ public static class GameScenes
 			EngineHost.SetLayerName(8 + i, LayerNames[i]);
 		}
 		SetLayerCollisions();
+		// SpriteFX runs before the default order, so a parent's Awake can use its children's.
+		EngineHost.SetExecutionOrder(typeof(SpriteFX), -100);
 
 		GameAssets.Register();
 
@@ -51,5 +53,16 @@ public static class GameScenes
 		Physics2D.IgnoreLayerCollision(obstacles, LayerMask.NameToLayer(Layers.Enemies), false);
 		Physics2D.IgnoreLayerCollision(obstacles, LayerMask.NameToLayer(Layers.CollideWithObstacles), false);
 		Physics2D.IgnoreLayerCollision(obstacles, LayerMask.NameToLayer(Layers.CollideWithPlayerObstacles), false);
+		// Wallets take coins, peasants take tools, arrows hit game and enemies.
+		int coins = LayerMask.NameToLayer(Layers.Coins);
+		int citizens = LayerMask.NameToLayer(Layers.Citizens);
+		int arrows = LayerMask.NameToLayer(Layers.Projectiles);
+		Physics2D.IgnoreLayerCollision(coins, LayerMask.NameToLayer(Layers.Beggars), false);
+		Physics2D.IgnoreLayerCollision(coins, citizens, false);
+		Physics2D.IgnoreLayerCollision(LayerMask.NameToLayer(Layers.Tools), citizens, false);
+		Physics2D.IgnoreLayerCollision(arrows, LayerMask.NameToLayer(Layers.Wildlife), false);
+		Physics2D.IgnoreLayerCollision(arrows, LayerMask.NameToLayer(Layers.Enemies), false);
+		EnemyContent.SetLayerCollisions();
+		RulerContent.SetLayerCollisions();
 	}
 }

@@ -3,12 +3,13 @@ using UnityEngine.UI;
 
 /// <summary>
 /// The first scene: the Loader with its splash screens and progress bar, the ruler's preview on a
-/// steed, and the engagement screen that starts the load when nobody signs in.
+/// steed, the engagement screen that starts the load when nobody signs in, and the menu.
 /// </summary>
 public static class LoaderScene
 {
 	public static void Build()
 	{
+		MainScene.BuildMenu();
 		var canvas = SceneKit.Make("Loader Canvas", (Transform)null, typeof(Canvas));
 
 		var loaderObject = SceneKit.Make("Loader", canvas, typeof(CanvasGroup));
@@ -37,5 +38,7 @@ public static class LoaderScene
 		engagement.noUserPanelMessage = SceneKit.Make("Message", engagement.noUserPanel.gameObject, typeof(LocalizedText)).GetComponent<LocalizedText>();
 		engagement.noUserPanelMessage.textID = "menuContinue";
 		engagement.glyph = SceneKit.Make("Glyph", engagementObject, typeof(SpriteRenderer), typeof(Animator)).GetComponent<SpriteRenderer>();
+		MetaContent.SignIn(engagement);
+		SceneKit.LinkScenePlaceholders();
 	}
 }

@@ -5,26 +5,24 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 /// <summary>
-/// The game scene: the menu, the cameras, the managers, the level and the interface. Objects are
-/// made in the order their Awake must run: the Menu before the Managers, the Managers before the rest.
+/// The game scene: the cameras, the managers, the level and the interface. Objects are made in
+/// the order their Awake must run: the Managers before the rest. The menu and its event system are
+/// built into the loader scene (BuildMenu), since the loader's engagement screen opens the menu's
+/// user panel before this scene loads, and Game.Init reads Menu.instance.
 /// </summary>
 public static class MainScene
 {
 	public static void Build()
 	{
-		var eventSystem = SceneKit.Make("EventSystem", (Transform)null, typeof(EventSystem));
-		eventSystem.tag = "EventSystem";
-
-		BuildMenu();
 		BuildCameras();
+		LandsContent.BuildCredits();
 		BuildManagers();
 		BuildLevel();
 		BuildInterface();
-		foreach (var root in UnityEngine.Object.FindObjectsOfType<Transform>()) {
-			if (root.parent == null) {
-				SceneKit.LinkPlaceholders(root.gameObject);
-			}
-		}
+		DayContent.LinkMusic();
+		DebugContent.Build();
+		LandsContent.BuildMainScene();
+		SceneKit.LinkScenePlaceholders();
 	}
 
 	static T UI<T>(string name, GameObject parent) where T : Component
@@ -32,10 +30,14 @@ public static class MainScene
 		return SceneKit.Make(name, parent, typeof(RectTransform), typeof(T)).GetComponent<T>();
 	}
 
-	static void BuildMenu()
+	public static void BuildMenu()
 	{
+		var eventSystem = SceneKit.Make("EventSystem", (Transform)null, typeof(EventSystem));
+		eventSystem.tag = "EventSystem";
+
 		var go = SceneKit.Make("Menu", (Transform)null, typeof(Canvas), typeof(CanvasScaler), typeof(CanvasGroup), typeof(Animator));
 		var menu = go.AddComponent<Menu>();
+		menu.menuMusic = DayContent.menuTrack;
 		menu.pattern = UI<Image>("Pattern", go);
 		menu.pattern.material = new Material((Shader)null);
 		menu.emblem = UI<Image>("Emblem", go);
@@ -66,10 +68,43 @@ public static class MainScene
 		menu.blazonOption = UI<RectTransform>("Blazon", options);
 		menu.blazonInput = UI<InputField>("Blazon Input", menu.blazonOption.gameObject);
 		menu.confirmNewGamePanel = UI<CanvasGroup>("Confirm New Game", go);
+		LandsContent.MenuButton("New Game", go, 0, -40, "menuNewGame").onClick.AddListener(menu.OnButtonNewGame);
+		LandsContent.MenuButton(menu.mapButton, 0, -80).onClick.AddListener(menu.OnButtonMap);
+		LandsContent.MenuButton("Credits", go, 0, -120, "menuCredits").onClick.AddListener(menu.OnButtonCreditsPlay);
+		LandsContent.MenuButton("Yes", menu.confirmNewGamePanel.gameObject, -20, -300, "menuYes").onClick.AddListener(menu.OnButtonNewGameConfirmed);
+		LandsContent.MenuButton("No", menu.confirmNewGamePanel.gameObject, 20, -300, "menuNo").onClick.AddListener(menu.OnButtonHideCurrentPanel);
 		menu.userPanel = UI<CanvasGroup>("User", go);
 
+		MetaContent.Options(menu);
+		MetaContent.Button("Options Button", go, 0, -160).onClick.AddListener(menu.OnButtonOptions);
+		MetaContent.Button("Previous Language", options, -40, 0).onClick.AddListener(menu.OnButtonPreviousLanguage);
+		MetaContent.Button("Next Language", options, 40, 0).onClick.AddListener(menu.OnButtonNextLanguage);
+		MetaContent.Button("Sound Down", options, -40, -40).onClick.AddListener(menu.OnButtonSoundDown);
+		MetaContent.Button("Sound Up", options, 40, -40).onClick.AddListener(menu.OnButtonSoundUp);
+		MetaContent.Button("Music Down", options, -40, -80).onClick.AddListener(menu.OnButtonMusicDown);
+		MetaContent.Button("Music Up", options, 40, -80).onClick.AddListener(menu.OnButtonMusicUp);
+		menu.zoomButtonLeft.onClick.AddListener(menu.OnButtonZoomDown);
+		menu.zoomButtonRight.onClick.AddListener(menu.OnButtonZoomUp);
+		menu.fullScreenToggle.onValueChanged.AddListener(menu.OnToggleFullScreen);
+		MetaContent.Button("Set Blazon", menu.blazonOption.gameObject, 40, 0).onClick.AddListener(menu.OnButtonSetBlazon);
+		menu.switchPlayerButton.onClick.AddListener(menu.OnButtonSwitchPlayer);
+		menu.leaderboardsButton.onClick.AddListener(menu.OnButtonLeaderboards);
+		menu.achievementsButton.onClick.AddListener(menu.OnButtonAchievements);
 		var map = SceneKit.Make("Map", go, typeof(RectTransform), typeof(Animator), typeof(CanvasGroup));
 		menu.map = map.AddComponent<Map>();
+		LandsContent.BuildMap(menu.map);
+		menu.continueButton.onClick.AddListener(menu.OnButtonContinue);
+		LandsContent.MenuButton(menu.saveAndQuitButton, 0, -200).onClick.AddListener(menu.OnButtonSaveAndQuit);
+		LandsContent.MenuButton("Back", options, 0, -240, "menuBack").onClick.AddListener(menu.OnButtonHideCurrentPanel);
+		LandsContent.MenuButton("Load A", menu.loadTestButtons.gameObject, 0, -240).onClick.AddListener(menu.OnButtonLoadA);
+		menu.loadTestButtons.gameObject.SetActive(false);
+		menu.map.backButton = LandsContent.MenuButton("Back", map, -100, -150, "menuBack");
+		menu.map.backButton.onClick.AddListener(menu.map.OnButtonBack);
+		menu.map.actionButton = LandsContent.MenuButton("Action", map, 0, -150, "menuNewGame");
+		menu.map.actionButton.onClick.AddListener(menu.map.OnButtonAction);
+		menu.map.nextLandButton = LandsContent.MenuButton("Next Land", map, 300, 150);
+		menu.map.nextLandButton.onClick.AddListener(menu.map.OnButtonNextLand);
+		LandsContent.MenuButton("Previous Land", map, -300, 150).onClick.AddListener(menu.map.OnButtonPreviousLand);
 	}
 
 	static void BuildCameras()
@@ -77,8 +112,7 @@ public static class MainScene
 		var main = SceneKit.Make("Main Camera", (Transform)null, typeof(Camera));
 		main.tag = "MainCamera";
 		var camera = main.AddComponent<MainCamera>();
-		camera.seekSpeedByDistance = AnimationCurve.Linear(0, 0, 10, 10);
-		camera.leadOverTime = AnimationCurve.Linear(0, 0, 1, 1);
+		DayContent.SetUp(camera);
 		SceneKit.Make("Listener", main, typeof(AudioListener));
 		camera.reflectionCamera = SceneKit.Make("Reflection Camera", main, typeof(Camera)).GetComponent<Camera>();
 		camera.screenMaterial = new Material((Shader)null);
@@ -91,18 +125,19 @@ public static class MainScene
 
 	static void BuildManagers()
 	{
-		var go = SceneKit.Make("Managers", (Transform)null);
-		go.AddComponent<Managers>();
+		var go = SceneKit.Make("Game", SceneKit.Make("Managers", (Transform)null, typeof(Managers)));
+		go.AddComponent<Persistent>().mode = PersistMode.RestoreExisting;
 
 		var holder = go.AddComponent<Holder>();
 		holder.levelConfigs = new List<LevelConfig>();
 		foreach (Land land in Enum.GetValues(typeof(Land))) {
 			holder.levelConfigs.Add(GameAssets.LevelConfig(land.ToString()));
 		}
-		holder.music = new List<AudioEmitter>();
+		DayContent.SetUp(holder);
 		holder.coinPrefab = GameAssets.coin;
 		holder.coinIndicator = GameAssets.coinIndicator;
 		holder.firePrefab = GameAssets.fire;
+		SpecialsContent.LinkHolder(holder);
 
 		go.AddComponent<Stats>();
 		go.AddComponent<World>();
@@ -115,17 +150,12 @@ public static class MainScene
 
 		go.AddComponent<Kingdom>();
 
-		var director = go.AddComponent<Director>();
-		director.firstDay = GameAssets.day;
-		director.firstAutumnDay = GameAssets.day;
-		director.firstWinterDay = GameAssets.day;
-		director.regularDays = new List<Day> { GameAssets.day };
-		director.bossDays = new List<Day> { GameAssets.day };
-		director.recoveryDays = new List<Day> { GameAssets.day };
+		DayContent.SetUp(go.AddComponent<Director>());
 
 		go.AddComponent<TutorialManager>();
 		go.AddComponent<Game>();
 		go.AddComponent<IntroSequence>();
+		MenuContent.Managers(go);
 
 		var unlocks = go.AddComponent<UnlockManager>();
 		unlocks.unlockableOnLand = new List<Land>();
@@ -134,13 +164,13 @@ public static class MainScene
 		}
 
 		go.AddComponent<AudioManager>();
-		go.AddComponent<Blender>().initialStack = new BlenderState[0];
-		var ambient = go.AddComponent<AmbientManager>();
-		ambient.forestState = GameAssets.forestState;
-		ambient.ambientMixer = new UnityEngine.Audio.AudioMixer();
+		DayContent.SetUp(go.AddComponent<Blender>());
+		DayContent.SetUp(go.AddComponent<AmbientManager>());
 		go.AddComponent<PersistentManager>();
-		go.AddComponent<EnemyManager>();
-		go.AddComponent<TouchControls>();
+		EnemyContent.SetUp(go.AddComponent<EnemyManager>());
+		RulerContent.Touch(go.AddComponent<TouchControls>());
+		TownContent.LinkManagers(go);
+		MetaContent.Managers(go);
 	}
 
 	static void BuildLevel()
@@ -155,7 +185,7 @@ public static class MainScene
 		var level = go.AddComponent<Level>();
 		level.ground = SceneKit.Make("Ground", go, typeof(BoxCollider2D));
 		level.ground.tag = "Ground";
-		level.ground.GetComponent<BoxCollider2D>().size = new Vector2(1, 2);
+		level.ground.GetComponent<BoxCollider2D>().size = new Vector2(1000, 2);
 		level.ground.GetComponent<BoxCollider2D>().offset = new Vector2(0, -1);
 		level.scatterableObjects = new List<ScatteredObject>();
 	}
@@ -179,7 +209,6 @@ public static class MainScene
 		touchHints.right = SceneKit.Make("Right", hints, typeof(Animator)).GetComponent<Animator>();
 		touchHints.rightRun = SceneKit.Make("Right Run", hints, typeof(Animator)).GetComponent<Animator>();
 
-		SceneKit.Make("Credits", (Transform)null, typeof(Credits));
 		SceneKit.Make("Screen", (Transform)null, typeof(ScreenManager));
 
 		var curtain = SceneKit.Make("Curtain", (Transform)null, typeof(SpriteFX));

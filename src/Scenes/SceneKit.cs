@@ -81,6 +81,18 @@ public static class SceneKit
 		}
 	}
 
+	/// <summary>
+	/// LinkPlaceholders over every object of the scenes, at the end of a scene build.
+	/// </summary>
+	public static void LinkScenePlaceholders()
+	{
+		foreach (var root in UnityEngine.Object.FindObjectsOfType<Transform>()) {
+			if (root.parent == null) {
+				LinkPlaceholders(root.gameObject);
+			}
+		}
+	}
+
 	public static T Asset<T>(string name) where T : ScriptableObject
 	{
 		var asset = ScriptableObject.CreateInstance<T>();

@@ -30,6 +30,18 @@ namespace Rewired
             Start();
             EngineHost.OnReset += Start;
             EngineHost.BeforeUpdate += Update;
+            EngineHost.JoystickConnected += Connect;
+        }
+
+        private static void Connect(Guid hardwareTypeGuid)
+        {
+            Joystick joystick = new Joystick { hardwareTypeGuid = hardwareTypeGuid, name = "Joystick", hardwareName = "Joystick" };
+            joystick._type = ControllerType.Joystick;
+            joystick._id = _controllers.Add(joystick);
+            if (ControllerConnectedEvent != null)
+            {
+                ControllerConnectedEvent(new ControllerStatusChangedEventArgs { controllerType = ControllerType.Joystick, controllerId = joystick._id });
+            }
         }
 
         private static void Start()
@@ -81,6 +93,20 @@ namespace Rewired
             internal ControllerHelper(params Controller[] controllers)
             {
                 _all.AddRange(controllers);
+            }
+
+            internal int Add(Joystick joystick)
+            {
+                int id = 0;
+                foreach (Controller c in _all)
+                {
+                    if (c._type == ControllerType.Joystick)
+                    {
+                        id++;
+                    }
+                }
+                _all.Add(joystick);
+                return id;
             }
 
             public Controller GetController(ControllerType controllerType, int controllerId)

@@ -30,4 +30,31 @@ namespace UnityEngine.Events
             return _calls;
         }
     }
+
+    [Serializable]
+    public class UnityEvent<T0>
+    {
+        [NonSerialized] private UnityAction<T0> _calls;
+        [NonSerialized] private UnityEvent<T0> _owner;
+
+        public void AddListener(UnityAction<T0> call)
+        {
+            _calls = Calls() + call;
+        }
+
+        public void Invoke(T0 arg0)
+        {
+            Calls()?.Invoke(arg0);
+        }
+
+        private UnityAction<T0> Calls()
+        {
+            if (_owner != this)
+            {
+                _owner = this;
+                _calls = null;
+            }
+            return _calls;
+        }
+    }
 }

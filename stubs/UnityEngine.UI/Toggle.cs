@@ -3,12 +3,30 @@ namespace UnityEngine.UI
 {
     public class Toggle : Selectable
     {
+        [System.Serializable]
+        public class ToggleEvent : UnityEngine.Events.UnityEvent<bool>
+        {
+        }
+
         private bool _isOn;
+        private ToggleEvent _onValueChanged = new ToggleEvent();
+
+        public ToggleEvent onValueChanged
+        {
+            get { return _onValueChanged; }
+            set { _onValueChanged = value; }
+        }
 
         public bool isOn
         {
             get { return _isOn; }
-            set { _isOn = value; }
+            set
+            {
+                if (_isOn == value)
+                    return;
+                _isOn = value;
+                _onValueChanged.Invoke(value);
+            }
         }
 
         internal void Flip()

@@ -106,7 +106,15 @@ namespace UnityEngine
 
         public void SetFloat(int id, float value)
         {
+            float old;
+            _floats.TryGetValue(id, out old);
             _floats[id] = value;
+            if (_controller == null)
+                return;
+            foreach (AnimatorEventEntry entry in _controller.events)
+                if (entry.above > 0f && old < entry.above && value >= entry.above && StringToHash(entry.trigger) == id
+                    && !_pending.Exists(p => p.animator == this && p.entry == entry))
+                    _pending.Add(new PendingEvent { animator = this, entry = entry, remaining = entry.delay });
         }
 
         public float GetFloat(string name)
@@ -177,7 +185,16 @@ namespace UnityEngine
                 if (e.remaining > 0f)
                     continue;
                 _pending.Remove(e);
+                float level;
+                e.animator._floats.TryGetValue(StringToHash(e.entry.trigger), out level);
+                if (e.entry.above > 0f && level < e.entry.above)
+                    continue;
                 e.animator.gameObject.SendMessageInternal(e.entry.method);
+                if (e.entry.above > 0f)
+                {
+                    e.remaining = e.entry.delay;
+                    _pending.Add(e);
+                }
             }
         }
     }

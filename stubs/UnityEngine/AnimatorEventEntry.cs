@@ -9,5 +9,7 @@ namespace UnityEngine
         public string trigger;
         public float delay;
         public string method;
+        // Above 0: the entry names a float parameter; raised after delay once it rises to this value, then every delay while it stays there (a looping clip's event).
+        public float above;
     }
 }

@@ -26,6 +26,7 @@ namespace UnityEngine
         internal static string _buildingScene;
         internal static HashSet<KeyCode> _held = new HashSet<KeyCode>(), _prevHeld = new HashSet<KeyCode>(), _latched = new HashSet<KeyCode>();
         internal static Touch[] _touches = new Touch[0];
+        internal static bool _touchSupported;
         private static float _fixedAccumulator;
         private static List<MonoBehaviour> _deferredAwake;
         private static readonly Dictionary<string, MethodInfo> _messages = new Dictionary<string, MethodInfo>();
@@ -41,7 +42,10 @@ namespace UnityEngine
             get { return Application.quitRequested; }
         }
 
+        private static readonly Dictionary<Type, int> _executionOrder = new Dictionary<Type, int>();
+
         internal static event Action OnReset;
+        internal static event Action<Guid> JoystickConnected;
         internal static event Action BeforeUpdate;
         internal static event Action<float> FixedStep;
         internal static event Action AfterUpdate;
@@ -54,6 +58,9 @@ namespace UnityEngine
         /// <summary>A fresh engine: every object gone, time at zero, input cleared, Random seeded.</summary>
         public static void Reset(int seed = 0)
         {
+            foreach (GameObject go in AllGameObjects)
+                if (!go._destroyed && go.transform._parent == null)
+                    DestroyNow(go);
             _objects.Clear();
             _gameObjects.Clear();
             _behaviours.Clear();
@@ -68,6 +75,7 @@ namespace UnityEngine
             _prevHeld.Clear();
             _latched.Clear();
             _touches = new Touch[0];
+            _touchSupported = false;
             _fixedAccumulator = 0f;
             Exceptions.Clear();
             Time.time = Time.unscaledTime = Time.deltaTime = Time.unscaledDeltaTime = 0f;
@@ -94,6 +102,25 @@ namespace UnityEngine
             LayerMask.layerNames[layer] = name;
         }
 
+        /// <summary>The project's script execution order: lower orders get Awake and OnEnable first.</summary>
+        public static void SetExecutionOrder(Type type, int order)
+        {
+            _executionOrder[type] = order;
+        }
+
+        /// <summary>A joystick with this hardware type plugs in (the input library raises its event).</summary>
+        public static void ConnectJoystick(Guid hardwareTypeGuid)
+        {
+            if (JoystickConnected != null)
+                JoystickConnected(hardwareTypeGuid);
+        }
+
+        private static int Order(MonoBehaviour mb)
+        {
+            int order;
+            return _executionOrder.TryGetValue(mb.GetType(), out order) ? order : 0;
+        }
+
         public static void SetKey(KeyCode key, bool held)
         {
             if (held)
@@ -108,6 +135,8 @@ namespace UnityEngine
         public static void SetTouches(params Touch[] touches)
         {
             _touches = touches;
+            // From the first touch on, the device reports touch support (Input.touchSupported), until Reset.
+            _touchSupported |= touches.Length > 0;
         }
 
         /// <summary>Marks a GameObject as a prefab asset: it is never active in a scene and gets no messages.</summary>
@@ -322,21 +351,21 @@ namespace UnityEngine
             bool now = go.activeInHierarchy;
             if (was == now)
                 return;
+            List<MonoBehaviour> scripts = new List<MonoBehaviour>();
             foreach (GameObject g in go.Descendants(true).ToArray())
             {
                 if (!g.activeSelf && g != go)
                     continue;
                 if (now && !g.activeInHierarchy)
                     continue;
-                foreach (Component c in g._components.ToArray())
-                {
-                    if (!(c is MonoBehaviour mb) || c._destroyed)
-                        continue;
-                    if (now)
-                        Activate(mb);
-                    else
-                        Deactivate(mb, true);
-                }
+                scripts.AddRange(g._components.OfType<MonoBehaviour>().Where(mb => !mb._destroyed));
+            }
+            foreach (MonoBehaviour mb in now ? scripts.OrderBy(Order).ToArray() : scripts.ToArray())
+            {
+                if (now)
+                    Activate(mb);
+                else
+                    Deactivate(mb, true);
             }
         }
 
@@ -426,7 +455,7 @@ namespace UnityEngine
             {
                 _deferredAwake = outer;
             }
-            foreach (MonoBehaviour mb in pending)
+            foreach (MonoBehaviour mb in pending.OrderBy(Order).ToArray())
                 Activate(mb);
         }
 

@@ -183,7 +183,7 @@ namespace UnityEngine
 
         public static GameObject Find(string name)
         {
-            string[] parts = name.TrimStart('/').Split('/');
+            string[] parts = name.Trim('/').Split('/');
             foreach (GameObject go in EngineHost.AllGameObjects)
             {
                 if (!go.activeInHierarchy || go.name != parts[parts.Length - 1])

@@ -50,7 +50,7 @@ namespace UnityEngine
 
         public static bool touchSupported
         {
-            get { return EngineHost._touches.Length > 0; }
+            get { return EngineHost._touchSupported; }
         }
 
         public static Gyroscope gyro

@@ -140,7 +140,7 @@ namespace UnityEngine
         public Transform Find(string n)
         {
             Transform t = this;
-            foreach (string part in n.Split('/'))
+            foreach (string part in n.Split(new[] { '/' }, System.StringSplitOptions.RemoveEmptyEntries))
             {
                 t = t._children.Find(c => c.name == part);
                 if (t == null)

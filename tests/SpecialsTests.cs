@@ -1,0 +1,428 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using Xunit.Abstractions;
+
+/// <summary>
+/// Jobs 34–40: statues, hermits, income, the dog, the catapult, teleporters and the seasonal
+/// content, played from a new game with the keyboard.
+/// </summary>
+public class SpecialsTests
+{
+    readonly ITestOutputHelper _out;
+    public SpecialsTests(ITestOutputHelper o) { _out = o; }
+
+    static Player Ruler { get { return Managers.kingdom.player; } }
+
+    /// <summary>A new game, the intro skipped by holding the pay key, in play.</summary>
+    static void Boot()
+    {
+        GameBoot.Start();
+        Assert.True(GameBoot.RunUntil(() => Managers.game != null && (Managers.game.state == Game.State.Intro || Managers.game.state == Game.State.Playing), 60));
+        EngineHost.SetKey(KeyCode.DownArrow, true);
+        Assert.True(GameBoot.RunUntil(() => GameBoot.InPlay() && Managers.tutorial.isCompleted, 30));
+        EngineHost.SetKey(KeyCode.DownArrow, false);
+        EngineHost.Run(1f);
+    }
+
+    static void RideTo(float x)
+    {
+        RideTo(() => x);
+    }
+
+    /// <summary>Walks the ruler to a place, which may move, and stops there.</summary>
+    static void RideTo(System.Func<float> x)
+    {
+        for (int i = 0; i < 4; i++)
+        {
+            var key = Ruler.transform.position.x < x() ? KeyCode.RightArrow : KeyCode.LeftArrow;
+            EngineHost.SetKey(key, true);
+            // A long way: gallop.
+            bool gallop = Mathf.Abs(Ruler.transform.position.x - x()) > 20f;
+            EngineHost.Step();
+            EngineHost.SetKey(KeyCode.LeftShift, gallop);
+            GameBoot.RunUntil(() => key == KeyCode.RightArrow ? Ruler.transform.position.x > x() - (gallop ? 3f : 0.2f) : Ruler.transform.position.x < x() + (gallop ? 3f : 0.2f), 120);
+            EngineHost.SetKey(KeyCode.LeftShift, false);
+            EngineHost.SetKey(key, false);
+            EngineHost.Run(0.5f);
+            if (Mathf.Abs(Ruler.transform.position.x - x()) < 0.4f)
+                return;
+        }
+    }
+
+    static void RideTo(Component target)
+    {
+        RideTo(() => target.transform.position.x);
+    }
+
+    /// <summary>Holds the pay key until the condition holds.</summary>
+    static bool PayUntil(System.Func<bool> condition, float seconds = 10f)
+    {
+        EngineHost.SetKey(KeyCode.DownArrow, true);
+        bool done = GameBoot.RunUntil(condition, seconds);
+        EngineHost.SetKey(KeyCode.DownArrow, false);
+        EngineHost.Step();
+        return done;
+    }
+
+    static void Press(KeyCode key)
+    {
+        EngineHost.SetKey(key, true);
+        EngineHost.Step();
+        EngineHost.SetKey(key, false);
+        EngineHost.Step();
+    }
+
+    static DebugTools Tools { get { return Object.FindObjectOfType<DebugTools>(); } }
+
+    /// <summary>The debug tools' "give coins" button: ten coins.</summary>
+    static void GiveCoins()
+    {
+        Tools.OnButtonGiveCoins();
+    }
+
+    static T Find<T>(System.Func<T, bool> match = null) where T : Object
+    {
+        return Object.FindObjectsOfType<T>().FirstOrDefault(t => match == null || match(t));
+    }
+
+    void Dump(string tag)
+    {
+        _out.WriteLine(tag + " t=" + Time.time + " state " + Managers.game.state + " x " + Ruler.transform.position.x + " y " + Ruler.transform.position.y
+            + " coins " + Ruler.coins + " selected " + (Ruler.selectedPayable == null ? "-" : Ruler.selectedPayable.name));
+        foreach (var e in EngineHost.Exceptions.Select(e => e.ToString().Split('\n')[0] + " " + e.ToString().Split('\n')[1]).Distinct())
+            _out.WriteLine("EX " + e);
+    }
+
+    [Fact]
+    public void AStatueTakesUpToThreeChargesThatDrainOverTheDaysWhileItsBuffIsOn()
+    {
+        Boot();
+        var statue = Find<Statue>(s => s.deity == Statue.Deity.Worker);
+        GiveCoins();
+        RideTo(statue);
+        int before = Ruler.coins;
+        for (int i = 0; i < 3; i++)
+        {
+            var charge = statue.charges[i];
+            Assert.True(PayUntil(() => charge.alpha > 0.99f));
+        }
+        Dump("paid");
+        Assert.False(statue.CanPay());
+        Assert.Equal(before - 3 * statue.price, Ruler.coins);
+        Assert.True(Managers.kingdom.workerStatueCharged);
+        Assert.All(statue.charges, c => Assert.InRange(c.alpha, 0.99f, 1f));
+        // A quarter of a day takes a quarter of the last charge.
+        EngineHost.Run(Managers.director.secondsPerInGameHour * 6f);
+        Assert.InRange(statue.charges[2].alpha, 0.7f, 0.8f);
+        Assert.True(Managers.kingdom.workerStatueCharged);
+        Assert.Empty(EngineHost.Exceptions);
+    }
+
+    [Fact]
+    public void AHermitFreedFromHisCabinAndCarriedToASiteBuildsHisBakery()
+    {
+        Boot();
+        var cabin = Find<Cabin>(c => c.hermitPrefab.CompareTag(Tags.HermitBaker));
+        GiveCoins();
+        RideTo(cabin);
+        Assert.True(PayUntil(() => Find<Hermit>() != null));
+        var hermit = Find<Hermit>();
+        for (int i = 0; i < 3 && Ruler.passenger != hermit; i++)
+        {
+            RideTo(hermit);
+            PayUntil(() => Ruler.passenger == hermit, 5f);
+        }
+        Dump("carrying");
+        Assert.Equal(hermit, Ruler.passenger);
+        var site = Find<PayableUpgrade>(p => p.name.StartsWith("Hermit Site"));
+        RideTo(site);
+        Assert.True(PayUntil(() => Find<Baker>() != null));
+        Dump("built");
+        Assert.Null(Ruler.passenger);
+        Assert.True(GameBoot.RunUntil(() => Find<Beggar>(b => b.goingToBaker) != null, 30f));
+        Assert.Empty(EngineHost.Exceptions);
+    }
+
+    [Fact]
+    public void TheMerchantTheBankerAndAChestBringIncome()
+    {
+        Boot();
+        GiveCoins();
+        GiveCoins();
+        float campfire = GameObject.FindGameObjectWithTag(Tags.Campfire).transform.position.x;
+        RideTo(campfire);
+        Assert.True(PayUntil(() => Managers.kingdom.castleBuilt));
+
+        // The merchant walks in, and drops his cargo by the ruler once the kingdom is safe again.
+        Assert.True(GameBoot.RunUntil(() => Find<Merchant>() != null, 5f));
+        var merchant = Find<Merchant>();
+        Assert.True(GameBoot.RunUntil(() => Mathf.Abs(merchant.transform.position.x - campfire) < 1.5f, 60f));
+        float day = Managers.director.secondsPerInGameHour * 24f;
+        Assert.True(GameBoot.RunUntil(() => !Managers.kingdom.isSafe, day));
+        Assert.True(GameBoot.RunUntil(() => Managers.kingdom.isSafe, day));
+        int before = Ruler.coins + Object.FindObjectsOfType<Coin>().Length;
+        Assert.True(GameBoot.RunUntil(() => Ruler.coins + Object.FindObjectsOfType<Coin>().Length >= before + merchant.numCoins, 10f));
+        Dump("cargo");
+
+        // Paid, he goes back to the spawner to restock.
+        int spent = Managers.stats.GetInt(Stat.CoinsSpent);
+        for (int i = 0; i < 20 && !merchant.CanPay(); i++)
+            RideTo(merchant);
+        PayUntil(() => Managers.stats.GetInt(Stat.CoinsSpent) > spent, 5f);
+        Assert.Equal(spent + merchant.price, Managers.stats.GetInt(Stat.CoinsSpent));
+        var spawner = Find<MerchantSpawner>();
+        float distance = Mathf.Abs(merchant.transform.position.x - spawner.transform.position.x);
+        EngineHost.Run(3f);
+        Assert.True(Mathf.Abs(merchant.transform.position.x - spawner.transform.position.x) < distance - 1f);
+
+        // The fourth castle brings the banker, who stashes the coins above ten.
+        RideTo(campfire);
+        while (Managers.kingdom.castle.level < Castle.Level.Castle4)
+        {
+            var level = Managers.kingdom.castle.level;
+            Assert.True(GameBoot.RunUntil(() => Managers.kingdom.castle.gameObject.activeSelf && Managers.kingdom.castle.GetComponent<PayableUpgrade>().CanPay(), 20f));
+            PayUntil(() => Managers.kingdom.castle.level > level);
+        }
+        var banker = Find<Banker>();
+        Assert.NotNull(banker);
+        GiveCoins();
+        RideTo(banker);
+        Assert.True(GameBoot.RunUntil(() => Ruler.coins == banker.keepCoins, 10f));
+        int stash = Managers.stats.GetInt(Stat.BiggestStash);
+        Assert.True(stash > 0);
+        Dump("stash " + stash);
+
+        // A chest out in the land spills its coins to the ruler standing in it.
+        var chest = Find<Chest>();
+        before = Ruler.coins;
+        RideTo(chest);
+        Assert.True(GameBoot.RunUntil(() => Ruler.coins >= before + 10, 10f));
+        Dump("chest");
+        Assert.Empty(EngineHost.Exceptions);
+    }
+
+    [Fact]
+    public void TheFreedDogFollowsBarksAtEnemiesBoardsTheBoatAndComesToTheNextLand()
+    {
+        Boot();
+        GiveCoins();
+        var cage = Find<DogSpawn>();
+        RideTo(cage);
+        Press(KeyCode.DownArrow);
+        Assert.True(GameBoot.RunUntil(() => Find<Dog>() != null, 5f));
+        Assert.True(GameBoot.RunUntil(() => Ruler.dog != null, 20f));
+        var dog = Ruler.dog;
+        Color color = dog.color;
+        RideTo(Ruler.transform.position.x + (Ruler.transform.position.x < 0 ? 20f : -20f));
+        Assert.True(GameBoot.RunUntil(() => Mathf.Abs(dog.transform.position.x - Ruler.transform.position.x) < 3f, 15f));
+
+        bool spawned = false;
+        Managers.enemies.OnEnemiesSpawned += portal => spawned = true;
+        Tools.OnButtonSpawnDebugWave();
+        Assert.True(spawned);
+        Assert.True(GameBoot.RunUntil(() => dog.GetComponent<Animator>().GetBool("Barking"), 20f));
+
+        // The beach's payment sails the boat away; the dog jumps aboard after the ruler.
+        var boat = Object.Instantiate(Resources.Load<Boat>("Prefabs/Objects/Boat"));
+        boat.transform.position = new Vector3(Ruler.transform.position.x + 3f, 0f, 0f);
+        boat.SailAway();
+        Assert.True(GameBoot.RunUntil(() => dog.transform.IsChildOf(boat.transform), 15f));
+        Managers.game.EndGame(Game.Result.Won);
+        EngineHost.Run(8f);
+        Press(KeyCode.DownArrow);
+        Managers.game.menu.map.OnButtonAction();
+        Assert.True(GameBoot.RunUntil(() => Managers.game.currentLand == Land.Two && (Managers.game.state == Game.State.Playing || Managers.game.state == Game.State.Intro), 60f));
+        Assert.True(GameBoot.RunUntil(() => Ruler.dog != null, 20f));
+        Assert.Equal(color, Ruler.dog.color);
+        Dump("next land");
+        Assert.Empty(EngineHost.Exceptions);
+    }
+
+    static Troll SpawnTroll(float x, EnemyType type = EnemyType.TrollWeak)
+    {
+        return Pool.Spawn(Managers.enemies.GetPrefab(type), new Vector3(x, 0.5f, 0f), Quaternion.identity, Managers.world.gameLayer).GetComponent<Troll>();
+    }
+
+    static void BuildCastle(Castle.Level level)
+    {
+        RideTo(GameObject.FindGameObjectWithTag(Tags.Campfire).transform.position.x);
+        if (!Managers.kingdom.castleBuilt)
+            Assert.True(PayUntil(() => Managers.kingdom.castleBuilt));
+        while (Managers.kingdom.castle.level < level)
+        {
+            var current = Managers.kingdom.castle.level;
+            Assert.True(GameBoot.RunUntil(() => Managers.kingdom.castle.gameObject.activeSelf && Managers.kingdom.castle.GetComponent<PayableUpgrade>().CanPay(), 20f));
+            Assert.True(PayUntil(() => Managers.kingdom.castle.level > current));
+        }
+    }
+
+    /// <summary>A coin dropped by the beggar nearest x makes him a peasant.</summary>
+    static void Recruit(float x)
+    {
+        int peasants = Managers.stats.GetInt(Stat.Peasants);
+        var beggar = Object.FindObjectsOfType<Beggar>().OrderBy(b => Mathf.Abs(b.transform.position.x - x)).First();
+        RideTo(beggar.transform.position.x + (Ruler.transform.position.x < beggar.transform.position.x ? -0.8f : 0.8f));
+        Press(KeyCode.DownArrow);
+        Assert.True(GameBoot.RunUntil(() => Managers.stats.GetInt(Stat.Peasants) > peasants, 20f));
+    }
+
+    [Fact]
+    public void TheWorkshopsCatapultIsCrankedByWorkersFiresAtEnemiesAndLeavesAWreck()
+    {
+        Boot();
+        GiveCoins();
+        GiveCoins();
+        BuildCastle(Castle.Level.Castle4);
+        var workshop = Find<PayableWorkshop>(w => w.side == Side.Left);
+        Assert.NotNull(workshop);
+
+        // Two workers: two beggars made peasants, two hammers bought.
+        var hammers = Find<PayableShop>(shop => shop.CompareTag(Tags.ShopHammer));
+        for (int i = 0; i < 2; i++)
+        {
+            Recruit(hammers.transform.position.x - 4f);
+            RideTo(hammers);
+            int workers = Object.FindObjectsOfType<Worker>().Length;
+            PayUntil(() => Managers.stats.GetInt(Stat.CoinsSpent) > 0 && Object.FindObjectsOfType<DroppableTool>().Any(), 5f);
+            Assert.True(GameBoot.RunUntil(() => Object.FindObjectsOfType<Worker>().Length > workers, 60f));
+        }
+
+        RideTo(workshop);
+        Assert.True(PayUntil(() => Find<Catapult>() != null));
+        var catapult = Find<Catapult>();
+        Assert.False(workshop.CanPay());
+        // Cranked by the workers until the arm holds a boulder.
+        Assert.True(GameBoot.RunUntil(() => catapult.spoon.GetComponentInChildren<Boulder>() != null, 60f));
+        Dump("loaded");
+
+        // A troll comes in range: the catapult fires.
+        var troll = SpawnTroll(catapult.transform.position.x + 6f * (int)catapult.side);
+        Assert.True(GameBoot.RunUntil(() => Object.FindObjectsOfType<Boulder>().Any(b => !b.GetComponent<Rigidbody2D>().isKinematic), 20f));
+        Dump("fired");
+
+        // Broken by the enemies, it leaves its wreck and the workshop can build another.
+        var damageable = catapult.GetComponent<Damageable>();
+        damageable.ReceiveDamage(damageable.hitPoints, troll.gameObject, DamageSource.Troll);
+        EngineHost.Step();
+        Assert.NotNull(Find<CatapultWreck>());
+        Assert.True(catapult == null);
+        Dump("wreck");
+        Assert.Empty(EngineHost.Exceptions);
+    }
+
+    [Fact]
+    public void ARiftFromACrumbledPortalBecomesALinkedTeleporterPairWhoseCooldownIsSaved()
+    {
+        string dir = null;
+        Boot();
+        GiveCoins();
+        var portal = Find<Portal>(p => p.type == Portal.Type.Regular);
+        var damageable = portal.GetComponent<Damageable>();
+        damageable.ReceiveDamage(damageable.hitPoints, Ruler.gameObject, DamageSource.Arrow);
+        Assert.True(GameBoot.RunUntil(() => Find<TeleporterRift>() != null, 2f));
+        var rift = Find<TeleporterRift>();
+        RideTo(rift);
+        Assert.True(PayUntil(() => Find<PayableTeleporter>() != null));
+        var entrance = Find<PayableTeleporter>();
+
+        // Paid, the teleporter sends out an exit, steered toward the town and confirmed.
+        EngineHost.Run(1f);
+        RideTo(entrance);
+        Assert.True(PayUntil(() => Find<TeleporterExit>() != null));
+        var exit = Find<TeleporterExit>();
+        var towardTown = entrance.transform.position.x > 0 ? KeyCode.LeftArrow : KeyCode.RightArrow;
+        EngineHost.SetKey(towardTown, true);
+        Assert.True(GameBoot.RunUntil(() => Mathf.Abs(exit.transform.position.x - entrance.transform.position.x) > 6f
+            && !Object.FindObjectsOfType<Payable>().Any(q => Mathf.Abs(q.transform.position.x - exit.transform.position.x) < 3f), exit.timeout - 1f));
+        EngineHost.SetKey(towardTown, false);
+        float exitX = exit.transform.position.x;
+        Press(KeyCode.DownArrow);
+        Assert.InRange(Ruler.transform.position.x, exitX - 0.5f, exitX + 0.5f);
+        Assert.True(GameBoot.RunUntil(() => Object.FindObjectsOfType<TeleporterRift>().Length > 0, 1f));
+
+        // The rift left at the exit becomes the teleporter linked back to the entrance.
+        var exitRift = Object.FindObjectsOfType<TeleporterRift>().OrderBy(r => Mathf.Abs(r.transform.position.x - exitX)).First();
+        EngineHost.Run(1f);
+        RideTo(exitRift);
+        int teleporters = Object.FindObjectsOfType<PayableTeleporter>().Length;
+        Assert.True(PayUntil(() => Object.FindObjectsOfType<PayableTeleporter>().Length > teleporters));
+        var back = Object.FindObjectsOfType<PayableTeleporter>().First(t => t != entrance);
+        Assert.False(entrance.CanPay());
+
+        // The linked end carries the ruler back to the entrance; then both cool down.
+        EngineHost.Run(1f);
+        RideTo(back);
+        Assert.True(PayUntil(() => Mathf.Abs(Ruler.transform.position.x - entrance.transform.position.x) < 0.5f));
+        Assert.False(back.CanPay());
+        Assert.False(entrance.CanPay());
+
+        // The cooldown is kept in the save.
+        Managers.saves.Save();
+        EngineHost.Run(1f);
+        dir = System.Environment.GetEnvironmentVariable("PERSISTENT_DATA_PATH");
+        GameBoot.Start(0, dir);
+        EngineHost.Exceptions.Clear();
+        Assert.True(GameBoot.RunUntil(GameBoot.InPlay, 60f));
+        var pair = Object.FindObjectsOfType<PayableTeleporter>();
+        Assert.Equal(2, pair.Length);
+        Assert.All(pair, t => Assert.False(t.CanPay()));
+        Assert.True(GameBoot.RunUntil(() => pair.All(t => t.CanPay()), 60f));
+        var near = pair.OrderBy(t => Mathf.Abs(t.transform.position.x - Ruler.transform.position.x)).First();
+        var far = pair.First(t => t != near);
+        RideTo(near);
+        Assert.True(PayUntil(() => Mathf.Abs(Ruler.transform.position.x - far.transform.position.x) < 0.5f));
+        Dump("teleported");
+        Assert.Empty(EngineHost.Exceptions);
+    }
+
+    [Fact]
+    public void TheChristmasTreeCallsTheSleighAndTheXboxLogoCrumblesAndTrollsWearTheirMasks()
+    {
+        Boot();
+        GiveCoins();
+        GiveCoins();
+        var tree = Find<ChristmasTree>();
+        RideTo(tree);
+        for (int i = 0; i < 5 && Find<ChristmasSleigh>() == null; i++)
+        {
+            int spent = Managers.stats.GetInt(Stat.CoinsSpent);
+            Assert.True(PayUntil(() => Managers.stats.GetInt(Stat.CoinsSpent) > spent));
+        }
+        Assert.True(GameBoot.RunUntil(() => Find<ChristmasSleigh>() != null, 2f));
+        var sleigh = Find<ChristmasSleigh>();
+        Assert.True(GameBoot.RunUntil(() => sleigh.transform.Find("Crate") == null, 10f));
+        Dump("sleigh landed");
+
+        // Bought, the reindeer carries the ruler, and the sleigh follows it.
+        var spawn = Find<SteedSpawn>(s => s.steeds.Any(d => d.name.Contains("Reindeer")));
+        var reindeer = Find<Steed>(d => d.name.Contains("Reindeer"));
+        RideTo(reindeer);
+        Dump("at reindeer " + reindeer.transform.position.x + " stamina " + Ruler.steed.stamina);
+        Assert.True(PayUntil(() => Ruler.steed.name.Contains("Reindeer")));
+        RideTo(sleigh.transform.position.x + 3f);
+        Dump("at sleigh");
+        EngineHost.Run(5f);
+        float start = sleigh.transform.position.x;
+        RideTo(start + 8f);
+        Assert.True(GameBoot.RunUntil(() => sleigh.transform.position.x > start + 4f, 10f));
+        Dump("sleigh follows");
+
+        // The Xbox logo glows, crumbles and lets its controller float.
+        var xbox = Find<PayableXbox>();
+        GiveCoins();
+        RideTo(xbox);
+        Assert.True(PayUntil(() => !xbox.CanPay()));
+        Assert.True(GameBoot.RunUntil(() => xbox.controller.activeSelf, 3f));
+
+        // Trolls wear a mask, a pumpkin on the last days of October.
+        var troll = SpawnTroll(Ruler.transform.position.x + 8f, EnemyType.TrollMedium);
+        Assert.True(GameBoot.RunUntil(() => troll.mask != null, 2f));
+        var now = System.DateTime.Now;
+        if (now.Month == 10 && now.Day >= 30)
+            Assert.Equal(troll.pumpkinMask, troll.mask.sprite);
+        else
+            Assert.Contains(troll.mask.sprite, troll.maskSprites.Concat(troll.bigMaskSprites));
+        Assert.Empty(EngineHost.Exceptions);
+    }
+}
