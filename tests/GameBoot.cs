@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Reflection.Emit;
 using UnityEngine;
 using Xunit;
 
@@ -17,22 +18,39 @@ static class GameBoot
         dataPath = dataPath ?? Path.Combine(Path.GetTempPath(), "kingdom-tests", Guid.NewGuid().ToString("N"));
         Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", dataPath);
         EngineHost.Reset(seed);
-        ClearStaticEvents();
+        ResetStatics();
         GameScenes.Register();
         EngineHost.LoadScene(GameScenes.Loader);
         return dataPath;
     }
 
     /// <summary>
-    /// A new process starts with no handlers on the game's static events; the objects of an earlier
-    /// boot in this process must not get them.
+    /// A new process starts with the game's static fields as their initializers leave them (no
+    /// handlers on its events, no queued land, no loaded preferences); an earlier boot in this
+    /// process must not leave them otherwise.
     /// </summary>
-    static void ClearStaticEvents()
+    static void ResetStatics()
     {
         foreach (Type type in typeof(Game).Assembly.GetTypes())
-            foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
-                if (type.GetEvent(field.Name, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic) != null)
-                    field.SetValue(null, null);
+        {
+            if (type.ContainsGenericParameters || type.Name.StartsWith("<"))
+                continue;
+            foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                if (!field.IsLiteral && !field.IsInitOnly)
+                    field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
+            if (type.TypeInitializer != null)
+                RunInitializer(type);
+        }
+    }
+
+    /// <summary>Runs the static initializers of the type again (reflection's Invoke skips one that has run).</summary>
+    static void RunInitializer(Type type)
+    {
+        var method = new DynamicMethod("Initialize" + type.Name, null, Type.EmptyTypes, type, true);
+        ILGenerator il = method.GetILGenerator();
+        il.Emit(OpCodes.Call, type.TypeInitializer);
+        il.Emit(OpCodes.Ret);
+        method.Invoke(null, null);
     }
 
     /// <summary>Runs frames until the condition holds or the seconds run out; true if it holds.</summary>

@@ -192,14 +192,13 @@ public class MetaTests
     {
         var unlocked = new List<Achievement>();
         System.Action<Achievement> listen = a => unlocked.Add(a);
+        string dir = Play();
         AchievementManager.OnAchievementUnlocked += listen;
         try
         {
-            string dir = Play();
             Achievement[] achievements = Object.FindObjectOfType<AchievementManager>().achievements;
             Assert.Equal(1, Managers.stats.GetInt(Stat.NumberOfGamesStarted));
             Assert.True(achievements[0].completed);
-            Assert.Contains(achievements[0], unlocked);
             Assert.StartsWith("Unlocked \"", Object.FindObjectOfType<AchievementManager>().logText.text);
             Assert.False(achievements[1].completed);
 

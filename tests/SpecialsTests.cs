@@ -297,7 +297,7 @@ public class SpecialsTests
         Dump("loaded");
 
         // A troll comes in range: the catapult fires.
-        var troll = SpawnTroll(catapult.transform.position.x + 6f * (int)catapult.side);
+        var troll = SpawnTroll(catapult.transform.position.x + 12f * (int)catapult.side);
         Assert.True(GameBoot.RunUntil(() => Object.FindObjectsOfType<Boulder>().Any(b => !b.GetComponent<Rigidbody2D>().isKinematic), 20f));
         Dump("fired");
 
@@ -395,17 +395,21 @@ public class SpecialsTests
         Dump("sleigh landed");
 
         // Bought, the reindeer carries the ruler, and the sleigh follows it.
-        var spawn = Find<SteedSpawn>(s => s.steeds.Any(d => d.name.Contains("Reindeer")));
         var reindeer = Find<Steed>(d => d.name.Contains("Reindeer"));
-        RideTo(reindeer);
-        Dump("at reindeer " + reindeer.transform.position.x + " stamina " + Ruler.steed.stamina);
-        Assert.True(PayUntil(() => Ruler.steed.name.Contains("Reindeer")));
-        RideTo(sleigh.transform.position.x + 3f);
-        Dump("at sleigh");
+        // A free steed is bought while it stands still.
+        for (int i = 0; i < 10 && !Ruler.steed.name.Contains("Reindeer"); i++)
+        {
+            RideTo(reindeer);
+            GameBoot.RunUntil(() => reindeer.CanPay() && Ruler.selectedPayable == reindeer, 5f);
+            PayUntil(() => Ruler.steed.name.Contains("Reindeer"), 3f);
+        }
+        Assert.Contains("Reindeer", Ruler.steed.name);
+        float towardTown = sleigh.transform.position.x > 0 ? -1f : 1f;
+        RideTo(sleigh.transform.position.x + 3f * towardTown);
         EngineHost.Run(5f);
         float start = sleigh.transform.position.x;
-        RideTo(start + 8f);
-        Assert.True(GameBoot.RunUntil(() => sleigh.transform.position.x > start + 4f, 10f));
+        RideTo(start + 10f * towardTown);
+        Assert.True(GameBoot.RunUntil(() => (sleigh.transform.position.x - start) * towardTown > 5f, 10f));
         Dump("sleigh follows");
 
         // The Xbox logo glows, crumbles and lets its controller float.

@@ -106,11 +106,21 @@ public static class SpecialsContent
 
 		Put(_dogSpawn.gameObject, Layer(BlocksScene.Block("Dog", root, LevelBlockGroup.Dog, 1)), 0f);
 
-		var santa = Layer(BlocksScene.Block("Santa House", root, LevelBlockGroup.SantaHouse, 2));
+		var santa = Layer(Christmas(BlocksScene.Block("Santa House", root, LevelBlockGroup.SantaHouse, 2)));
 		Put(_santaHouse, santa, -2f);
 		Put(RulerContent.reindeerSpawn.gameObject, santa, 2f);
-		Put(_snowman, Layer(BlocksScene.Block("Snowman", root, LevelBlockGroup.Snowman, 1)), 0f);
-		Put(_christmasTree.gameObject, Layer(BlocksScene.Block("Christmas Tree", root, LevelBlockGroup.ChristmasTree, 1)), 0f);
+		Put(_snowman, Layer(Christmas(BlocksScene.Block("Snowman", root, LevelBlockGroup.Snowman, 1))), 0f);
+		Put(_christmasTree.gameObject, Layer(Christmas(BlocksScene.Block("Christmas Tree", root, LevelBlockGroup.ChristmasTree, 1))), 0f);
+	}
+
+	/// <summary>
+	/// The Christmas blocks keep together, on the right of the town and not far from it.
+	/// </summary>
+	static LevelBlock Christmas(LevelBlock block)
+	{
+		block.side = LevelBlockSide.Right;
+		block.maxDistance = 0.4f;
+		return block;
 	}
 
 	static GameObject Layer(LevelBlock block)
@@ -204,8 +214,26 @@ public static class SpecialsContent
 		for (int i = 0; i < 3; i++) {
 			statue.charges[i] = Icon("Charge " + i, go, -0.5f + 0.5f * i, 3.25f);
 		}
+		statue.fireLeft = Brazier("Fire Left", go, -1f);
+		statue.fireRight = Brazier("Fire Right", go, 1f);
 		Persist(go, "Prefabs/Statues/Statue " + deity);
 		return statue;
+	}
+
+	/// <summary>
+	/// A statue's fire, unlit until the statue is charged.
+	/// </summary>
+	static GameObject Brazier(string name, GameObject statue, float x)
+	{
+		var go = SceneKit.Make(name, statue);
+		SceneKit.Make("Light", go, typeof(Light));
+		SceneKit.Make("Glow", go, typeof(SpriteRenderer));
+		var fire = go.AddComponent<Fire>();
+		fire.sizeToStrengthCurve = GameAssets.fire.sizeToStrengthCurve;
+		fire.flamePrefabs = GameAssets.fire.flamePrefabs;
+		go.transform.localPosition = new Vector3(x, 1f, 0f);
+		go.SetActive(false);
+		return go;
 	}
 
 	/// <summary>
