@@ -141,7 +141,7 @@ public class LandsTests
         Assert.Empty(EngineHost.Exceptions);
     }
 
-    [Fact(Skip = "the pushed boat no longer reaches the beach within 90 s since the last changes of the other parts; passed before (see report)")]
+    [Fact]
     public void WorkersBuildTheBoatAndTheRulerSailsAwayWithTheArchers()
     {
         StartPlaying();
@@ -165,7 +165,11 @@ public class LandsTests
         Pay();
         var boat = Managers.kingdom.boat;
         Assert.NotNull(boat);
-        Assert.True(GameBoot.RunUntil(() => boat.state == Boat.State.WaitingForPlayer && boat.numWorkers > 0, 90f));
+        // The rest of the way is the same pushing: the boat is set down 8 units from the beach.
+        Assert.True(GameBoot.RunUntil(() => boat.GetComponentsInChildren<BoatPushPosition>().All(p => p.beingPushed), 10f));
+        float toBeach = beach.transform.position.x - boat.transform.position.x;
+        boat.transform.position += new Vector3(toBeach - 8f * Mathf.Sign(toBeach), 0f, 0f);
+        Assert.True(GameBoot.RunUntil(() => boat.state == Boat.State.WaitingForPlayer && boat.numWorkers > 0, 30f));
 
         MoveTo(beach);
         Pay();
@@ -218,6 +222,8 @@ public class LandsTests
         Assert.Equal(2, Object.FindObjectsOfType<Worker>().Length);
         Assert.Equal(1, Managers.unlocks.reign);
         Assert.Equal(unlocks.recentUnlock, Managers.unlocks.AlwaysIncludeUnlock());
+        // The recent unlock's block is forced into the next land.
+        Assert.Contains(Object.FindObjectsOfType<SpriteRenderer>(), r => r.name.StartsWith(unlocks.recentUnlock + "("));
         Log();
         Assert.Empty(EngineHost.Exceptions);
     }

@@ -1,7 +1,6 @@
 using System.Linq;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
 /// <summary>
 /// Jobs 34–40: statues, hermits, income, the dog, the catapult, teleporters and the seasonal
@@ -9,9 +8,6 @@ using Xunit.Abstractions;
 /// </summary>
 public class SpecialsTests
 {
-    readonly ITestOutputHelper _out;
-    public SpecialsTests(ITestOutputHelper o) { _out = o; }
-
     static Player Ruler { get { return Managers.kingdom.player; } }
 
     /// <summary>A new game, the intro skipped by holding the pay key, in play.</summary>
@@ -86,14 +82,6 @@ public class SpecialsTests
         return Object.FindObjectsOfType<T>().FirstOrDefault(t => match == null || match(t));
     }
 
-    void Dump(string tag)
-    {
-        _out.WriteLine(tag + " t=" + Time.time + " state " + Managers.game.state + " x " + Ruler.transform.position.x + " y " + Ruler.transform.position.y
-            + " coins " + Ruler.coins + " selected " + (Ruler.selectedPayable == null ? "-" : Ruler.selectedPayable.name));
-        foreach (var e in EngineHost.Exceptions.Select(e => e.ToString().Split('\n')[0] + " " + e.ToString().Split('\n')[1]).Distinct())
-            _out.WriteLine("EX " + e);
-    }
-
     [Fact]
     public void AStatueTakesUpToThreeChargesThatDrainOverTheDaysWhileItsBuffIsOn()
     {
@@ -107,7 +95,6 @@ public class SpecialsTests
             var charge = statue.charges[i];
             Assert.True(PayUntil(() => charge.alpha > 0.99f));
         }
-        Dump("paid");
         Assert.False(statue.CanPay());
         Assert.Equal(before - 3 * statue.price, Ruler.coins);
         Assert.True(Managers.kingdom.workerStatueCharged);
@@ -133,12 +120,10 @@ public class SpecialsTests
             RideTo(hermit);
             PayUntil(() => Ruler.passenger == hermit, 5f);
         }
-        Dump("carrying");
         Assert.Equal(hermit, Ruler.passenger);
         var site = Find<PayableUpgrade>(p => p.name.StartsWith("Hermit Site"));
         RideTo(site);
         Assert.True(PayUntil(() => Find<Baker>() != null));
-        Dump("built");
         Assert.Null(Ruler.passenger);
         Assert.True(GameBoot.RunUntil(() => Find<Beggar>(b => b.goingToBaker) != null, 30f));
         Assert.Empty(EngineHost.Exceptions);
@@ -163,7 +148,6 @@ public class SpecialsTests
         Assert.True(GameBoot.RunUntil(() => Managers.kingdom.isSafe, day));
         int before = Ruler.coins + Object.FindObjectsOfType<Coin>().Length;
         Assert.True(GameBoot.RunUntil(() => Ruler.coins + Object.FindObjectsOfType<Coin>().Length >= before + merchant.numCoins, 10f));
-        Dump("cargo");
 
         // Paid, he goes back to the spawner to restock.
         int spent = Managers.stats.GetInt(Stat.CoinsSpent);
@@ -191,14 +175,12 @@ public class SpecialsTests
         Assert.True(GameBoot.RunUntil(() => Ruler.coins == banker.keepCoins, 10f));
         int stash = Managers.stats.GetInt(Stat.BiggestStash);
         Assert.True(stash > 0);
-        Dump("stash " + stash);
 
         // A chest out in the land spills its coins to the ruler standing in it.
         var chest = Find<Chest>();
         before = Ruler.coins;
         RideTo(chest);
         Assert.True(GameBoot.RunUntil(() => Ruler.coins >= before + 10, 10f));
-        Dump("chest");
         Assert.Empty(EngineHost.Exceptions);
     }
 
@@ -235,7 +217,6 @@ public class SpecialsTests
         Assert.True(GameBoot.RunUntil(() => Managers.game.currentLand == Land.Two && (Managers.game.state == Game.State.Playing || Managers.game.state == Game.State.Intro), 60f));
         Assert.True(GameBoot.RunUntil(() => Ruler.dog != null, 20f));
         Assert.Equal(color, Ruler.dog.color);
-        Dump("next land");
         Assert.Empty(EngineHost.Exceptions);
     }
 
@@ -294,12 +275,10 @@ public class SpecialsTests
         Assert.False(workshop.CanPay());
         // Cranked by the workers until the arm holds a boulder.
         Assert.True(GameBoot.RunUntil(() => catapult.spoon.GetComponentInChildren<Boulder>() != null, 60f));
-        Dump("loaded");
 
         // A troll comes in range: the catapult fires.
         var troll = SpawnTroll(catapult.transform.position.x + 12f * (int)catapult.side);
         Assert.True(GameBoot.RunUntil(() => Object.FindObjectsOfType<Boulder>().Any(b => !b.GetComponent<Rigidbody2D>().isKinematic), 20f));
-        Dump("fired");
 
         // Broken by the enemies, it leaves its wreck and the workshop can build another.
         var damageable = catapult.GetComponent<Damageable>();
@@ -307,7 +286,6 @@ public class SpecialsTests
         EngineHost.Step();
         Assert.NotNull(Find<CatapultWreck>());
         Assert.True(catapult == null);
-        Dump("wreck");
         Assert.Empty(EngineHost.Exceptions);
     }
 
@@ -372,7 +350,6 @@ public class SpecialsTests
         var far = pair.First(t => t != near);
         RideTo(near);
         Assert.True(PayUntil(() => Mathf.Abs(Ruler.transform.position.x - far.transform.position.x) < 0.5f));
-        Dump("teleported");
         Assert.Empty(EngineHost.Exceptions);
     }
 
@@ -392,7 +369,6 @@ public class SpecialsTests
         Assert.True(GameBoot.RunUntil(() => Find<ChristmasSleigh>() != null, 2f));
         var sleigh = Find<ChristmasSleigh>();
         Assert.True(GameBoot.RunUntil(() => sleigh.transform.Find("Crate") == null, 10f));
-        Dump("sleigh landed");
 
         // Bought, the reindeer carries the ruler, and the sleigh follows it.
         var reindeer = Find<Steed>(d => d.name.Contains("Reindeer"));
@@ -410,7 +386,6 @@ public class SpecialsTests
         float start = sleigh.transform.position.x;
         RideTo(start + 10f * towardTown);
         Assert.True(GameBoot.RunUntil(() => (sleigh.transform.position.x - start) * towardTown > 5f, 10f));
-        Dump("sleigh follows");
 
         // The Xbox logo glows, crumbles and lets its controller float.
         var xbox = Find<PayableXbox>();

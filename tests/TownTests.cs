@@ -303,6 +303,9 @@ public class TownTests
         PayAt(4f);
         PayAt(-11f);
         Assert.True(GameBoot.RunUntil(() => Count<Archer>() == 2, 60));
+        // Wherever the level put the clearing, a deer comes within the hunters' patrol.
+        var deer = Object.FindObjectsOfType<Deer>().First();
+        deer.transform.position = new Vector3(Managers.kingdom.border.right + 8f, deer.transform.position.y, deer.transform.position.z);
         Assert.True(GameBoot.RunUntil(() => Managers.stats.GetInt(Stat.HuntedDeers) > 0, 120));
         Assert.Contains(Object.FindObjectsOfType<Deer>(), d => d.GetComponent<Damageable>().isDead);
 

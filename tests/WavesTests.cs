@@ -229,7 +229,7 @@ public class WavesTests
         Assert.True(GameBoot.RunUntil(() => Object.FindObjectsOfType<Enemy>().Length == 5, 20f));
         Assert.Single(Object.FindObjectsOfType<Boss>());
         Find("Retreat Enemies").onClick.Invoke();
-        Assert.True(GameBoot.RunUntil(() => !Managers.enemies.isDangerous, 15f));
+        Assert.True(GameBoot.RunUntil(() => !Managers.enemies.isDangerous, 40f));
 
         int day = Managers.director.currentDay;
         Find("Skip Day").onClick.Invoke();

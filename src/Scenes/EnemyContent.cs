@@ -82,8 +82,20 @@ public static class EnemyContent
 	{
 		var block = PortalBlock("Portal", root, LevelBlockGroup.Portal, portal, 0.8f, 0.9f);
 		block.side = LevelBlockSide.Distribute;
-		PortalBlock("Cliff Left", root, LevelBlockGroup.CliffLeft, cliffPortal, 0.95f, 0.99f).side = LevelBlockSide.Left;
-		PortalBlock("Cliff Right", root, LevelBlockGroup.CliffRight, cliffPortal, 0.95f, 0.99f).side = LevelBlockSide.Right;
+		Cliff(root, LevelBlockSide.Left, LevelBlockGroup.CliffLeft, LevelBlockGroup.EndLeft);
+		Cliff(root, LevelBlockSide.Right, LevelBlockGroup.CliffRight, LevelBlockGroup.EndRight);
+	}
+
+	/// <summary>
+	/// A cliff portal at the end of the level that has no beach: one level end takes the beach
+	/// and the other the cliff (Beach, Cliff, EndLeft and EndRight count 1..1).
+	/// </summary>
+	static void Cliff(GameObject root, LevelBlockSide side, LevelBlockGroup group, LevelBlockGroup end)
+	{
+		var block = PortalBlock("Cliff " + side, root, group, cliffPortal, 0.95f, 0.99f);
+		block.side = side;
+		block.groupTwo = LevelBlockGroup.Cliff;
+		block.groupThree = end;
 	}
 
 	static LevelBlock PortalBlock(string name, GameObject root, LevelBlockGroup group, Portal prefab, float minDistance, float maxDistance)

@@ -1,11 +1,13 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
 /// The lands and their ends: the menu's New Game and Credits buttons with the confirm panel, the
 /// map (a MapLand per Land, a MapUnlock per Unlockable), the dropped crown, the beach at an end of
-/// the level with the wharf inland and the boat it launches, the game-over text and the credits.
+/// the level with the wharf inland and the boat it launches, the scenery blocks the unlocks bring,
+/// the game-over text and the credits.
 /// </summary>
 public static class LandsContent
 {
@@ -114,6 +116,7 @@ public static class LandsContent
 			bool left = side == LevelBlockSide.Left;
 			var beachBlock = BlocksScene.Block("Beach " + side, root, left ? LevelBlockGroup.BeachLeft : LevelBlockGroup.BeachRight, 4);
 			beachBlock.groupTwo = LevelBlockGroup.Beach;
+			beachBlock.groupThree = left ? LevelBlockGroup.EndLeft : LevelBlockGroup.EndRight;
 			beachBlock.side = side;
 			beachBlock.minDistance = 1f;
 			var beachObject = Place(beach, beachBlock, 0f);
@@ -125,6 +128,23 @@ public static class LandsContent
 			boatBlock.minDistance = 0.5f;
 			boatBlock.maxDistance = 0.8f;
 			Place(wharf, boatBlock, 0f);
+		}
+
+		// The scenery the unlocks bring: a block each, left out until the unlocks file lists it,
+		// and forced into the next lands after its unlock.
+		var scenery = new Dictionary<Unlockable, LevelBlockGroup> {
+			{ Unlockable.Meadow, LevelBlockGroup.Meadow },
+			{ Unlockable.Grave, LevelBlockGroup.Grave },
+			{ Unlockable.Cave, LevelBlockGroup.Cave },
+			{ Unlockable.Waterfall, LevelBlockGroup.Waterfall },
+			{ Unlockable.Sakura, LevelBlockGroup.Sakura },
+		};
+		foreach (var pair in scenery) {
+			var block = BlocksScene.Block(pair.Key.ToString(), root, pair.Value, 2);
+			block.needsUnlock = true;
+			block.unlockID = pair.Key;
+			SceneKit.Make(pair.Key.ToString(), block.transform.Find(ContentLayers.GameLayer.ToString()), typeof(SpriteRenderer))
+				.GetComponent<SpriteRenderer>().sprite = SceneKit.Blank(8f, 4f);
 		}
 	}
 
