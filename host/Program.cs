@@ -32,7 +32,7 @@ static class Program
             }
             catch (Exception e) when (e is FormatException || e is ArgumentException || e is IndexOutOfRangeException)
             {
-                Console.WriteLine("? " + line + " (commands: hold KEY SECONDS, press KEY, wait SECONDS, tap X Y, show, quit)");
+                Console.WriteLine("? " + line + " (commands: hold KEY SECONDS, press KEY, wait SECONDS, tap X Y, type TEXT, show, quit)");
             }
             if (EngineHost.QuitRequested)
                 break;
@@ -69,6 +69,14 @@ static class Program
                 EngineHost.SetTouches(new Touch { fingerId = 0, position = position, phase = TouchPhase.Ended, tapCount = 1 });
                 EngineHost.Step();
                 EngineHost.SetTouches();
+                return true;
+            case "type":
+                // Types the rest of the line into the selected input field.
+                GameObject selected = UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject;
+                UnityEngine.UI.InputField field = selected == null ? null : selected.GetComponent<UnityEngine.UI.InputField>();
+                if (field == null)
+                    throw new ArgumentException(words[0]);
+                field.text += string.Join(" ", words, 1, words.Length - 1);
                 return true;
             case "show":
                 Show();

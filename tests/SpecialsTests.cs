@@ -87,6 +87,8 @@ public class SpecialsTests
     {
         Boot();
         var statue = Find<Statue>(s => s.deity == Statue.Deity.Worker);
+        var wall = Object.Instantiate(Managers.holder.wallPrefabs[0]);
+        Assert.False(wall.WorkAvailable());
         GiveCoins();
         RideTo(statue);
         int before = Ruler.coins;
@@ -99,10 +101,18 @@ public class SpecialsTests
         Assert.Equal(before - 3 * statue.price, Ruler.coins);
         Assert.True(Managers.kingdom.workerStatueCharged);
         Assert.All(statue.charges, c => Assert.InRange(c.alpha, 0.99f, 1f));
-        // A quarter of a day takes a quarter of the last charge.
-        EngineHost.Run(Managers.director.secondsPerInGameHour * 6f);
-        Assert.InRange(statue.charges[2].alpha, 0.7f, 0.8f);
+        // Its buff: workers repair a wall above its initial hit points.
+        Assert.True(wall.WorkAvailable());
+        // An eighth of a day takes an eighth of the last charge.
+        EngineHost.Run(Managers.director.secondsPerInGameHour * 3f);
+        Assert.InRange(statue.charges[2].alpha, 0.85f, 0.9f);
         Assert.True(Managers.kingdom.workerStatueCharged);
+        // The farmer's statue: a plot's harvest gives a coin more.
+        var farmer = Find<Statue>(s => s.deity == Statue.Deity.Farmer);
+        RideTo(farmer);
+        Assert.True(PayUntil(() => Managers.kingdom.farmerStatueCharged));
+        var farmland = Find<Farmland>();
+        Assert.Equal(farmland.coinsPerHarvest + farmland.statueBonusCoins, Enumerable.Range(0, farmland.workPerHarvest).Sum(i => farmland.Work()));
         Assert.Empty(EngineHost.Exceptions);
     }
 
@@ -269,10 +279,18 @@ public class SpecialsTests
             Assert.True(GameBoot.RunUntil(() => Object.FindObjectsOfType<Worker>().Length > workers, 60f));
         }
 
+        // The outer wall's foundation puts the border further out, so the catapult has a way to go.
+        GiveCoins();
+        RideTo(Find<PayableUpgrade>(p => p.CompareTag(Tags.WallFoundation) && p.transform.position.x < -15f));
+        Assert.True(PayUntil(() => Managers.kingdom.border[Side.Left] < -15f));
+
         RideTo(workshop);
         Assert.True(PayUntil(() => Find<Catapult>() != null));
         var catapult = Find<Catapult>();
         Assert.False(workshop.CanPay());
+        // Two workers push it toward its border.
+        float start = catapult.transform.position.x;
+        Assert.True(GameBoot.RunUntil(() => catapult.WorkersNeeded() == 0 && (catapult.transform.position.x - start) * (int)catapult.side > 0.3f, 60f));
         // Cranked by the workers until the arm holds a boulder.
         Assert.True(GameBoot.RunUntil(() => catapult.spoon.GetComponentInChildren<Boulder>() != null, 60f));
 
@@ -386,6 +404,11 @@ public class SpecialsTests
         float start = sleigh.transform.position.x;
         RideTo(start + 10f * towardTown);
         Assert.True(GameBoot.RunUntil(() => (sleigh.transform.position.x - start) * towardTown > 5f, 10f));
+
+        // Under a Santa hat (a saved or carried game's), the sleigh drops presents near citizens.
+        Ruler.hat = Player.Hat.Santa;
+        RideTo(Object.FindObjectsOfType<Beggar>().OrderBy(b => Mathf.Abs(b.transform.position.x - Ruler.transform.position.x)).First());
+        Assert.True(GameBoot.RunUntil(() => Find<ChristmasPresent>() != null, 15f));
 
         // The Xbox logo glows, crumbles and lets its controller float.
         var xbox = Find<PayableXbox>();

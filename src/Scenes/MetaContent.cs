@@ -20,6 +20,7 @@ public static class MetaContent
 		texts.menuLanguage = "Language";
 		texts.menuFullScreen = "Full Screen";
 		texts.menuZoom = "Zoom";
+		texts.menuCredits = "Credits";
 		texts.gameOver = "The [king/queen] has fallen.";
 	}
 
