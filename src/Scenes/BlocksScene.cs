@@ -39,7 +39,7 @@ public static class BlocksScene
 		var start = Block("Starting Area", root, LevelBlockGroup.StartingArea, 10);
 		start.absoluteCenter = true;
 		start.maxDistance = 0f;
-		var game = start.transform.Find(ContentLayers.GameLayer.ToString()).gameObject;
+		var game = GameLayer(start);
 		var player = Object.Instantiate(GameAssets.player).gameObject;
 		player.name = "Player";
 		Place(player, game, -2f);
@@ -61,6 +61,14 @@ public static class BlocksScene
 	{
 		IntRange count;
 		return Counts.TryGetValue(group, out count) ? count : new IntRange(0, 1);
+	}
+
+	/// <summary>
+	/// The block's game layer, where its objects go.
+	/// </summary>
+	public static GameObject GameLayer(LevelBlock block)
+	{
+		return block.transform.Find(ContentLayers.GameLayer.ToString()).gameObject;
 	}
 
 	/// <summary>

@@ -103,7 +103,7 @@ public static class EnemyContent
 		var block = BlocksScene.Block(name, root, group, 3);
 		block.minDistance = minDistance;
 		block.maxDistance = maxDistance;
-		var game = block.transform.Find(ContentLayers.GameLayer.ToString()).gameObject;
+		var game = BlocksScene.GameLayer(block);
 		BlocksScene.Place(Object.Instantiate(prefab).gameObject, game, 0f).name = prefab.name;
 		DayContent.AddAmbientRegion(game, AmbientManager.Region.Forest, 12f);
 		return block;

@@ -143,7 +143,7 @@ public static class LandsContent
 			var block = BlocksScene.Block(pair.Key.ToString(), root, pair.Value, 2);
 			block.needsUnlock = true;
 			block.unlockID = pair.Key;
-			SceneKit.Make(pair.Key.ToString(), block.transform.Find(ContentLayers.GameLayer.ToString()), typeof(SpriteRenderer))
+			SceneKit.Make(pair.Key.ToString(), BlocksScene.GameLayer(block), typeof(SpriteRenderer))
 				.GetComponent<SpriteRenderer>().sprite = SceneKit.Blank(8f, 4f);
 		}
 	}
@@ -152,7 +152,7 @@ public static class LandsContent
 	{
 		var go = UnityEngine.Object.Instantiate(prefab).gameObject;
 		go.name = prefab.name;
-		return BlocksScene.Place(go, block.transform.Find(ContentLayers.GameLayer.ToString()).gameObject, x);
+		return BlocksScene.Place(go, BlocksScene.GameLayer(block), x);
 	}
 
 	/// <summary>

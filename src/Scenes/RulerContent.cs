@@ -171,7 +171,7 @@ public static class RulerContent
 		block.side = LevelBlockSide.Right;
 		block.minDistance = 0f;
 		block.maxDistance = 0.05f;
-		var game = block.transform.Find(ContentLayers.GameLayer.ToString()).gameObject;
+		var game = BlocksScene.GameLayer(block);
 		BlocksScene.Place(Object.Instantiate(steedSpawn).gameObject, game, 0f).name = steedSpawn.name;
 	}
 }

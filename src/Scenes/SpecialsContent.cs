@@ -85,32 +85,32 @@ public static class SpecialsContent
 	/// </summary>
 	public static void BuildBlocks(GameObject root)
 	{
-		var statues = Layer(BlocksScene.Block("Statues", root, LevelBlockGroup.Statues, 4));
+		var statues = BlocksScene.GameLayer(BlocksScene.Block("Statues", root, LevelBlockGroup.Statues, 4));
 		for (int i = 0; i < _statues.Length; i++) {
 			Put(_statues[i].gameObject, statues, -6f + 4f * i);
 		}
 
-		var hermits = Layer(BlocksScene.Block("Hermits", root, LevelBlockGroup.Hermits, 4));
+		var hermits = BlocksScene.GameLayer(BlocksScene.Block("Hermits", root, LevelBlockGroup.Hermits, 4));
 		for (int i = 0; i < _cabins.Length; i++) {
 			Put(_cabins[i].gameObject, hermits, -6f + 4f * i);
 		}
 		Put(_hermitSite.gameObject, hermits, 6f);
 
-		Put(_chest.gameObject, Layer(BlocksScene.Block("Chest", root, LevelBlockGroup.Chest, 1)), 0f);
+		Put(_chest.gameObject, BlocksScene.GameLayer(BlocksScene.Block("Chest", root, LevelBlockGroup.Chest, 1)), 0f);
 
 		var merchantBlock = BlocksScene.Block("Merchant", root, LevelBlockGroup.Merchant, 2);
 		merchantBlock.maxDistance = 0.2f;
-		var merchant = Layer(merchantBlock);
+		var merchant = BlocksScene.GameLayer(merchantBlock);
 		Put(_merchantSpawner.gameObject, merchant, -2f);
 		Put(_xbox.gameObject, merchant, 2f);
 
-		Put(_dogSpawn.gameObject, Layer(BlocksScene.Block("Dog", root, LevelBlockGroup.Dog, 1)), 0f);
+		Put(_dogSpawn.gameObject, BlocksScene.GameLayer(BlocksScene.Block("Dog", root, LevelBlockGroup.Dog, 1)), 0f);
 
-		var santa = Layer(Christmas(BlocksScene.Block("Santa House", root, LevelBlockGroup.SantaHouse, 2)));
+		var santa = BlocksScene.GameLayer(Christmas(BlocksScene.Block("Santa House", root, LevelBlockGroup.SantaHouse, 2)));
 		Put(_santaHouse, santa, -2f);
 		Put(RulerContent.reindeerSpawn.gameObject, santa, 2f);
-		Put(_snowman, Layer(Christmas(BlocksScene.Block("Snowman", root, LevelBlockGroup.Snowman, 1))), 0f);
-		Put(_christmasTree.gameObject, Layer(Christmas(BlocksScene.Block("Christmas Tree", root, LevelBlockGroup.ChristmasTree, 1))), 0f);
+		Put(_snowman, BlocksScene.GameLayer(Christmas(BlocksScene.Block("Snowman", root, LevelBlockGroup.Snowman, 1))), 0f);
+		Put(_christmasTree.gameObject, BlocksScene.GameLayer(Christmas(BlocksScene.Block("Christmas Tree", root, LevelBlockGroup.ChristmasTree, 1))), 0f);
 	}
 
 	/// <summary>
@@ -121,11 +121,6 @@ public static class SpecialsContent
 		block.side = LevelBlockSide.Right;
 		block.maxDistance = 0.4f;
 		return block;
-	}
-
-	static GameObject Layer(LevelBlock block)
-	{
-		return block.transform.Find(ContentLayers.GameLayer.ToString()).gameObject;
 	}
 
 	static void Put(GameObject prefab, GameObject layer, float x)

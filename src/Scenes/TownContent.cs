@@ -152,7 +152,7 @@ public static class TownContent
 		var camp = BlocksScene.Block("Beggar Camp", root, LevelBlockGroup.BeggarCamp, 3);
 		camp.side = LevelBlockSide.Right;
 		camp.maxDistance = 0.05f;
-		var game = Layer(camp);
+		var game = BlocksScene.GameLayer(camp);
 		Place(beggarCamp.gameObject, game, 0f);
 		Place(beggar.gameObject, game, -1f);
 		Place(beggar.gameObject, game, 1f);
@@ -161,7 +161,7 @@ public static class TownContent
 		forest.side = LevelBlockSide.Distribute;
 		forest.minDistance = 0.3f;
 		forest.maxDistance = 0.6f;
-		game = Layer(forest);
+		game = BlocksScene.GameLayer(forest);
 		for (int i = 0; i < 10; i++) {
 			Place(tree, game, -9f + 2f * i);
 		}
@@ -172,14 +172,9 @@ public static class TownContent
 		clearing.side = LevelBlockSide.Distribute;
 		clearing.minDistance = 0.1f;
 		clearing.maxDistance = 0.2f;
-		var wildlife = SceneKit.Make("Wildlife", Layer(clearing), typeof(GAPS));
+		var wildlife = SceneKit.Make("Wildlife", BlocksScene.GameLayer(clearing), typeof(GAPS));
 		wildlife.GetComponent<GAPS>().region = new Rect(-12f, 0f, 24f, 2f);
 		wildlife.AddComponent<PopulationController>().prefab = deer.gameObject;
-	}
-
-	static GameObject Layer(LevelBlock block)
-	{
-		return block.transform.Find(ContentLayers.GameLayer.ToString()).gameObject;
 	}
 
 	static GameObject Place(GameObject prefab, GameObject layer, float x)
