@@ -360,8 +360,7 @@ public class EnemyManager : Manager, IPersistent
     _numRetaliationWavesSpawned = enemyManagerData.numRetaliationWavesSpawned;
     _retaliationsQueued = enemyManagerData.retaliationsQueued;
     _retaliationCountdown = enemyManagerData.retaliationCountdown;
-    // Saves from before any wave hold 0, which is never handed out.
-    _nextWaveID = Math.Max(1u, enemyManagerData.nextWaveID);
+    _nextWaveID = enemyManagerData.nextWaveID;
   }
 }
 

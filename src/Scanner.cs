@@ -68,20 +68,7 @@ public class Scanner
 	public GameObject GetClosest()
 	{
 		Scan();
-
-		GameObject closest = null;
-		float minDistance = float.MaxValue;
-		float x = _origin.position.x;
-		foreach (var found in _found)
-		{
-			float distance = Mathf.Abs(found.transform.position.x - x);
-			if (distance < minDistance)
-			{
-				minDistance = distance;
-				closest = found;
-			}
-		}
-		return closest;
+		return Util.FindClosestGameObject(_origin.position.x, _found);
 	}
 
 

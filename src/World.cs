@@ -50,7 +50,6 @@ public class World : Manager, IPersistent {
 
 	readonly List<Forest> _forests = new List<Forest>();
 	readonly HashSet<Foliage> _foliage = new HashSet<Foliage>();
-	readonly HashSet<Grass> _grass = new HashSet<Grass>();
 	readonly HashSet<Grass> _thickets = new HashSet<Grass>();
 
 	float _season;
@@ -229,11 +228,9 @@ public class World : Manager, IPersistent {
 	}
 
 	public void AddGrass(Grass grass) {
-		_grass.Add(grass);
 	}
 
 	public void RemoveGrass(Grass grass) {
-		_grass.Remove(grass);
 		_thickets.Remove(grass);
 	}
 
@@ -367,8 +364,8 @@ public class World : Manager, IPersistent {
 
 	void IPersistent.ApplyData(object data) {
 		var worldData = (WorldData)data;
-		_season = Mathf.Clamp(worldData.season, SummerValue, WinterValue);
-		_seasonTarget = Mathf.Clamp(worldData.seasonTarget, SummerValue, WinterValue);
+		_season = worldData.season;
+		_seasonTarget = worldData.seasonTarget;
 		// The clock is being restored too; its jump must not move the season.
 		_lastDate = -1f;
 		_foliageDirty = true;

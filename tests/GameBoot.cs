@@ -69,4 +69,37 @@ static class GameBoot
     {
         return Managers.game != null && Managers.game.state == Game.State.Playing;
     }
+
+    /// <summary>
+    /// A new game (or the save in dir) with the intro skipped as a player skips it, the pay key held
+    /// until the game is in play. What the previous boot's objects threw is not this boot's.
+    /// </summary>
+    public static string Play(string dir = null)
+    {
+        dir = Start(0, dir);
+        EngineHost.Exceptions.Clear();
+        Assert.True(RunUntil(() => Managers.game != null && (Managers.game.state == Game.State.Intro || InPlay())));
+        EngineHost.SetKey(KeyCode.DownArrow, true);
+        bool inPlay = RunUntil(InPlay, 30f);
+        EngineHost.SetKey(KeyCode.DownArrow, false);
+        EngineHost.Step();
+        Assert.True(inPlay);
+        return dir;
+    }
+
+    public static void Press(KeyCode key)
+    {
+        EngineHost.SetKey(key, true);
+        EngineHost.Step();
+        EngineHost.SetKey(key, false);
+        EngineHost.Step();
+    }
+
+    public static void Hold(KeyCode key, float seconds)
+    {
+        EngineHost.SetKey(key, true);
+        EngineHost.Run(seconds);
+        EngineHost.SetKey(key, false);
+        EngineHost.Step();
+    }
 }

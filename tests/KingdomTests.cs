@@ -13,12 +13,7 @@ public class KingdomTests
     /// <summary>A new game with the intro skipped by holding the pay key, its clock moved on to dawn, which makes the kingdom safe.</summary>
     static void Play()
     {
-        GameBoot.Start();
-        Assert.True(GameBoot.RunUntil(() => Managers.game != null && Managers.game.state == Game.State.Intro));
-        EngineHost.SetKey(KeyCode.DownArrow, true);
-        Assert.True(GameBoot.RunUntil(GameBoot.InPlay, 10f));
-        EngineHost.SetKey(KeyCode.DownArrow, false);
-        EngineHost.Step();
+        GameBoot.Play();
         Managers.director.AdvanceTimeTo(5.9f);
         Assert.True(GameBoot.RunUntil(() => Managers.kingdom.isDaytime && Managers.kingdom.isSafe, 10f));
     }

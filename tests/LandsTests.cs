@@ -15,14 +15,6 @@ public class LandsTests
         _out = output;
     }
 
-    static void Press(KeyCode key)
-    {
-        EngineHost.SetKey(key, true);
-        EngineHost.Step();
-        EngineHost.SetKey(key, false);
-        EngineHost.Step();
-    }
-
     static bool InGame()
     {
         return Managers.game != null && (Managers.game.state == Game.State.Playing || Managers.game.state == Game.State.Intro);
@@ -32,21 +24,6 @@ public class LandsTests
     {
         foreach (var e in EngineHost.Exceptions)
             _out.WriteLine("EX " + e);
-    }
-
-    /// <summary>Boots a new game and holds the pay key through the intro.</summary>
-    static string StartPlaying(string dir = null)
-    {
-        dir = GameBoot.Start(0, dir);
-        // What the previous test's objects threw while the reset destroyed them is not this test's.
-        EngineHost.Exceptions.Clear();
-        Assert.True(GameBoot.RunUntil(InGame));
-        EngineHost.SetKey(KeyCode.DownArrow, true);
-        GameBoot.RunUntil(GameBoot.InPlay, 10f);
-        EngineHost.SetKey(KeyCode.DownArrow, false);
-        EngineHost.Step();
-        Assert.True(GameBoot.InPlay());
-        return dir;
     }
 
     /// <summary>Holds the pay key long enough for one payment of a coin.</summary>
@@ -75,7 +52,7 @@ public class LandsTests
         Assert.True(GameBoot.RunUntil(InGame));
         var firstPlayer = Object.FindObjectOfType<Player>();
 
-        Press(KeyCode.Escape);
+        GameBoot.Press(KeyCode.Escape);
         var menu = Managers.game.menu;
         menu.OnButtonMap();
         EngineHost.Run(0.5f);
@@ -98,7 +75,7 @@ public class LandsTests
     [Fact]
     public void HitsTakeTheCoinsThenTheCrownAndTheSeaEndsTheReign()
     {
-        string dir = StartPlaying();
+        string dir = GameBoot.Play();
         Managers.saves.Save("AUTO");
         string save = Path.Combine(dir, "storage_v34_AUTO.dat");
         Assert.True(File.Exists(save));
@@ -129,7 +106,7 @@ public class LandsTests
         EngineHost.Run(9f);
         Assert.Equal(Util.RomanNumeral(Managers.kingdom.day).ToLower(), Managers.game.interfaceOverlay.gameOverDays.text);
 
-        Press(KeyCode.DownArrow);
+        GameBoot.Press(KeyCode.DownArrow);
         var map = Managers.game.menu.map;
         Assert.True(map.gameObject.activeInHierarchy);
         Assert.Equal(Game.MenuState.ModalMap, Managers.game.menuState);
@@ -144,7 +121,7 @@ public class LandsTests
     [Fact]
     public void WorkersBuildTheBoatAndTheRulerSailsAwayWithTheArchers()
     {
-        StartPlaying();
+        GameBoot.Play();
         var player = Managers.kingdom.player;
         player.GetComponent<Wallet>().coins = 10;
         var wharf = Object.FindObjectOfType<Wharf>();
@@ -182,7 +159,7 @@ public class LandsTests
         Assert.Equal(Managers.kingdom.day, Managers.stats.GetInt(Stat.FastestEscapeLandOne));
 
         EngineHost.Run(8f);
-        Press(KeyCode.DownArrow);
+        GameBoot.Press(KeyCode.DownArrow);
         Assert.Equal(Game.MenuState.ModalMap, Managers.game.menuState);
         Assert.True(Managers.game.menu.map.gameObject.activeInHierarchy);
         Assert.Equal(Land.Two, UnlockManager.queuedLand);
@@ -193,7 +170,7 @@ public class LandsTests
     [Fact]
     public void AWinUnlocksTheNextLandAndCarriesTheRulerThere()
     {
-        string dir = StartPlaying();
+        string dir = GameBoot.Play();
         var player = Managers.kingdom.player;
         player.GetComponent<Wallet>().coins = 5;
         string steed = player.steed.GetComponent<Persistent>().path;
@@ -208,7 +185,7 @@ public class LandsTests
         Assert.Equal(3, unlocks.forceRecentUnlock);
 
         EngineHost.Run(8f);
-        Press(KeyCode.DownArrow);
+        GameBoot.Press(KeyCode.DownArrow);
         var map = Managers.game.menu.map;
         var lands = map.GetComponentsInChildren<MapLand>().ToDictionary(l => l.land);
         Assert.True(lands[Land.Two].selectable);
@@ -231,14 +208,14 @@ public class LandsTests
     [Fact]
     public void TheCreditsRollFromTheMenuAndAfterTheLastLand()
     {
-        StartPlaying();
+        GameBoot.Play();
         var credits = Credits.instance;
-        Press(KeyCode.Escape);
+        GameBoot.Press(KeyCode.Escape);
         Managers.game.menu.OnButtonCreditsPlay();
         Assert.True(credits.playing);
         Assert.Equal(Game.MenuState.Credits, Managers.game.menuState);
         EngineHost.Run(1f);
-        Press(KeyCode.Escape);
+        GameBoot.Press(KeyCode.Escape);
         Assert.False(credits.playing);
         Assert.Equal(Game.MenuState.Menu, Managers.game.menuState);
         Assert.True(Managers.game.menu.interactable);
@@ -246,14 +223,14 @@ public class LandsTests
         Managers.game.menu.OnButtonCreditsPlay();
         Assert.True(GameBoot.RunUntil(() => !credits.playing, 25f));
         Assert.Equal(Game.MenuState.Menu, Managers.game.menuState);
-        Press(KeyCode.Escape);
+        GameBoot.Press(KeyCode.Escape);
         Assert.Equal(Game.MenuState.None, Managers.game.menuState);
 
         Managers.game.SetCurrentLand(Land.Five);
         Managers.game.EndGame(Game.Result.Won);
         Assert.True(GameBoot.RunUntil(() => credits.playing, 15f));
         Assert.True(Managers.unlocks.gameFinished);
-        Press(KeyCode.DownArrow);
+        GameBoot.Press(KeyCode.DownArrow);
         Assert.False(credits.playing);
         Assert.Equal(Game.MenuState.ModalMap, Managers.game.menuState);
         Assert.Equal(Land.One, UnlockManager.queuedLand);

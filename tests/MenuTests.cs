@@ -18,43 +18,16 @@ public class MenuTests
             && (Managers.game.state == Game.State.Intro || Managers.game.state == Game.State.Playing);
     }
 
-    static void Press(KeyCode key)
-    {
-        EngineHost.SetKey(key, true);
-        EngineHost.Step();
-        EngineHost.SetKey(key, false);
-        EngineHost.Step();
-    }
-
-    static void Hold(KeyCode key, float seconds)
-    {
-        EngineHost.SetKey(key, true);
-        EngineHost.Run(seconds);
-        EngineHost.SetKey(key, false);
-        EngineHost.Step();
-    }
-
     static GameObject Selected()
     {
         return EventSystem.current.currentSelectedGameObject;
     }
 
-    /// <summary>A new game past its intro: the pay key held until the intro is skipped.</summary>
-    static string NewGameInPlay()
-    {
-        var dir = GameBoot.Start();
-        Assert.True(GameBoot.RunUntil(Started, 40f));
-        Assert.Equal(Game.State.Intro, Managers.game.state);
-        Hold(KeyCode.DownArrow, 2.5f);
-        Assert.True(GameBoot.InPlay());
-        return dir;
-    }
-
     [Fact]
     public void SavedGameIsContinuedAtTheStartAndACorruptOneStartsANewGame()
     {
-        var dir = NewGameInPlay();
-        Hold(KeyCode.RightArrow, 1f);
+        var dir = GameBoot.Play();
+        GameBoot.Hold(KeyCode.RightArrow, 1f);
         EngineHost.Run(2f);
         var player = Managers.kingdom.player;
         var model = player.model;
@@ -90,10 +63,10 @@ public class MenuTests
     {
         GameBoot.Start();
         var loaderPlayer = Loader.instance.loaderPlayer;
-        Assert.True(GameBoot.RunUntil(() => loaderPlayer.GetComponentInChildren<Animator>() != null
-            && loaderPlayer.GetComponentInChildren<Animator>().GetFloat("Speed") == 4f, 40f));
+        Assert.True(GameBoot.RunUntil(() => loaderPlayer.GetComponentInChildren<Steed>() != null, 40f));
         var before = Rider(loaderPlayer).recolorB;
-        Press(KeyCode.DownArrow);
+        // Pay gives a new look once the countdown runs.
+        Assert.True(GameBoot.RunUntil(() => { GameBoot.Press(KeyCode.DownArrow); return !Rider(loaderPlayer).recolorB.Equals(before); }, 40f));
         var rider = Rider(loaderPlayer);
         Assert.NotEqual(before, rider.recolorB);
         var skin = rider.recolorB;
@@ -121,18 +94,18 @@ public class MenuTests
         EngineHost.Run(5f);
         Assert.Equal(2, Object.FindObjectsOfType<Deer>().Length);
         Assert.False(Managers.director.playing);
-        Hold(KeyCode.DownArrow, 1f);
+        GameBoot.Hold(KeyCode.DownArrow, 1f);
         Assert.Equal(Game.State.Intro, Managers.game.state);
-        Hold(KeyCode.RightArrow, 0.5f);
+        GameBoot.Hold(KeyCode.RightArrow, 0.5f);
         Assert.True(GameBoot.RunUntil(GameBoot.InPlay, 5f));
         Assert.True(Managers.stats.GetBool(Stat.IntroDone));
         Assert.False(Managers.tutorial.isCompleted);
-        Hold(KeyCode.RightArrow, 1.5f);
+        GameBoot.Hold(KeyCode.RightArrow, 1.5f);
         Assert.True(Managers.director.playing);
 
         GameBoot.Start();
         Assert.True(GameBoot.RunUntil(Started, 40f));
-        Hold(KeyCode.DownArrow, 2.5f);
+        GameBoot.Hold(KeyCode.DownArrow, 2.5f);
         Assert.Equal(Game.State.Playing, Managers.game.state);
         Assert.True(Managers.tutorial.isCompleted);
         Assert.True(Managers.director.playing);
@@ -145,7 +118,7 @@ public class MenuTests
         GameBoot.Start();
         Assert.True(GameBoot.RunUntil(Started, 40f));
         EngineHost.Run(5f);
-        Hold(KeyCode.RightArrow, 0.5f);
+        GameBoot.Hold(KeyCode.RightArrow, 0.5f);
         Assert.True(GameBoot.RunUntil(GameBoot.InPlay, 5f));
         Assert.True(HintOf(global::Hint.LightFire).enabled);
         Assert.True(Managers.tutorial.IsPayableEnabled("Campfire"));
@@ -183,37 +156,37 @@ public class MenuTests
     [Fact]
     public void MenuKeyPausesArrowsAndSubmitWorkItAndCancelBacksOut()
     {
-        NewGameInPlay();
-        Press(KeyCode.Escape);
+        GameBoot.Play();
+        GameBoot.Press(KeyCode.Escape);
         Assert.Equal(Game.MenuState.Menu, Managers.game.menuState);
         Assert.Equal(0f, Time.timeScale);
         Assert.Equal("Continue", Selected().name);
 
         for (int i = 0; i < 4; i++)
-            Press(KeyCode.DownArrow);
+            GameBoot.Press(KeyCode.DownArrow);
         Assert.Equal("Options Button", Selected().name);
-        Press(KeyCode.Return);
+        GameBoot.Press(KeyCode.Return);
         EngineHost.Run(0.5f);
         Assert.True(Menu.instance.optionsPanel.gameObject.activeSelf);
         Assert.True(Selected().transform.IsChildOf(Menu.instance.optionsPanel.transform));
 
-        Press(KeyCode.Escape);
+        GameBoot.Press(KeyCode.Escape);
         Assert.True(Menu.instance.atTopLevel);
         Assert.Equal(Game.MenuState.Menu, Managers.game.menuState);
         Assert.Equal("Continue", Selected().name);
 
-        Press(KeyCode.Return);
+        GameBoot.Press(KeyCode.Return);
         Assert.Equal(Game.MenuState.None, Managers.game.menuState);
         Assert.Equal(1f, Time.timeScale);
-        Press(KeyCode.Escape);
-        Press(KeyCode.Escape);
+        GameBoot.Press(KeyCode.Escape);
+        GameBoot.Press(KeyCode.Escape);
         Assert.Equal(Game.MenuState.None, Managers.game.menuState);
     }
 
     [Fact]
     public void AutosaveAtTheFirstSafeDawnAfterDayZero()
     {
-        var dir = NewGameInPlay();
+        var dir = GameBoot.Play();
         var file = Path.Combine(dir, SaveName);
         var director = Managers.director;
         director.AdvanceTimeTo(19.9f);
@@ -232,12 +205,12 @@ public class MenuTests
     [Fact]
     public void SaveAndQuitWritesTheSaveQuitsAndTheNextStartContinues()
     {
-        var dir = NewGameInPlay();
-        Press(KeyCode.Escape);
+        var dir = GameBoot.Play();
+        GameBoot.Press(KeyCode.Escape);
         for (int i = 0; i < 5; i++)
-            Press(KeyCode.DownArrow);
+            GameBoot.Press(KeyCode.DownArrow);
         Assert.Equal("Save And Quit", Selected().name);
-        Press(KeyCode.Return);
+        GameBoot.Press(KeyCode.Return);
         Assert.True(EngineHost.QuitRequested);
         Assert.True(File.Exists(Path.Combine(dir, SaveName)));
 

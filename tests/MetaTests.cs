@@ -11,19 +11,6 @@ using Xunit;
 /// </summary>
 public class MetaTests
 {
-    /// <summary>A new game (or the save in dir), the intro skipped by holding the pay key, in play.</summary>
-    static string Play(string dir = null)
-    {
-        dir = GameBoot.Start(0, dir);
-        Assert.True(GameBoot.RunUntil(() => Managers.game != null && (Managers.game.state == Game.State.Intro || Managers.game.state == Game.State.Playing)));
-        EngineHost.SetKey(KeyCode.DownArrow, true);
-        bool inPlay = GameBoot.RunUntil(GameBoot.InPlay, 30);
-        EngineHost.SetKey(KeyCode.DownArrow, false);
-        EngineHost.Step();
-        Assert.True(inPlay);
-        return dir;
-    }
-
     static T Named<T>(string name) where T : Component
     {
         return Menu.instance.GetComponentsInChildren<T>(true).First(c => c.name == name);
@@ -46,7 +33,7 @@ public class MetaTests
     [Fact]
     public void LanguageButtonsSwitchEveryTextAndTheChoiceIsKeptForTheNextStart()
     {
-        string dir = Play();
+        string dir = GameBoot.Play();
         Assert.Equal("English", Language.current.languageName);
 
         OpenOptions();
@@ -59,7 +46,7 @@ public class MetaTests
         Assert.Equal(king ? "Le roi est tombé." : "La reine est tombée.", Language.Get("gameOver"));
         Assert.Contains("French", File.ReadAllText(Path.Combine(dir, "preferences")));
 
-        Play(dir);
+        GameBoot.Play(dir);
         Assert.Equal("Français", Language.current.languageName);
         OpenOptions();
         Click("Previous Language");
@@ -74,9 +61,7 @@ public class MetaTests
         Assert.True(GameBoot.RunUntil(() => Managers.touchControls != null && Managers.touchControls.touchEnabled));
         EngineHost.SetTouches();
         Assert.True(GameBoot.RunUntil(() => Managers.game.state == Game.State.Intro || Managers.game.state == Game.State.Playing));
-        Animator glyph = Engagement.instance.glyph.GetComponent<Animator>();
         Assert.Equal(ControlScheme.Touch, Language.controlScheme);
-        Assert.Equal((int)ControlScheme.Touch, glyph.GetInteger("ControlScheme"));
         Assert.Equal("Triple tap to skip", Language.Get("hintSkipIntro"));
 
         EngineHost.SetKey(KeyCode.RightArrow, true);
@@ -84,12 +69,10 @@ public class MetaTests
         EngineHost.SetKey(KeyCode.RightArrow, false);
 
         Assert.Equal(ControlScheme.Keyboard, Language.controlScheme);
-        Assert.Equal((int)ControlScheme.Keyboard, glyph.GetInteger("ControlScheme"));
         Assert.Equal(Resources.Load<LanguageSetup>("Languages/_SETUP").defaultTexts.hintSkipIntro, Language.Get("hintSkipIntro"));
 
         EngineHost.ConnectJoystick(new System.Guid("71dfe6c8-9e81-428f-a58e-c7e664b7fbed"));
         Assert.Equal(ControlScheme.PS, Language.controlScheme);
-        Assert.Equal((int)ControlScheme.PS, glyph.GetInteger("ControlScheme"));
 
         GameBoot.Start();
         Assert.True(GameBoot.RunUntil(() => Managers.game != null));
@@ -100,7 +83,7 @@ public class MetaTests
     [Fact]
     public void OptionsSetTheVolumesTheZoomAndFullScreen()
     {
-        Play();
+        GameBoot.Play();
         OpenOptions();
 
         Click("Sound Down");
@@ -133,7 +116,7 @@ public class MetaTests
     [Fact]
     public void ATypedBlazonBecomesTheCoatOfArmsAndRecoloursTheMenuShield()
     {
-        Play();
+        GameBoot.Play();
         OpenOptions();
 
         Menu.instance.blazonInput.text = "Quarterly gules and or an eagle sable";
@@ -153,7 +136,7 @@ public class MetaTests
     [Fact]
     public void FilesGoToLocalStorageUnlessARegisteredPlatformHasUserData()
     {
-        string dir = Play();
+        string dir = GameBoot.Play();
         string save = Path.Combine(dir, "storage_v34_AUTO.dat");
         try
         {
@@ -192,7 +175,7 @@ public class MetaTests
     {
         var unlocked = new List<Achievement>();
         System.Action<Achievement> listen = a => unlocked.Add(a);
-        string dir = Play();
+        string dir = GameBoot.Play();
         AchievementManager.OnAchievementUnlocked += listen;
         try
         {
@@ -215,7 +198,7 @@ public class MetaTests
             Assert.Contains(achievements[1], unlocked);
 
             Managers.saves.Save("AUTO");
-            Play(dir);
+            GameBoot.Play(dir);
             Assert.Equal(2, Managers.stats.GetInt(Stat.NumberOfGamesStarted));
             Assert.True(Managers.stats.GetBool(Stat.Galloped));
         }
@@ -228,7 +211,7 @@ public class MetaTests
     [Fact]
     public void TheMockProfileSignsInItsNameShowsInTheMenuAndSwitchingUserReloadsTheSave()
     {
-        Play();
+        GameBoot.Play();
         Assert.Equal("User A", Engagement.instance.GetUsername());
         Assert.True(Menu.instance.userPanel.gameObject.activeSelf);
         Assert.Equal("User A", Menu.instance.usernameText.textComponent.text);

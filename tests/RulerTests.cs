@@ -13,12 +13,7 @@ public class RulerTests
     /// <summary>A new game with the intro skipped as a player skips it: holding the pay key.</summary>
     private static Player Play()
     {
-        GameBoot.Start();
-        Assert.True(GameBoot.RunUntil(() => Managers.game != null && Managers.game.state == Game.State.Intro || GameBoot.InPlay()));
-        EngineHost.SetKey(KeyCode.DownArrow, true);
-        Assert.True(GameBoot.RunUntil(GameBoot.InPlay, 10f));
-        EngineHost.SetKey(KeyCode.DownArrow, false);
-        EngineHost.Step();
+        GameBoot.Play();
         return Managers.kingdom.player;
     }
 
@@ -47,14 +42,6 @@ public class RulerTests
         EngineHost.SetKey(key, false);
         EngineHost.Step();
         EngineHost.SetKey(key, true);
-        EngineHost.Step();
-    }
-
-    private static void Press(KeyCode key)
-    {
-        EngineHost.SetKey(key, true);
-        EngineHost.Step();
-        EngineHost.SetKey(key, false);
         EngineHost.Step();
     }
 
@@ -151,7 +138,7 @@ public class RulerTests
         Assert.True(GameBoot.RunUntil(() => bag.GetComponentsInChildren<BagCoin>().Length == lying.Length, 5f));
 
         Assert.Equal(lying.Length, player.coins);
-        Press(KeyCode.DownArrow);
+        GameBoot.Press(KeyCode.DownArrow);
         Assert.Equal(lying.Length - 1, player.coins);
         var dropped = Object.FindObjectsOfType<Coin>().Single();
         Assert.True(dropped.droppedByPlayer);
@@ -163,7 +150,7 @@ public class RulerTests
         var peasant = Object.FindObjectOfType<Peasant>().GetComponent<Wallet>();
         Assert.True(HoldUntil(KeyCode.RightArrow, () => player.transform.position.x > peasant.transform.position.x + 1f));
         Wait(0.5f);
-        Press(KeyCode.DownArrow);
+        GameBoot.Press(KeyCode.DownArrow);
         int before = player.coins;
         Assert.True(GameBoot.RunUntil(() => Object.FindObjectsOfType<Coin>().Any(c => c.dropper == peasant.gameObject), 5f));
         Assert.True(GameBoot.RunUntil(() => player.coins == before + 1, 5f));
@@ -391,7 +378,7 @@ public class RulerTests
         else if (steed.inspireCitizens)
         {
             // A beggar takes a dropped coin and becomes a citizen; galloping off beside it inspires it.
-            Press(KeyCode.DownArrow);
+            GameBoot.Press(KeyCode.DownArrow);
             Assert.True(GameBoot.RunUntil(() => Object.FindObjectOfType<Peasant>() != null, 15f));
             var citizen = Object.FindObjectOfType<Peasant>().GetComponent<SpriteFX>();
             Wait(steed.abilityCooldown);

@@ -13,11 +13,8 @@ public class SpecialsTests
     /// <summary>A new game, the intro skipped by holding the pay key, in play.</summary>
     static void Boot()
     {
-        GameBoot.Start();
-        Assert.True(GameBoot.RunUntil(() => Managers.game != null && (Managers.game.state == Game.State.Intro || Managers.game.state == Game.State.Playing), 60));
-        EngineHost.SetKey(KeyCode.DownArrow, true);
-        Assert.True(GameBoot.RunUntil(() => GameBoot.InPlay() && Managers.tutorial.isCompleted, 30));
-        EngineHost.SetKey(KeyCode.DownArrow, false);
+        GameBoot.Play();
+        Assert.True(Managers.tutorial.isCompleted);
         EngineHost.Run(1f);
     }
 
@@ -59,14 +56,6 @@ public class SpecialsTests
         EngineHost.SetKey(KeyCode.DownArrow, false);
         EngineHost.Step();
         return done;
-    }
-
-    static void Press(KeyCode key)
-    {
-        EngineHost.SetKey(key, true);
-        EngineHost.Step();
-        EngineHost.SetKey(key, false);
-        EngineHost.Step();
     }
 
     static DebugTools Tools { get { return Object.FindObjectOfType<DebugTools>(); } }
@@ -201,7 +190,7 @@ public class SpecialsTests
         GiveCoins();
         var cage = Find<DogSpawn>();
         RideTo(cage);
-        Press(KeyCode.DownArrow);
+        GameBoot.Press(KeyCode.DownArrow);
         Assert.True(GameBoot.RunUntil(() => Find<Dog>() != null, 5f));
         Assert.True(GameBoot.RunUntil(() => Ruler.dog != null, 20f));
         var dog = Ruler.dog;
@@ -209,11 +198,12 @@ public class SpecialsTests
         RideTo(Ruler.transform.position.x + (Ruler.transform.position.x < 0 ? 20f : -20f));
         Assert.True(GameBoot.RunUntil(() => Mathf.Abs(dog.transform.position.x - Ruler.transform.position.x) < 3f, 15f));
 
-        bool spawned = false;
-        Managers.enemies.OnEnemiesSpawned += portal => spawned = true;
+        Portal portal = null;
+        Managers.enemies.OnEnemiesSpawned += p => portal = p;
         Tools.OnButtonSpawnDebugWave();
-        Assert.True(spawned);
-        Assert.True(GameBoot.RunUntil(() => dog.GetComponent<Animator>().GetBool("Barking"), 20f));
+        Assert.NotNull(portal);
+        // A bark is two to four sounds from the dog half a second apart; a pant is one.
+        Assert.True(GameBoot.RunUntil(() => Object.FindObjectsOfType<AudioEmitter>().Count(a => a.isPlaying && Mathf.Abs(a.transform.position.x - dog.transform.position.x) < 0.1f) >= 2, 20f));
 
         // The beach's payment sails the boat away; the dog jumps aboard after the ruler.
         var boat = Object.Instantiate(Resources.Load<Boat>("Prefabs/Objects/Boat"));
@@ -222,7 +212,7 @@ public class SpecialsTests
         Assert.True(GameBoot.RunUntil(() => dog.transform.IsChildOf(boat.transform), 15f));
         Managers.game.EndGame(Game.Result.Won);
         EngineHost.Run(8f);
-        Press(KeyCode.DownArrow);
+        GameBoot.Press(KeyCode.DownArrow);
         Managers.game.menu.map.OnButtonAction();
         Assert.True(GameBoot.RunUntil(() => Managers.game.currentLand == Land.Two && (Managers.game.state == Game.State.Playing || Managers.game.state == Game.State.Intro), 60f));
         Assert.True(GameBoot.RunUntil(() => Ruler.dog != null, 20f));
@@ -254,7 +244,7 @@ public class SpecialsTests
         int peasants = Managers.stats.GetInt(Stat.Peasants);
         var beggar = Object.FindObjectsOfType<Beggar>().OrderBy(b => Mathf.Abs(b.transform.position.x - x)).First();
         RideTo(beggar.transform.position.x + (Ruler.transform.position.x < beggar.transform.position.x ? -0.8f : 0.8f));
-        Press(KeyCode.DownArrow);
+        GameBoot.Press(KeyCode.DownArrow);
         Assert.True(GameBoot.RunUntil(() => Managers.stats.GetInt(Stat.Peasants) > peasants, 20f));
     }
 
@@ -333,7 +323,7 @@ public class SpecialsTests
             && !Object.FindObjectsOfType<Payable>().Any(q => Mathf.Abs(q.transform.position.x - exit.transform.position.x) < 3f), exit.timeout - 1f));
         EngineHost.SetKey(towardTown, false);
         float exitX = exit.transform.position.x;
-        Press(KeyCode.DownArrow);
+        GameBoot.Press(KeyCode.DownArrow);
         Assert.InRange(Ruler.transform.position.x, exitX - 0.5f, exitX + 0.5f);
         Assert.True(GameBoot.RunUntil(() => Object.FindObjectsOfType<TeleporterRift>().Length > 0, 1f));
 

@@ -34,14 +34,6 @@ public class TownTests
         }
     }
 
-    static void Hold(KeyCode key, float seconds)
-    {
-        EngineHost.SetKey(key, true);
-        EngineHost.Run(seconds);
-        EngineHost.SetKey(key, false);
-        EngineHost.Step();
-    }
-
     static void RideTo(float x)
     {
         if (Mathf.Abs(X - x) > 8f)
@@ -68,14 +60,14 @@ public class TownTests
     static void PayAt(float x)
     {
         RideTo(x);
-        Hold(KeyCode.DownArrow, 1.5f);
+        GameBoot.Hold(KeyCode.DownArrow, 1.5f);
     }
 
     /// <summary>A tap of the pay key away from payables drops a coin.</summary>
     static void DropCoinAt(float x)
     {
         RideTo(x);
-        Hold(KeyCode.DownArrow, 0.1f);
+        GameBoot.Hold(KeyCode.DownArrow, 0.1f);
     }
 
     static T Nearest<T>(float x) where T : Component

@@ -11,25 +11,6 @@ using Xunit;
 /// </summary>
 public class WavesTests
 {
-    static string StartPlaying()
-    {
-        var dataPath = GameBoot.Start();
-        Assert.True(GameBoot.RunUntil(() => Managers.game != null && (Managers.game.state == Game.State.Intro || GameBoot.InPlay())));
-        EngineHost.SetKey(KeyCode.DownArrow, true);
-        EngineHost.Run(2.5f);
-        EngineHost.SetKey(KeyCode.DownArrow, false);
-        Assert.True(GameBoot.RunUntil(GameBoot.InPlay, 10f));
-        return dataPath;
-    }
-
-    static void Press(KeyCode key)
-    {
-        EngineHost.SetKey(key, true);
-        EngineHost.Step();
-        EngineHost.SetKey(key, false);
-        EngineHost.Step();
-    }
-
     static BlenderState Weather()
     {
         return Managers.blender.stack.Last(f => f.state.category == BlenderState.Category.Weather).state;
@@ -43,7 +24,7 @@ public class WavesTests
     [Fact]
     public void DaysFollowTheDayAssetsWithTheirLightAndFiresBurnAtNight()
     {
-        StartPlaying();
+        GameBoot.Play();
         var director = Managers.director;
         var tracks = director.events.Where(e => e.type == DirectorEvent.Type.PlayTrack).Select(e => e.trackName).ToList();
         Assert.Contains("First Day Theme", tracks);
@@ -70,7 +51,7 @@ public class WavesTests
     [Fact]
     public void SummerTurnsToAutumnAndWinterOnTheLevelConfigsDays()
     {
-        StartPlaying();
+        GameBoot.Play();
         var director = Managers.director;
         var config = Managers.game.currentLevelConfig;
         Assert.Equal(1f, Managers.world.summerness);
@@ -97,7 +78,7 @@ public class WavesTests
     [Fact]
     public void WavesComeThroughOpenPortalsAtNightAndRetreatAtDawn()
     {
-        StartPlaying();
+        GameBoot.Play();
         var director = Managers.director;
         var spawn = director.events.First(e => e.type == DirectorEvent.Type.SpawnWave);
         Assert.Equal(0, spawn.startDay);
@@ -124,7 +105,7 @@ public class WavesTests
     [Fact]
     public void HittingAPortalEnoughCrumblesItIntoARiftOrARebuildAndQueuesARetaliation()
     {
-        StartPlaying();
+        GameBoot.Play();
         var portal = Object.FindObjectsOfType<Portal>().Where(p => p.type == Portal.Type.Regular).OrderBy(p => p.transform.position.x).First();
         var cliff = Object.FindObjectsOfType<Portal>().First(p => p.type == Portal.Type.Cliff);
         var ruler = Managers.kingdom.player.gameObject;
@@ -146,7 +127,7 @@ public class WavesTests
     [Fact]
     public void TheBossBashesTheRulerInFrontOfItThroughItsAnimationEvent()
     {
-        StartPlaying();
+        GameBoot.Play();
         var player = Managers.kingdom.player;
         var wallet = player.GetComponent<Wallet>();
         wallet.coins = 5;
@@ -158,7 +139,7 @@ public class WavesTests
     [Fact]
     public void ATrollTakesACoinItMeetsAndCarriesItHome()
     {
-        StartPlaying();
+        GameBoot.Play();
         var coin = Object.FindObjectsOfType<Coin>().OrderBy(c => c.transform.position.x).First();
         var troll = Pool.Spawn(Managers.enemies.GetPrefab(EnemyType.TrollWeak), coin.transform.position + new Vector3(-3f, 0.5f, 0f), Quaternion.identity, Managers.world.gameLayer);
         Assert.True(GameBoot.RunUntil(() => coin.transform.parent == troll.transform, 10f));
@@ -169,7 +150,7 @@ public class WavesTests
     [Fact]
     public void TheSquidCarriesOffACitizenThroughItsAnimationEvent()
     {
-        StartPlaying();
+        GameBoot.Play();
         var x = Managers.kingdom.player.transform.position.x - 30f;
         var peasant = Pool.Spawn(Managers.holder.peasantPrefab, new Vector3(x, 0.5f, 0f), Quaternion.identity, Managers.world.gameLayer);
         var squid = Pool.Spawn(Managers.enemies.GetPrefab(EnemyType.Squid), new Vector3(x, 1f, 0f), Quaternion.identity, Managers.world.gameLayer);
@@ -181,7 +162,7 @@ public class WavesTests
     [Fact]
     public void TheCameraFollowsTheRulerWithItsLeadAndTheScreenSize()
     {
-        StartPlaying();
+        GameBoot.Play();
         var camera = Camera.main.GetComponent<MainCamera>();
         var player = Managers.kingdom.player;
         Assert.Same(player.gameObject, camera.cameraTarget);
@@ -199,7 +180,7 @@ public class WavesTests
     [Fact]
     public void DayTracksPlayAndTheAmbientRegionsFollowTheCamera()
     {
-        StartPlaying();
+        GameBoot.Play();
         Assert.True(GameBoot.RunUntil(() => Object.FindObjectsOfType<AudioEmitter>().Any(a => a.name.StartsWith("First Day Theme") && a.isPlaying), 20f));
 
         var forest = Managers.blender.FindState(DayContent.forestState);
@@ -211,10 +192,10 @@ public class WavesTests
     [Fact]
     public void SevenDebugPressesOpenThePanelAndItsButtonsWork()
     {
-        var dataPath = StartPlaying();
+        var dataPath = GameBoot.Play();
         var tools = Object.FindObjectOfType<DebugTools>();
         for (int i = 0; i < 7; i++) {
-            Press(KeyCode.F1);
+            GameBoot.Press(KeyCode.F1);
         }
         EngineHost.Step();
         Assert.True(tools.mainControls.activeInHierarchy);
@@ -241,18 +222,18 @@ public class WavesTests
 
         Find("Timescale").onClick.Invoke();
         Assert.Equal(2f, Time.timeScale);
-        Press(KeyCode.P);
+        GameBoot.Press(KeyCode.P);
         Assert.Equal(0f, Time.timeScale);
-        Press(KeyCode.P);
+        GameBoot.Press(KeyCode.P);
         Assert.Equal(1f, Time.timeScale);
 
         Find("Saves").onClick.Invoke();
         tools.savesPanel.GetComponentsInChildren<Button>().First(b => b.name == "SAVE SLOT1").onClick.Invoke();
         Assert.True(GameBoot.RunUntil(() => File.Exists(Path.Combine(dataPath, "storage_v34_SLOT1.dat")), 5f));
 
-        Press(KeyCode.Alpha1);
+        GameBoot.Press(KeyCode.Alpha1);
         Assert.Equal(0f, Camera.main.transform.position.x);
-        Press(KeyCode.U);
+        GameBoot.Press(KeyCode.U);
         Assert.Null(Camera.main.GetComponent<MainCamera>().cameraTarget);
 
         Find("Actions").onClick.Invoke();

@@ -80,23 +80,9 @@ namespace UnityEngine
                 Raise(id);
         }
 
-        public bool GetBool(string name)
-        {
-            bool value;
-            _bools.TryGetValue(StringToHash(name), out value);
-            return value;
-        }
-
         public void SetInteger(int id, int value)
         {
             _ints[id] = value;
-        }
-
-        public int GetInteger(string name)
-        {
-            int value;
-            _ints.TryGetValue(StringToHash(name), out value);
-            return value;
         }
 
         public void SetFloat(string name, float value)
@@ -115,13 +101,6 @@ namespace UnityEngine
                 if (entry.above > 0f && old < entry.above && value >= entry.above && StringToHash(entry.trigger) == id
                     && !_pending.Exists(p => p.animator == this && p.entry == entry))
                     _pending.Add(new PendingEvent { animator = this, entry = entry, remaining = entry.delay });
-        }
-
-        public float GetFloat(string name)
-        {
-            float value;
-            _floats.TryGetValue(StringToHash(name), out value);
-            return value;
         }
 
         public void SetTrigger(string name)

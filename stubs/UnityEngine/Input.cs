@@ -5,7 +5,7 @@ namespace UnityEngine
 {
     public static class Input
     {
-        private static HashSet<KeyCode> _held = new HashSet<KeyCode>(), _down = new HashSet<KeyCode>(), _up = new HashSet<KeyCode>();
+        private static HashSet<KeyCode> _held = new HashSet<KeyCode>(), _down = new HashSet<KeyCode>();
         private static Gyroscope _gyro = new Gyroscope();
 
         internal static void Latch(HashSet<KeyCode> held, HashSet<KeyCode> prevHeld, HashSet<KeyCode> pressed)
@@ -14,8 +14,6 @@ namespace UnityEngine
             _held.UnionWith(pressed);
             _down = new HashSet<KeyCode>(_held);
             _down.ExceptWith(prevHeld);
-            _up = new HashSet<KeyCode>(prevHeld);
-            _up.ExceptWith(_held);
         }
 
         public static bool GetKey(KeyCode key)
@@ -28,11 +26,6 @@ namespace UnityEngine
             return _down.Contains(key);
         }
 
-        public static bool GetKeyUp(KeyCode key)
-        {
-            return _up.Contains(key);
-        }
-
         public static Vector3 mousePosition
         {
             get { return EngineHost.mousePosition; }
@@ -41,11 +34,6 @@ namespace UnityEngine
         public static Touch[] touches
         {
             get { return EngineHost._touches; }
-        }
-
-        public static int touchCount
-        {
-            get { return EngineHost._touches.Length; }
         }
 
         public static bool touchSupported

@@ -125,13 +125,6 @@ namespace UnityEngine
             EngineHost.DestroyNow(obj);
         }
 
-        public static void DontDestroyOnLoad(Object target)
-        {
-            GameObject go = target is Component c ? c.gameObject : target as GameObject;
-            if (go != null)
-                go.transform.root.gameObject._scene = "DontDestroyOnLoad";
-        }
-
         public static T FindObjectOfType<T>() where T : Object
         {
             return FindObjectsOfType<T>().FirstOrDefault();

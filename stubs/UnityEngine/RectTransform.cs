@@ -1,26 +1,11 @@
-// Stand-in for the Unity engine: RectTransform, a Transform with a size and a pivot.
+// Stand-in for the Unity engine: RectTransform, a Transform of the UI, which the stand-in lays out with no size.
 namespace UnityEngine
 {
     public class RectTransform : Transform
     {
-        private Vector2 _sizeDelta;
-        private Vector2 _pivot = new Vector2(0.5f, 0.5f);
-
-        public Vector2 sizeDelta
-        {
-            get { return _sizeDelta; }
-            set { _sizeDelta = value; }
-        }
-
-        public Vector2 pivot
-        {
-            get { return _pivot; }
-            set { _pivot = value; }
-        }
-
         public Rect rect
         {
-            get { return new Rect(-_pivot.x * _sizeDelta.x, -_pivot.y * _sizeDelta.y, _sizeDelta.x, _sizeDelta.y); }
+            get { return new Rect(0f, 0f, 0f, 0f); }
         }
     }
 }

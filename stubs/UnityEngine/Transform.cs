@@ -77,11 +77,6 @@ namespace UnityEngine
             get { return _parent == null ? this : _parent.root; }
         }
 
-        public int childCount
-        {
-            get { return _children.Count; }
-        }
-
         public Vector3 TransformPoint(Vector3 p)
         {
             Vector3 local = Rotate(_localRotation, new Vector3(p.x * _localScale.x, p.y * _localScale.y, p.z * _localScale.z)) + _localPosition;
@@ -98,11 +93,6 @@ namespace UnityEngine
         public Vector3 TransformVector(Vector3 v)
         {
             return TransformPoint(v) - TransformPoint(new Vector3(0f, 0f, 0f));
-        }
-
-        public Vector3 TransformDirection(Vector3 v)
-        {
-            return Rotate(rotation, v);
         }
 
         public void Rotate(float xAngle, float yAngle, float zAngle)

@@ -15,11 +15,6 @@ namespace UnityEngine.SceneManagement
         {
             get { return name != null && EngineHost._loadedScenes.Contains(name); }
         }
-
-        public bool IsValid()
-        {
-            return name != null;
-        }
     }
 
     public static class SceneManager
