@@ -97,4 +97,16 @@ public class KingdomTests
         Assert.True(nearest.CanCharge() && outOfRange.CanCharge());
         Assert.Empty(EngineHost.Exceptions);
     }
+
+    [Fact]
+    public void ARestartAfterHiringArchersUnloadsTheKingdomWithoutAnException()
+    {
+        Play();
+        SpawnAt<Archer>(Managers.holder.archerPrefab, 2f);
+        SpawnAt<Archer>(Managers.holder.archerPrefab, 3f);
+        EngineHost.Step();
+        Managers.game.Restart();
+        Assert.True(GameBoot.RunUntil(() => Object.FindObjectOfType<Archer>() == null, 5f));
+        Assert.Empty(EngineHost.Exceptions);
+    }
 }

@@ -375,11 +375,14 @@ namespace UnityEngine
                 return;
             if (obj is GameObject go)
             {
-                bool active = go.activeInHierarchy;
+                // OnDisable reaches every script of the hierarchy before any of its components is destroyed.
+                foreach (GameObject g in go.Descendants(false).ToArray())
+                    foreach (MonoBehaviour mb in g._components.OfType<MonoBehaviour>().ToArray())
+                        Deactivate(mb, true);
                 foreach (GameObject g in go.Descendants(true).Reverse().ToArray())
                 {
                     foreach (Component c in g._components.ToArray())
-                        DestroyComponent(c, active && g.activeInHierarchy);
+                        DestroyComponent(c, false);
                     g._destroyed = true;
                 }
                 if (go.transform._parent != null)
