@@ -6,9 +6,10 @@ using UnityEngine.UI;
 /// <summary>
 /// The debug panel of the main scene: DebugTools with its in-game button, its texts and its
 /// panels of buttons, each button calling the DebugTools method of its name. A panel's buttons
-/// stand in a column going up from its first, so the up arrow walks through them; the panel
-/// buttons stand in a column to the left, the toggles (shown whenever the tools are open) in a
-/// column to the right.
+/// stand in a column going up from its first, so the up arrow walks through them, but for the
+/// lists that DebugTools copies from a prototype (spawn, saves, blender), which a layout group
+/// stands in a column going down; the panel buttons stand in a column to the left, the toggles
+/// (shown whenever the tools are open) in a column to the right.
 /// </summary>
 public static class DebugContent
 {
@@ -118,6 +119,9 @@ public static class DebugContent
 		Column(tools.spawnPanel, Action("Spawn", null));
 		Column(tools.savesPanel, Action("Save", null));
 		Column(tools.blenderPanel, Action("Blender State", null));
+		foreach (var list in new[] { tools.spawnPanel, tools.savesPanel, tools.blenderPanel }) {
+			list.AddComponent<VerticalLayoutGroup>().spacing = Row;
+		}
 	}
 
 	static KeyValuePair<string, UnityAction> Action(string label, UnityAction action)
