@@ -249,25 +249,25 @@ public class WavesTests
     [Fact]
     public void TheArrowKeysReachEveryEntryOfTheDebugPanelsListsAndReturnTakesIt()
     {
-        var dataPath = StartPlaying();
+        var dataPath = GameBoot.Play();
         for (int i = 0; i < 7; i++) {
-            Press(KeyCode.F1);
+            GameBoot.Press(KeyCode.F1);
         }
         // From the first action left to the panel buttons, up to Spawn; its second entry.
         foreach (var key in new[] { KeyCode.LeftArrow, KeyCode.UpArrow, KeyCode.Return, KeyCode.DownArrow, KeyCode.Return }) {
-            Press(key);
+            GameBoot.Press(key);
         }
         Assert.Contains(Object.FindObjectsOfType<Boss>(), b => b.name == "Ogre(Clone)");
 
         // Left to the panel buttons, up to Blender; its second weather.
         foreach (var key in new[] { KeyCode.LeftArrow, KeyCode.UpArrow, KeyCode.UpArrow, KeyCode.UpArrow, KeyCode.UpArrow, KeyCode.Return, KeyCode.DownArrow, KeyCode.Return }) {
-            Press(key);
+            GameBoot.Press(key);
         }
         Assert.Equal("Autumn Clear Day", Weather().name);
 
         // Left to the panel buttons, up to Saves; SAVE SLOT2.
         foreach (var key in new[] { KeyCode.LeftArrow, KeyCode.UpArrow, KeyCode.UpArrow, KeyCode.Return, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.Return }) {
-            Press(key);
+            GameBoot.Press(key);
         }
         Assert.True(GameBoot.RunUntil(() => File.Exists(Path.Combine(dataPath, "storage_v34_SLOT2.dat")), 5f));
     }
