@@ -93,6 +93,15 @@ public class LandsTests
         Log();
         Assert.True(firstPlayer == null);
         Assert.Equal(Managers.game.currentLevelConfig.startingCoins, Object.FindObjectsOfType<Coin>().Length);
+
+        // The end map of the game begun from the menu takes the keyboard: its action restarts the land.
+        var secondPlayer = Managers.kingdom.player;
+        Managers.game.EndGame(Game.Result.Lost);
+        EngineHost.Run(9f);
+        Press(KeyCode.DownArrow);
+        Press(KeyCode.Return);
+        Assert.True(GameBoot.RunUntil(() => InGame() && secondPlayer == null));
+        Assert.Equal(Land.Two, Managers.game.currentLand);
     }
 
     [Fact]
@@ -200,6 +209,10 @@ public class LandsTests
         Object.Instantiate(Resources.Load<Boat>("Prefabs/Objects/Boat")).numWorkers = 2;
         // What the land unlocks is queued by code outside src; the game's own call stands in.
         Managers.unlocks.QueueRandomUnlock();
+        // The pause menu is used once: opened, and closed on Continue.
+        Press(KeyCode.Escape);
+        Press(KeyCode.Return);
+        Assert.Equal(Game.MenuState.None, Managers.game.menuState);
 
         Managers.game.EndGame(Game.Result.Won);
         var unlocks = JsonUtility.FromJson<UnlockStorage>(File.ReadAllText(Path.Combine(dir, "unlocks")));
@@ -213,7 +226,7 @@ public class LandsTests
         var lands = map.GetComponentsInChildren<MapLand>().ToDictionary(l => l.land);
         Assert.True(lands[Land.Two].selectable);
         Assert.False(lands[Land.One].selectable);
-        map.OnButtonAction();
+        Press(KeyCode.Return);
 
         Assert.True(GameBoot.RunUntil(() => InGame() && Managers.game.currentLand == Land.Two));
         Assert.True(player == null);

@@ -91,6 +91,8 @@ public static class MainScene
 		menu.leaderboardsButton.onClick.AddListener(menu.OnButtonLeaderboards);
 		menu.achievementsButton.onClick.AddListener(menu.OnButtonAchievements);
 		var map = SceneKit.Make("Map", go, typeof(RectTransform), typeof(Animator), typeof(CanvasGroup));
+		// The map shows alone after a game ends, while the menu's group is switched off.
+		map.GetComponent<CanvasGroup>().ignoreParentGroups = true;
 		menu.map = map.AddComponent<Map>();
 		LandsContent.BuildMap(menu.map);
 		menu.continueButton.onClick.AddListener(menu.OnButtonContinue);

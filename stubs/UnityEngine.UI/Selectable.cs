@@ -29,15 +29,19 @@ namespace UnityEngine.UI
             current.SetSelectedGameObject(gameObject);
         }
 
-        /// <summary>Interactable unless switched off here or by an enabled CanvasGroup above it.</summary>
+        /// <summary>Interactable unless switched off here or by an enabled CanvasGroup above it, up to one that ignores its parents.</summary>
         internal bool IsInteractable()
         {
             if (!_interactable)
                 return false;
             for (Transform t = transform; t != null; t = t.parent)
                 foreach (CanvasGroup group in t.GetComponents<CanvasGroup>())
+                {
                     if (group.enabled && !group.interactable)
                         return false;
+                    if (group.ignoreParentGroups)
+                        return true;
+                }
             return true;
         }
 

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: CanvasGroup; its interactable flag also gates the Selectables below it.
+// Stand-in for the Unity engine: CanvasGroup; its interactable flag also gates the Selectables below it, up to a group that ignores its parents.
 namespace UnityEngine
 {
     public class CanvasGroup : Behaviour
@@ -6,6 +6,7 @@ namespace UnityEngine
         private float _alpha = 1f;
         private bool _interactable = true;
         private bool _blocksRaycasts = true;
+        private bool _ignoreParentGroups;
 
         public float alpha
         {
@@ -23,6 +24,12 @@ namespace UnityEngine
         {
             get { return _blocksRaycasts; }
             set { _blocksRaycasts = value; }
+        }
+
+        public bool ignoreParentGroups
+        {
+            get { return _ignoreParentGroups; }
+            set { _ignoreParentGroups = value; }
         }
     }
 }
