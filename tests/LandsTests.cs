@@ -75,8 +75,8 @@ public class LandsTests
         var secondPlayer = Managers.kingdom.player;
         Managers.game.EndGame(Game.Result.Lost);
         EngineHost.Run(9f);
-        Press(KeyCode.DownArrow);
-        Press(KeyCode.Return);
+        GameBoot.Press(KeyCode.DownArrow);
+        GameBoot.Press(KeyCode.Return);
         Assert.True(GameBoot.RunUntil(() => InGame() && secondPlayer == null));
         Assert.Equal(Land.Two, Managers.game.currentLand);
     }
@@ -187,8 +187,8 @@ public class LandsTests
         // What the land unlocks is queued by code outside src; the game's own call stands in.
         Managers.unlocks.QueueRandomUnlock();
         // The pause menu is used once: opened, and closed on Continue.
-        Press(KeyCode.Escape);
-        Press(KeyCode.Return);
+        GameBoot.Press(KeyCode.Escape);
+        GameBoot.Press(KeyCode.Return);
         Assert.Equal(Game.MenuState.None, Managers.game.menuState);
 
         Managers.game.EndGame(Game.Result.Won);
@@ -203,7 +203,7 @@ public class LandsTests
         var lands = map.GetComponentsInChildren<MapLand>().ToDictionary(l => l.land);
         Assert.True(lands[Land.Two].selectable);
         Assert.False(lands[Land.One].selectable);
-        Press(KeyCode.Return);
+        GameBoot.Press(KeyCode.Return);
 
         Assert.True(GameBoot.RunUntil(() => InGame() && Managers.game.currentLand == Land.Two));
         Assert.True(player == null);
