@@ -133,6 +133,7 @@ public class LandsTests
         var map = Managers.game.menu.map;
         Assert.True(map.gameObject.activeInHierarchy);
         Assert.Equal(Game.MenuState.ModalMap, Managers.game.menuState);
+        Assert.False(string.IsNullOrEmpty(map.actionButton.GetComponentInChildren<LocalizedText>().textComponent.text));
         map.OnButtonAction();
         Assert.True(GameBoot.RunUntil(InGame));
         Assert.Equal(Land.One, Managers.game.currentLand);
@@ -182,6 +183,7 @@ public class LandsTests
         Assert.Equal(Managers.kingdom.day, Managers.stats.GetInt(Stat.FastestEscapeLandOne));
 
         EngineHost.Run(8f);
+        Assert.False(string.IsNullOrEmpty(Managers.game.interfaceOverlay.gameOverText.text));
         Press(KeyCode.DownArrow);
         Assert.Equal(Game.MenuState.ModalMap, Managers.game.menuState);
         Assert.True(Managers.game.menu.map.gameObject.activeInHierarchy);

@@ -78,6 +78,7 @@ public class MetaTests
         Assert.Equal(ControlScheme.Touch, Language.controlScheme);
         Assert.Equal((int)ControlScheme.Touch, glyph.GetInteger("ControlScheme"));
         Assert.Equal("Triple tap to skip", Language.Get("hintSkipIntro"));
+        Assert.All(new[] { "hintLightCampfire", "hintBuyBow", "hintBuyHammer", "hintBuildWall" }, id => Assert.False(string.IsNullOrEmpty(Language.Get(id))));
 
         EngineHost.SetKey(KeyCode.RightArrow, true);
         EngineHost.Run(0.2f);

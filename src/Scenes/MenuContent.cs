@@ -17,11 +17,15 @@ public static class MenuContent
 		texts.introductionRetry = "Another ruler arrives.";
 		texts.introductionRetry2 = "A ruler arrives once more.";
 		texts.hintLightCampfire = "Light the campfire.";
+		texts.hintLightCampfire_Touch = "Tap the campfire to light it.";
 		texts.hintPromoteBeggar = "Drop coins for the beggars.";
 		texts.hintBuyBow = "Buy a bow.";
+		texts.hintBuyBow_Touch = "Tap to buy a bow.";
 		texts.hintBuyHammer = "Buy a hammer.";
+		texts.hintBuyHammer_Touch = "Tap to buy a hammer.";
 		texts.hintRun = "Gallop.";
 		texts.hintBuildWall = "Build a wall.";
+		texts.hintBuildWall_Touch = "Tap to build a wall.";
 		texts.hintRecruitAnotherBeggar = "Recruit another beggar.";
 		texts.hintGetAnotherArcher = "Get another archer.";
 		texts.hintCome = "Come.";

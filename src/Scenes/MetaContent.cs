@@ -10,11 +10,12 @@ using UnityEngine.UI;
 public static class MetaContent
 {
 	/// <summary>
-	/// The menu and engagement texts the code has no defaults for, and one text that names the
-	/// ruler, so it follows the ruler's gender.
+	/// The menu and engagement texts the code has no defaults for, and the two end texts that name
+	/// the ruler, so they follow the ruler's gender.
 	/// </summary>
 	public static void English(Texts texts)
 	{
+		texts.menuRestart = "Restart";
 		texts.menuOptions = "Options";
 		texts.menuSound = "Sound";
 		texts.menuLanguage = "Language";
@@ -22,6 +23,7 @@ public static class MetaContent
 		texts.menuZoom = "Zoom";
 		texts.menuCredits = "Credits";
 		texts.gameOver = "The [king/queen] has fallen.";
+		texts.gameWon = "The [king/queen] has escaped.";
 	}
 
 	/// <summary>
@@ -51,16 +53,21 @@ public static class MetaContent
 		texts.menuZoom = "Zoom";
 		texts.menuCredits = "Crédits";
 		texts.gameOver = "[Le roi est tombé/La reine est tombée].";
+		texts.gameWon = "[Le roi s'est échappé/La reine s'est échappée].";
 		texts.introduction = "Un nouveau souverain arrive.";
 		texts.introductionRetry = "Un autre souverain arrive.";
 		texts.introductionRetry2 = "Un souverain arrive encore.";
 		texts.hintStandHere = "Restez ici.";
 		texts.hintLightCampfire = "Allumez le feu de camp.";
+		texts.hintLightCampfire_Touch = "Touchez le feu de camp pour l'allumer.";
 		texts.hintPromoteBeggar = "Donnez des pièces aux mendiants.";
 		texts.hintBuyBow = "Achetez un arc.";
+		texts.hintBuyBow_Touch = "Touchez pour acheter un arc.";
 		texts.hintBuyHammer = "Achetez un marteau.";
+		texts.hintBuyHammer_Touch = "Touchez pour acheter un marteau.";
 		texts.hintRun = "Galopez.";
 		texts.hintBuildWall = "Construisez un mur.";
+		texts.hintBuildWall_Touch = "Touchez pour construire un mur.";
 		texts.hintRecruitAnotherBeggar = "Recrutez un autre mendiant.";
 		texts.hintGetAnotherArcher = "Trouvez un autre archer.";
 		texts.hintCome = "Venez.";
