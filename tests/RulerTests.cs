@@ -206,6 +206,7 @@ public class RulerTests
         Assert.True(HoldUntil(KeyCode.LeftArrow, () => player.coins == lying.Length));
         RideTo(player, steed.transform);
         Assert.True(GameBoot.RunUntil(() => player.selectedPayable == steed, 20f));
+        Assert.Equal(steed.price, steed.GetComponentsInChildren<SpriteRenderer>().Count(r => r.name.StartsWith("Coin Indicator")));
         coins = player.coins;
         EngineHost.SetKey(KeyCode.DownArrow, true);
         Assert.True(GameBoot.RunUntil(() => player.coins == coins - 2, 2f));

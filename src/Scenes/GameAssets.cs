@@ -33,6 +33,7 @@ public static class GameAssets
 		coin = Coin();
 		player = Player();
 		coinIndicator = SceneKit.Prefab("Coin Indicator", typeof(SpriteRenderer)).GetComponent<SpriteRenderer>();
+		coinIndicator.tag = "PayableHighlight";
 		bagCoin = SceneKit.Prefab("Bag Coin", typeof(SpriteRenderer), typeof(BagCoin)).GetComponent<BagCoin>();
 		RulerContent.Register();
 		SpecialsContent.Register();
