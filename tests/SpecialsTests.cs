@@ -122,6 +122,11 @@ public class SpecialsTests
         Boot();
         var cabin = Find<Cabin>(c => c.hermitPrefab.CompareTag(Tags.HermitBaker));
         GiveCoins();
+        var site = Find<PayableUpgrade>(p => p.name.StartsWith("Hermit Site"));
+        RideTo(site);
+        // Without its hermit the site takes nothing.
+        PayUntil(() => site == null, 3f);
+        Assert.True(site != null);
         RideTo(cabin);
         Assert.True(PayUntil(() => Find<Hermit>() != null));
         var hermit = Find<Hermit>();
@@ -131,7 +136,6 @@ public class SpecialsTests
             PayUntil(() => Ruler.passenger == hermit, 5f);
         }
         Assert.Equal(hermit, Ruler.passenger);
-        var site = Find<PayableUpgrade>(p => p.name.StartsWith("Hermit Site"));
         RideTo(site);
         Assert.True(PayUntil(() => Find<Baker>() != null));
         Assert.Null(Ruler.passenger);

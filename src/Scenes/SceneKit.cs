@@ -61,7 +61,8 @@ public static class SceneKit
 
 	/// <summary>
 	/// Links blank placeholders where the original content linked sounds, visual effect prefabs and
-	/// particle systems: every such field of the hierarchy's components that is still empty.
+	/// particle systems: every such field of the hierarchy's components that is still empty. An
+	/// upgrade's next building (nextPrefab) is no effect: left empty, it is none.
 	/// </summary>
 	public static void LinkPlaceholders(GameObject root)
 	{
@@ -74,7 +75,7 @@ public static class SceneKit
 					field.SetValue(component, GameAssets.sound);
 				} else if (field.FieldType == typeof(ParticlePlayground.PlaygroundParticlesC)) {
 					field.SetValue(component, _particles ?? (_particles = Prefab("Particles", typeof(ParticlePlayground.PlaygroundParticlesC)).GetComponent<ParticlePlayground.PlaygroundParticlesC>()));
-				} else if (field.FieldType == typeof(GameObject) && field.Name.EndsWith("Prefab")) {
+				} else if (field.FieldType == typeof(GameObject) && field.Name.EndsWith("Prefab") && field.Name != "nextPrefab") {
 					field.SetValue(component, _effect ?? (_effect = Prefab("Effect", typeof(SpriteRenderer), typeof(Animator))));
 				}
 			}
