@@ -63,6 +63,7 @@ public class MetaTests
         Assert.True(GameBoot.RunUntil(() => Managers.game.state == Game.State.Intro || Managers.game.state == Game.State.Playing));
         Assert.Equal(ControlScheme.Touch, Language.controlScheme);
         Assert.Equal("Triple tap to skip", Language.Get("hintSkipIntro"));
+        Assert.All(new[] { "hintLightCampfire", "hintBuyBow", "hintBuyHammer", "hintBuildWall" }, id => Assert.False(string.IsNullOrEmpty(Language.Get(id))));
 
         EngineHost.SetKey(KeyCode.RightArrow, true);
         EngineHost.Run(0.2f);
