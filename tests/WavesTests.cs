@@ -119,6 +119,11 @@ public class WavesTests
         Assert.False(Managers.enemies.isDangerous);
         Assert.True(GameBoot.RunUntil(() => Object.FindObjectsOfType<Troll>().Length == 0, 200f));
         Assert.True(Managers.stats.GetStat(Stat.Trolls) == 0);
+
+        foreach (var side in new[] { Side.Left, Side.Right }) {
+            director.ScheduleWaveToday(director.regularWave, side, director.waveAtCastle);
+        }
+        Assert.All(director.events.Where(e => e.type == DirectorEvent.Type.SpawnWave), e => Assert.True(e.startTime > Managers.kingdom.dayStart));
     }
 
     [Fact]

@@ -67,13 +67,13 @@ public static class DayContent
 	}
 
 	/// <summary>
-	/// The clock, at ten seconds an hour so that a wave walking at one unit a second from a portal
-	/// a hundred units out leaves after dawn and reaches the campfire at 23:00; and the days it
-	/// picks from.
+	/// The clock, at fifteen seconds an hour so that a wave walking at one unit a second from the
+	/// farthest portal the blocks allow (some 230 units out) leaves after the day starts and
+	/// reaches the campfire at 23:00; and the days it picks from.
 	/// </summary>
 	public static void SetUp(Director director)
 	{
-		director.secondsPerInGameHour = 10f;
+		director.secondsPerInGameHour = 15f;
 		director.waveAtCastle = 23f;
 		director.firstDay = firstDay;
 		director.firstAutumnDay = firstAutumnDay;
