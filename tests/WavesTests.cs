@@ -55,6 +55,8 @@ public class WavesTests
         Assert.True(GameBoot.RunUntil(() => Weather().partOfDay == BlenderState.PartOfDay.Night, 30f));
         Assert.True(GameBoot.RunUntil(NightFireBurning, 10f));
         Assert.Equal(1, Managers.kingdom.day);
+        var sky = Camera.main.transform.Find("Sky");
+        Assert.True(sky.Find("Moon").position.y > sky.Find("Sun").position.y);
 
         director.AdvanceTimeTo(5.9f);
         Assert.True(GameBoot.RunUntil(() => Managers.kingdom.isDaytime, 20f));
@@ -64,6 +66,10 @@ public class WavesTests
         Assert.Equal("ii", Managers.game.interfaceOverlay.dayCounter.text);
         Assert.True(GameBoot.RunUntil(() => Weather().partOfDay == BlenderState.PartOfDay.Day, 40f));
         Assert.False(NightFireBurning());
+        Assert.True(sky.Find("Sun").position.y > sky.Find("Moon").position.y);
+        Assert.True(GameBoot.RunUntil(() => !Object.FindObjectOfType<Stars>().on, 10f));
+        Managers.blender.AddState(Managers.holder.GetBlenderWeatherState(BlenderState.Weather.Precipitation, Season.Summer, BlenderState.PartOfDay.Day), 1f);
+        Assert.True(GameBoot.RunUntil(() => Object.FindObjectsOfType<Precipitation>().Single(p => p.type == Precipitation.Type.Rain).GetComponent<ParticlePlayground.PlaygroundParticlesC>().emit, 5f));
         Assert.DoesNotContain(EngineHost.Exceptions, e => e.StackTrace.Contains("Director") || e.StackTrace.Contains("Blender"));
     }
 

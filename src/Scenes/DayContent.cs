@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Audio;
+using ParticlePlayground;
 
 /// <summary>
 /// The day and its sound: the Day assets the Director schedules, the lighting and weather states
@@ -138,6 +139,64 @@ public static class DayContent
 		var game = UnityEngine.Object.FindObjectOfType<Game>();
 		game.victoryMusic = victoryTrack;
 		game.creditsMusic = creditsTrack;
+	}
+
+	/// <summary>
+	/// The sky and the weather under the main camera, following the clock and the Blender's current
+	/// state: rain and snow, clouds (which the debug panel's fog switch clears), stars, the sun by
+	/// day and the moon by night, the screen's additive colour, and a sound of the night.
+	/// </summary>
+	public static void BuildSky(GameObject camera)
+	{
+		var sky = SceneKit.Make("Sky", camera);
+		foreach (Precipitation.Type type in Enum.GetValues(typeof(Precipitation.Type))) {
+			var precipitation = SceneKit.Make(type.ToString(), sky, typeof(PlaygroundParticlesC)).AddComponent<Precipitation>();
+			precipitation.type = type;
+			precipitation.GetComponent<PlaygroundParticlesC>().particleCount = 100;
+		}
+
+		var clouds = SceneKit.Make("Clouds", sky).AddComponent<CloudController>();
+		clouds.cloudPrefab = SceneKit.Prefab("Cloud", typeof(SpriteRenderer)).AddComponent<Cloud>();
+		clouds.cloudPrefab.GetComponent<SpriteRenderer>().sprite = SceneKit.Blank(4f, 2f);
+		clouds.depth = 10f;
+		clouds.width = 30f;
+		clouds.maxClouds = 10;
+		clouds.density = new BlenderFloatReference { parameterName = "cloudDensity" };
+		clouds.baseColor = new BlenderColorReference { parameterName = "cloudBaseColor" };
+		clouds.highlightColor = new BlenderColorReference { parameterName = "cloudHighlightColor" };
+		clouds.yCurve = AnimationCurve.Linear(0f, 6f, 1f, 10f);
+		clouds.scaleCurve = AnimationCurve.Linear(0f, 1f, 1f, 0.5f);
+		clouds.parallaxRatioCurve = AnimationCurve.Linear(0f, 0.8f, 1f, 0.2f);
+		clouds.canBeDisabledByDebugSwitch = true;
+
+		SceneKit.Make("Stars", sky, typeof(PlaygroundParticlesC), typeof(Stars)).GetComponent<PlaygroundParticlesC>().particleCount = 100;
+		CelestialBody("Sun", sky, 6f, 20f, "sun");
+		CelestialBody("Moon", sky, 20f, 6f, "moon");
+		SceneKit.Make("Post FX", camera, typeof(MeshRenderer), typeof(PostFX));
+
+		var night = SceneKit.Make("Night Sound", sky, typeof(AudioSource), typeof(TimeBasedAudio));
+		night.GetComponent<AudioSource>().clip = SceneKit.Silence("Night Sound", 10f);
+		night.GetComponent<AudioSource>().loop = true;
+		night.GetComponent<AudioSource>().playOnAwake = false;
+		night.GetComponent<TimeBasedAudio>().startTime = 20f;
+		night.GetComponent<TimeBasedAudio>().endTime = 6f;
+	}
+
+	/// <summary>
+	/// The sun or the moon: above the view from its rising to its setting hour, tinted by the
+	/// Blender's colours of its name, with a glow as its child.
+	/// </summary>
+	static void CelestialBody(string name, GameObject sky, float risesAt, float setsAt, string colours)
+	{
+		var go = SceneKit.Make(name, sky, typeof(SpriteRenderer));
+		go.GetComponent<SpriteRenderer>().sprite = SceneKit.Blank(2f, 2f);
+		SceneKit.Make("Glow", go, typeof(SpriteRenderer));
+		var body = go.AddComponent<CelestialBody>();
+		body.orbitScale = new Vector2(12f, 8f);
+		body.risesAt = risesAt;
+		body.setsAt = setsAt;
+		body.tintColor = new BlenderColorReference { parameterName = colours + "Tint" };
+		body.glowColor = new BlenderColorReference { parameterName = colours + "GlowColor" };
 	}
 
 	/// <summary>

@@ -117,6 +117,7 @@ public static class MainScene
 		camera.reflectionCamera = SceneKit.Make("Reflection Camera", main, typeof(Camera)).GetComponent<Camera>();
 		camera.screenMaterial = new Material((Shader)null);
 		camera.alphaFillMaterial = new Material((Shader)null);
+		DayContent.BuildSky(main);
 		SceneKit.Make("Water", (Transform)null, typeof(MeshRenderer), typeof(MeshFilter), typeof(Water)).GetComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
 
 		var ui = SceneKit.Make("Interface Camera", (Transform)null, typeof(Camera));
