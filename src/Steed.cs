@@ -280,10 +280,10 @@ public class Steed : Payable, IPersistent
 
         if (_mode == Mode.Player)
         {
-            // Coins drop only when a rider's steed eats and its ability is off cooldown; the timer
-            // is not reset here.
+            // Coins drop only when a rider's steed eats and its ability is off cooldown.
             if (poopCoinsWhenEating > 0 && _abilityTimer <= 0)
             {
+                _abilityTimer = abilityCooldown;
                 StartCoroutine(PoopCoins(poopCoinsWhenEating));
             }
         }

@@ -386,6 +386,9 @@ public class RulerTests
             Assert.True(HoldUntil(KeyCode.RightArrow, () => player.transform.position.x + 0.5f > grass.bounds.center.x - 0.3f, 30f));
             Func<int> pooped = () => Object.FindObjectsOfType<Coin>().Count(c => c.friendlyClaimer == player.gameObject);
             Assert.True(GameBoot.RunUntil(() => pooped() == steed.poopCoinsWhenEating, 8f));
+            // Eating on while the ability cools down drops no more.
+            Wait(10f);
+            Assert.Equal(coins + steed.poopCoinsWhenEating, player.coins + pooped());
             Assert.True(HoldUntil(KeyCode.LeftArrow, () => player.coins == coins + steed.poopCoinsWhenEating, 5f));
         }
         else if (steed.inspireCitizens)
