@@ -44,7 +44,7 @@ public class MapLand : MonoBehaviour {
 
 	public void SetCurrent() {
 		boat.gameObject.SetActive(true);
-		// The boat shows as wrecked unless the game ended with result Left.
+		// The boat shows as wrecked unless the game ended with result Won.
 		if (Managers.game.state == Game.State.Ended && Managers.game.result == Game.Result.Won) {
 			boat.SetBool(APWreck, false);
 		} else {

@@ -256,7 +256,7 @@ public class UnlockManager : Manager, IPersistent {
       DoUnlock(_queuedUnlock);
     }
     
-    // The next land is queued only when the result equals the GameResult default.
+    // The next land is queued only when the result equals the Game.Result default (Won).
     if (Managers.game.result == default(Game.Result)) {
       Land next;
       // After the last land the game is marked finished and wraps round to land One.
