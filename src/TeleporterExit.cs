@@ -34,11 +34,11 @@ public class TeleporterExit : MonoBehaviour, IControllable {
   private Tweener[] _tweenerRings;
 
   /// <summary>
-  /// FadeIn runs here, before Initialize sizes _tweenerRings, so that array must already exist when
-  /// Awake runs or the ring tweens will throw.
+  /// FadeIn runs here, before Initialize, so _tweenerRings is sized here first.
   /// </summary>
   public void Awake() {
     _rigidbody = Require.Component<Rigidbody2D>(this);
+    _tweenerRings = new Tweener[rings.Length];
     FadeIn();
   }
 
@@ -62,8 +62,6 @@ public class TeleporterExit : MonoBehaviour, IControllable {
     _timeRemaining = timeout;
 
     _whooshEmitter = whooshSound.Play(transform.position);
-
-    _tweenerRings = new Tweener[rings.Length];
   }
 
   private void FadeIn() {

@@ -327,6 +327,7 @@ public class SpecialsTests
         RideTo(entrance);
         Assert.True(PayUntil(() => Find<TeleporterExit>() != null));
         var exit = Find<TeleporterExit>();
+        Assert.Empty(EngineHost.Exceptions);
         var towardTown = entrance.transform.position.x > 0 ? KeyCode.LeftArrow : KeyCode.RightArrow;
         EngineHost.SetKey(towardTown, true);
         Assert.True(GameBoot.RunUntil(() => Mathf.Abs(exit.transform.position.x - entrance.transform.position.x) > 6f

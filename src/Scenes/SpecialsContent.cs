@@ -414,7 +414,10 @@ public static class SpecialsContent
 		var exit = SceneKit.Prefab("Teleporter Exit", typeof(Rigidbody2D));
 		exit.GetComponent<Rigidbody2D>().gravityScale = 0f;
 		var e = exit.AddComponent<TeleporterExit>();
-		e.rings = new SpriteRenderer[0];
+		e.rings = new SpriteRenderer[3];
+		for (int i = 0; i < 3; i++) {
+			e.rings[i] = Icon("Ring " + i, exit, 0f, 1f).GetComponent<SpriteRenderer>();
+		}
 		e.maskGroup = SceneKit.Make("Mask Group", exit).transform;
 		e.holeSprite = SceneKit.Make("Hole", e.maskGroup.gameObject, typeof(SpriteRenderer)).GetComponent<SpriteRenderer>();
 		e.flash = Icon("Flash", exit, 0f, 1f);
