@@ -37,6 +37,7 @@ public class Cabin : Payable, IPersistent
     {
         // Instantiate new unit
         Hermit hermit = Instantiate(hermitPrefab);
+        hermit.transform.SetParent(transform.parent);
         hermit.transform.position = transform.position +
                                     new Vector3(0.875f * transform.localScale.x, 0.875f, - 0.001f);
         // Persisted, so a reloaded cabin stays empty.

@@ -124,7 +124,13 @@ public class SpecialsTests
         GiveCoins();
         RideTo(cabin);
         Assert.True(PayUntil(() => Find<Hermit>() != null));
+        // Saved and continued before he is carried, he is still out.
+        Managers.saves.Save();
+        EngineHost.Run(1f);
+        GameBoot.Start(0, System.Environment.GetEnvironmentVariable("PERSISTENT_DATA_PATH"));
+        Assert.True(GameBoot.RunUntil(GameBoot.InPlay, 60f));
         var hermit = Find<Hermit>();
+        Assert.NotNull(hermit);
         for (int i = 0; i < 3 && Ruler.passenger != hermit; i++)
         {
             RideTo(hermit);
