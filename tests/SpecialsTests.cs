@@ -118,7 +118,13 @@ public class SpecialsTests
         Assert.True(site != null);
         RideTo(cabin);
         Assert.True(PayUntil(() => Find<Hermit>() != null));
+        // Saved and continued before he is carried, he is still out.
+        Managers.saves.Save();
+        EngineHost.Run(1f);
+        GameBoot.Start(0, System.Environment.GetEnvironmentVariable("PERSISTENT_DATA_PATH"));
+        Assert.True(GameBoot.RunUntil(GameBoot.InPlay, 60f));
         var hermit = Find<Hermit>();
+        Assert.NotNull(hermit);
         for (int i = 0; i < 3 && Ruler.passenger != hermit; i++)
         {
             RideTo(hermit);
@@ -321,6 +327,7 @@ public class SpecialsTests
         RideTo(entrance);
         Assert.True(PayUntil(() => Find<TeleporterExit>() != null));
         var exit = Find<TeleporterExit>();
+        Assert.Empty(EngineHost.Exceptions);
         var towardTown = entrance.transform.position.x > 0 ? KeyCode.LeftArrow : KeyCode.RightArrow;
         EngineHost.SetKey(towardTown, true);
         Assert.True(GameBoot.RunUntil(() => Mathf.Abs(exit.transform.position.x - entrance.transform.position.x) > 6f
