@@ -125,6 +125,7 @@ public class SpecialsTests
         Assert.True(GameBoot.RunUntil(GameBoot.InPlay, 60f));
         var hermit = Find<Hermit>();
         Assert.NotNull(hermit);
+        site = Find<PayableUpgrade>(p => p.name.StartsWith("Hermit Site"));
         for (int i = 0; i < 3 && Ruler.passenger != hermit; i++)
         {
             RideTo(hermit);
