@@ -6,8 +6,9 @@ using UnityEngine;
 /// Hit points of anything that can be hurt. A hit counts only from a source the object is damaged
 /// by, and only while it is neither invulnerable nor dead. Every hit that counts, the killing one
 /// included, lowers the hit points first and then raises OnReceiveDamage; the hit that brings them
-/// to zero then raises OnDeath once, with the damager as the killer. Enabling the object, as a pooled
-/// spawn does, brings back the initial hit points and the inspector's immunities.
+/// to zero then raises OnDeath once, with the damager as the killer, and a pooled object that handles
+/// its death goes back to its pool a few seconds later. Enabling the object, as a pooled spawn does,
+/// brings back the initial hit points and the inspector's immunities.
 /// </summary>
 public class Damageable : MonoBehaviour
 {
@@ -109,6 +110,7 @@ public class Damageable : MonoBehaviour
 			if (OnDeath != null)
 			{
 				OnDeath(damager);
+				Pool.Despawn(gameObject, 3f);
 			}
 		}
 	}

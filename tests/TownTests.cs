@@ -181,6 +181,9 @@ public class TownTests
         Assert.NotNull(Nearest<PayableShop>(4f).CompareTag(Tags.ShopBow) ? Nearest<PayableShop>(4f) : null);
         Assert.True(Nearest<PayableShop>(-4f).CompareTag(Tags.ShopHammer));
         Recruit(-8f);
+        PayAt(0f);
+        EngineHost.Run(10f);
+        Assert.False(Managers.kingdom.castle.gameObject.activeSelf);
         PayAt(-4f);
         Assert.True(GameBoot.RunUntil(() => Count<Worker>() == 1, 60));
 
@@ -233,8 +236,10 @@ public class TownTests
         Assert.True(GameBoot.RunUntil(() => Built(WallAt(-9f)) && Built(WallAt(9f)), 60));
 
         Assert.True(GameBoot.RunUntil(() => Managers.kingdom.isSafe, 60));
-        var wall = WallAt(9f).GetComponent<Damageable>();
-        wall.ReceiveDamage(5, Nearest<Beggar>(30f).gameObject, DamageSource.Troll);
+        var wall = WallAt(-9f).GetComponent<Damageable>();
+        var troll = Pool.Spawn(Managers.enemies.GetPrefab(EnemyType.TrollWeak), new Vector3(-14f, 0.5f, 0f), Quaternion.identity, Managers.world.gameLayer);
+        Assert.True(GameBoot.RunUntil(() => wall.hitPoints < wall.initialHitPoints, 30));
+        Pool.Despawn(troll.gameObject);
         Assert.True(GameBoot.RunUntil(() => wall.hitPoints >= wall.initialHitPoints, 60));
 
         SkipHours(Mathf.CeilToInt(20.5f - Managers.director.currentTime));
@@ -298,16 +303,19 @@ public class TownTests
         Boot();
         Recruit(-8f);
         Recruit(-8f);
+        Recruit(26f);
         PayAt(0f);
         PayAt(4f);
         PayAt(4f);
+        PayAt(-4f);
         PayAt(-11f);
         Assert.True(GameBoot.RunUntil(() => Count<Archer>() == 2, 60));
         // Wherever the level put the clearing, a deer comes within the hunters' patrol.
         var deer = Object.FindObjectsOfType<Deer>().First();
         deer.transform.position = new Vector3(Managers.kingdom.border.right + 8f, deer.transform.position.y, deer.transform.position.z);
         Assert.True(GameBoot.RunUntil(() => Managers.stats.GetInt(Stat.HuntedDeers) > 0, 120));
-        Assert.Contains(Object.FindObjectsOfType<Deer>(), d => d.GetComponent<Damageable>().isDead);
+        var dead = Object.FindObjectsOfType<Deer>().First(d => d.GetComponent<Damageable>().isDead);
+        Assert.True(GameBoot.RunUntil(() => !dead.gameObject.activeSelf, 10));
 
         SkipHours(Mathf.CeilToInt(20.5f - Managers.director.currentTime));
         var slot = Object.FindObjectOfType<GuardSlot>();

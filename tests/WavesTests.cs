@@ -112,6 +112,8 @@ public class WavesTests
         director.AdvanceTimeTo(20.5f);
         Assert.True(GameBoot.RunUntil(() => !Managers.kingdom.isDaytime, 10f));
         Assert.False(Managers.kingdom.isSafe);
+        var dead = Object.FindObjectOfType<Troll>().GetComponent<Damageable>();
+        dead.ReceiveDamage(dead.hitPoints, Managers.kingdom.player.gameObject, DamageSource.Arrow);
 
         director.AdvanceTimeTo(5.9f);
         Assert.True(GameBoot.RunUntil(() => Managers.kingdom.isDaytime, 10f));

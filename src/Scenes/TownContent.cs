@@ -380,6 +380,7 @@ public static class TownContent
 			int level = i + 1;
 			var go = Payable("Wall " + level, Tags.Wall, 1f, typeof(Damageable), typeof(Wall));
 			var obstacle = SceneKit.Make("Obstacle", go, typeof(BoxCollider2D));
+			obstacle.tag = Tags.Wall;
 			obstacle.layer = LayerMask.NameToLayer(Layers.Obstacles);
 			obstacle.GetComponent<BoxCollider2D>().size = new Vector2(0.5f, 3f);
 			obstacle.GetComponent<BoxCollider2D>().offset = new Vector2(0f, 1.5f);
@@ -407,7 +408,7 @@ public static class TownContent
 	}
 
 	/// <summary>
-	/// A wooden tower and its stone level, each with a guard slot on top, that build themselves on
+	/// A wooden tower and its stone level, each with a guard slot on top, that workers build on
 	/// their scaffolding once paid.
 	/// </summary>
 	static void Towers()
@@ -418,7 +419,7 @@ public static class TownContent
 			towers[i] = go.AddComponent<Tower>();
 			towers[i].level = i + 1;
 			SceneKit.Make("Guard Slot", go, typeof(GuardSlot)).transform.localPosition = new Vector3(0f, 2f, 0f);
-			Building(go, Tags.ScaffoldingTower, 4, 1f);
+			Building(go, Tags.ScaffoldingTower, 4, 0f);
 		}
 		var upgrade = towers[0].gameObject.AddComponent<PayableUpgrade>();
 		upgrade.nextPrefab = towers[1].gameObject;
@@ -429,7 +430,7 @@ public static class TownContent
 
 	/// <summary>
 	/// The campfire and castle levels 1 to 6, each paid up from the one before and tagged Campfire;
-	/// from level 2 each builds itself on its scaffolding. Level 6 puts up a shield shop at each of
+	/// from level 2 workers build each on its scaffolding. Level 6 puts up a shield shop at each of
 	/// its two spots.
 	/// </summary>
 	static void Castles()
@@ -450,7 +451,7 @@ public static class TownContent
 				castle.shieldShopPlaceholders[1].transform.localPosition = new Vector3(2.5f, 0f, 0f);
 			}
 			if (i > 0) {
-				Building(go, null, 5, 1f);
+				Building(go, null, 5, 0f);
 			}
 			if (i < castles.Length - 1) {
 				go.AddComponent<PayableUpgrade>().nextPrefab = castles[i + 1].gameObject;
