@@ -98,6 +98,7 @@ public class SpecialsTests
         Assert.True(Managers.kingdom.workerStatueCharged);
         // The farmer's statue: a plot's harvest gives a coin more.
         var farmer = Find<Statue>(s => s.deity == Statue.Deity.Farmer);
+        GiveCoins();
         RideTo(farmer);
         Assert.True(PayUntil(() => Managers.kingdom.farmerStatueCharged));
         var farmland = Find<Farmland>();
@@ -171,13 +172,7 @@ public class SpecialsTests
         Assert.True(Mathf.Abs(merchant.transform.position.x - spawner.transform.position.x) < distance - 1f);
 
         // The fourth castle brings the banker, who stashes the coins above ten.
-        RideTo(campfire);
-        while (Managers.kingdom.castle.level < Castle.Level.Castle4)
-        {
-            var level = Managers.kingdom.castle.level;
-            Assert.True(GameBoot.RunUntil(() => Managers.kingdom.castle.gameObject.activeSelf && Managers.kingdom.castle.GetComponent<PayableUpgrade>().CanPay(), 20f));
-            PayUntil(() => Managers.kingdom.castle.level > level);
-        }
+        BuildCastle(Castle.Level.Castle4);
         var banker = Find<Banker>();
         Assert.NotNull(banker);
         GiveCoins();
@@ -241,12 +236,30 @@ public class SpecialsTests
         RideTo(GameObject.FindGameObjectWithTag(Tags.Campfire).transform.position.x);
         if (!Managers.kingdom.castleBuilt)
             Assert.True(PayUntil(() => Managers.kingdom.castleBuilt));
+        // Workers build the upgrades.
+        if (level > Castle.Level.Castle1 && !Object.FindObjectsOfType<Worker>().Any())
+        {
+            HireWorker();
+            RideTo(GameObject.FindGameObjectWithTag(Tags.Campfire).transform.position.x);
+        }
         while (Managers.kingdom.castle.level < level)
         {
             var current = Managers.kingdom.castle.level;
-            Assert.True(GameBoot.RunUntil(() => Managers.kingdom.castle.gameObject.activeSelf && Managers.kingdom.castle.GetComponent<PayableUpgrade>().CanPay(), 20f));
+            Assert.True(GameBoot.RunUntil(() => Managers.kingdom.castle.gameObject.activeSelf && Managers.kingdom.castle.GetComponent<PayableUpgrade>().CanPay(), 90f));
             Assert.True(PayUntil(() => Managers.kingdom.castle.level > current));
         }
+    }
+
+    /// <summary>A beggar made a peasant by a coin, and a hammer bought for him.</summary>
+    static void HireWorker()
+    {
+        GiveCoins();
+        var hammers = Find<PayableShop>(shop => shop.CompareTag(Tags.ShopHammer));
+        Recruit(hammers.transform.position.x - 4f);
+        RideTo(hammers);
+        int workers = Object.FindObjectsOfType<Worker>().Length;
+        PayUntil(() => Object.FindObjectsOfType<DroppableTool>().Any(), 5f);
+        Assert.True(GameBoot.RunUntil(() => Object.FindObjectsOfType<Worker>().Length > workers, 60f));
     }
 
     /// <summary>A coin dropped by the beggar nearest x makes him a peasant.</summary>
@@ -269,16 +282,9 @@ public class SpecialsTests
         var workshop = Find<PayableWorkshop>(w => w.side == Side.Left);
         Assert.NotNull(workshop);
 
-        // Two workers: two beggars made peasants, two hammers bought.
-        var hammers = Find<PayableShop>(shop => shop.CompareTag(Tags.ShopHammer));
-        for (int i = 0; i < 2; i++)
-        {
-            Recruit(hammers.transform.position.x - 4f);
-            RideTo(hammers);
-            int workers = Object.FindObjectsOfType<Worker>().Length;
-            PayUntil(() => Managers.stats.GetInt(Stat.CoinsSpent) > 0 && Object.FindObjectsOfType<DroppableTool>().Any(), 5f);
-            Assert.True(GameBoot.RunUntil(() => Object.FindObjectsOfType<Worker>().Length > workers, 60f));
-        }
+        // Two workers.
+        if (Object.FindObjectsOfType<Worker>().Length < 2)
+            HireWorker();
 
         // The outer wall's foundation puts the border further out, so the catapult has a way to go.
         GiveCoins();

@@ -105,10 +105,10 @@ public class TownTests
     {
         while (Managers.kingdom.castle == null || (int)Managers.kingdom.castle.level + 1 < level)
         {
-            Assert.True(GameBoot.RunUntil(() => Managers.kingdom.castle == null || Managers.kingdom.castle.gameObject.activeSelf, 20));
+            Assert.True(GameBoot.RunUntil(() => Managers.kingdom.castle == null || Managers.kingdom.castle.gameObject.activeSelf, 90));
             PayAt(0f);
         }
-        Assert.True(GameBoot.RunUntil(() => Managers.kingdom.castle.gameObject.activeSelf, 20));
+        Assert.True(GameBoot.RunUntil(() => Managers.kingdom.castle.gameObject.activeSelf, 90));
     }
 
     [Fact]
@@ -257,7 +257,7 @@ public class TownTests
         PayAt(x);
         Assert.True(tree.GetComponent<WorkableTree>().IsMarked());
         RideTo(x - 4f);
-        Assert.True(GameBoot.RunUntil(() => tree == null, 90));
+        Assert.True(GameBoot.RunUntil(() => tree == null, 150));
         var worker = Object.FindObjectOfType<Worker>();
         Assert.True(worker.GetComponent<Wallet>().coins > 0 || Object.FindObjectsOfType<Coin>().Any(c => Mathf.Abs(c.transform.position.x - x) < 4f));
         Assert.True(Managers.kingdom.closestForest.right > edge);
@@ -272,6 +272,8 @@ public class TownTests
         Boot();
         RideTo(-12f);
         PayAt(0f);
+        Promote(-8f, -4f);
+        Assert.True(GameBoot.RunUntil(() => Count<Worker>() == 1, 60));
         BuildCastle(3);
         Promote(-8f, 6.5f);
         Assert.True(GameBoot.RunUntil(() => Count<Farmer>() == 1, 60));
@@ -309,6 +311,7 @@ public class TownTests
         var dead = Object.FindObjectsOfType<Deer>().First(d => d.GetComponent<Damageable>().isDead);
         Assert.True(GameBoot.RunUntil(() => !dead.gameObject.activeSelf, 10));
 
+        Assert.True(GameBoot.RunUntil(() => Object.FindObjectOfType<GuardSlot>() != null, 90));
         SkipHours(Mathf.CeilToInt(20.5f - Managers.director.currentTime));
         var slot = Object.FindObjectOfType<GuardSlot>();
         Assert.True(GameBoot.RunUntil(() => slot.archer != null && (slot.archer.transform.position - slot.transform.position).magnitude < 0.1f, 60));
