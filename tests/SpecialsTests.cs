@@ -204,10 +204,10 @@ public class SpecialsTests
         RideTo(Ruler.transform.position.x + (Ruler.transform.position.x < 0 ? 20f : -20f));
         Assert.True(GameBoot.RunUntil(() => Mathf.Abs(dog.transform.position.x - Ruler.transform.position.x) < 3f, 15f));
 
-        Portal portal = null;
-        Managers.enemies.OnEnemiesSpawned += p => portal = p;
+        bool spawned = false;
+        Managers.enemies.OnEnemiesSpawned += portal => spawned = true;
         Tools.OnButtonSpawnDebugWave();
-        Assert.NotNull(portal);
+        Assert.True(spawned);
         // A bark is two to four sounds from the dog half a second apart; a pant is one.
         Assert.True(GameBoot.RunUntil(() => Object.FindObjectsOfType<AudioEmitter>().Count(a => a.isPlaying && Mathf.Abs(a.transform.position.x - dog.transform.position.x) < 0.1f) >= 2, 20f));
 
