@@ -186,7 +186,12 @@ public class LandsTests
         player.GetComponent<Wallet>().coins = 5;
         string steed = player.steed.GetComponent<Persistent>().path;
         Object.Instantiate(Resources.Load<Boat>("Prefabs/Objects/Boat")).numWorkers = 2;
-        // What the land unlocks is queued by code outside src; the game's own call stands in.
+        // What the land unlocks is queued by code outside src; the game's own call stands in. Only
+        // the scenery unlocks bring a block of their own, so the others are left to the next land.
+        var onLand = Managers.unlocks.unlockableOnLand;
+        for (int u = 0; u < onLand.Count; u++)
+            if (u < (int)Unlockable.Meadow || u > (int)Unlockable.Sakura)
+                onLand[u] = Land.Two;
         Managers.unlocks.QueueRandomUnlock();
         // The pause menu is used once: opened, and closed on Continue.
         GameBoot.Press(KeyCode.Escape);

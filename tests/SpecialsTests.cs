@@ -330,8 +330,10 @@ public class SpecialsTests
         var entrance = Find<PayableTeleporter>();
 
         // Paid, the teleporter sends out an exit, steered toward the town and confirmed.
+        // A coin dropped just before: its sounds must not refuse the exit's.
         EngineHost.Run(1f);
         RideTo(entrance);
+        GameBoot.Press(KeyCode.DownArrow);
         Assert.True(PayUntil(() => Find<TeleporterExit>() != null));
         var exit = Find<TeleporterExit>();
         Assert.Empty(EngineHost.Exceptions);
@@ -343,7 +345,8 @@ public class SpecialsTests
         float exitX = exit.transform.position.x;
         GameBoot.Press(KeyCode.DownArrow);
         Assert.InRange(Ruler.transform.position.x, exitX - 0.5f, exitX + 0.5f);
-        Assert.True(GameBoot.RunUntil(() => Object.FindObjectsOfType<TeleporterRift>().Length > 0, 1f));
+        Assert.True(GameBoot.RunUntil(() => Object.FindObjectsOfType<TeleporterRift>().Length > 0 && exit == null, 3f));
+        Assert.Empty(EngineHost.Exceptions);
 
         // The rift left at the exit becomes the teleporter linked back to the entrance.
         var exitRift = Object.FindObjectsOfType<TeleporterRift>().OrderBy(r => Mathf.Abs(r.transform.position.x - exitX)).First();

@@ -10,7 +10,6 @@ public static class GameAssets
 {
 	public static HatPreset crownHat;
 	public static HatPreset santaHat;
-	public static AudioEmitter sound;
 	public static Steed horse;
 	public static Player player;
 	public static Fire fire;
@@ -25,7 +24,6 @@ public static class GameAssets
 		}
 		EngineHost.RegisterResource("Languages/_SETUP", LanguageSetup());
 
-		sound = Sound("Sound");
 		fire = Fire();
 		crownHat = Hat("Crown");
 		santaHat = Hat("Santa");
@@ -84,16 +82,6 @@ public static class GameAssets
 		SceneKit.LinkPlaceholders(go);
 		EngineHost.RegisterResource(persistent.path, go);
 		return coin;
-	}
-
-	/// <summary>
-	/// The sound every emitter link points at: one silent clip of a second.
-	/// </summary>
-	static AudioEmitter Sound(string name)
-	{
-		var emitter = SceneKit.Prefab(name, typeof(AudioSource)).AddComponent<AudioEmitter>();
-		emitter.clips = new[] { SceneKit.Silence(name, 1f) };
-		return emitter;
 	}
 
 	/// <summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
 
@@ -56,13 +57,26 @@ public static class SceneKit
 		return AudioClip.Create(name, Mathf.RoundToInt(seconds * 1000), 1, 1000, false);
 	}
 
+	/// <summary>
+	/// A sound prefab that plays one second of silence.
+	/// </summary>
+	public static AudioEmitter Sound(string name)
+	{
+		var emitter = Prefab(name, typeof(AudioSource)).AddComponent<AudioEmitter>();
+		emitter.clips = new[] { Silence(name, 1f) };
+		return emitter;
+	}
+
 	static GameObject _effect;
 	static ParticlePlayground.PlaygroundParticlesC _particles;
+	static readonly Dictionary<string, AudioEmitter> _sounds = new Dictionary<string, AudioEmitter>();
 
 	/// <summary>
 	/// Links blank placeholders where the original content linked sounds, visual effect prefabs and
-	/// particle systems: every such field of the hierarchy's components that is still empty. An
-	/// upgrade's next building (nextPrefab) is no effect: left empty, it is none.
+	/// particle systems: every such field of the hierarchy's components that is still empty. Each
+	/// component class and field gets a sound of its own, as each had its own prefab, so AudioPool's
+	/// cap on one sound never refuses another. An upgrade's next building (nextPrefab) is no effect:
+	/// left empty, it is none.
 	/// </summary>
 	public static void LinkPlaceholders(GameObject root)
 	{
@@ -72,7 +86,12 @@ public static class SceneKit
 					continue;
 				}
 				if (field.FieldType == typeof(AudioEmitter)) {
-					field.SetValue(component, GameAssets.sound);
+					var key = component.GetType().Name + "." + field.Name;
+					AudioEmitter sound;
+					if (!_sounds.TryGetValue(key, out sound)) {
+						_sounds[key] = sound = Sound(key);
+					}
+					field.SetValue(component, sound);
 				} else if (field.FieldType == typeof(ParticlePlayground.PlaygroundParticlesC)) {
 					field.SetValue(component, _particles ?? (_particles = Prefab("Particles", typeof(ParticlePlayground.PlaygroundParticlesC)).GetComponent<ParticlePlayground.PlaygroundParticlesC>()));
 				} else if (field.FieldType == typeof(GameObject) && field.Name.EndsWith("Prefab") && field.Name != "nextPrefab") {
