@@ -353,14 +353,13 @@ public static class TownContent
 	}
 
 	/// <summary>
-	/// Adds a WorkableBuilding and the scaffolding that stands in for the building until it is
-	/// built, by workers, or by itself at autoBuildRate points a second.
+	/// Adds a WorkableBuilding and the scaffolding that stands in for the building until workers
+	/// have built it.
 	/// </summary>
-	static void Building(GameObject go, string scaffoldingTag, int buildPoints, float autoBuildRate)
+	static void Building(GameObject go, string scaffoldingTag, int buildPoints)
 	{
 		var building = go.AddComponent<WorkableBuilding>();
 		building.buildPoints = buildPoints;
-		building.autoBuildRate = autoBuildRate;
 		var scaffolding = SceneKit.Make("Scaffolding", go, typeof(SpriteRenderer), typeof(Scaffolding));
 		if (scaffoldingTag != null) {
 			scaffolding.tag = scaffoldingTag;
@@ -392,7 +391,7 @@ public static class TownContent
 			walls[i].level = level;
 			walls[i].isStone = level >= 3;
 			walls[i].debrisPrefab = _debris;
-			Building(go, Tags.ScaffoldingWall, 3, 0f);
+			Building(go, Tags.ScaffoldingWall, 3);
 
 			wallWrecks[i] = Payable("Wall Wreck " + level, Tags.WallWreck, 1f, typeof(PayableUpgrade));
 			wallWrecks[i].GetComponent<PayableUpgrade>().nextPrefab = go;
@@ -419,7 +418,7 @@ public static class TownContent
 			towers[i] = go.AddComponent<Tower>();
 			towers[i].level = i + 1;
 			SceneKit.Make("Guard Slot", go, typeof(GuardSlot)).transform.localPosition = new Vector3(0f, 2f, 0f);
-			Building(go, Tags.ScaffoldingTower, 4, 0f);
+			Building(go, Tags.ScaffoldingTower, 4);
 		}
 		var upgrade = towers[0].gameObject.AddComponent<PayableUpgrade>();
 		upgrade.nextPrefab = towers[1].gameObject;
@@ -451,7 +450,7 @@ public static class TownContent
 				castle.shieldShopPlaceholders[1].transform.localPosition = new Vector3(2.5f, 0f, 0f);
 			}
 			if (i > 0) {
-				Building(go, null, 5, 0f);
+				Building(go, null, 5);
 			}
 			if (i < castles.Length - 1) {
 				go.AddComponent<PayableUpgrade>().nextPrefab = castles[i + 1].gameObject;
