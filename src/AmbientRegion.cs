@@ -36,11 +36,8 @@ public class AmbientRegion : MonoBehaviour {
 
     void Update() {
         var weight = GetWeight();
-        // Only changes are reported, but the manager resets weights each frame, so a steady region
-        // stops contributing after one frame.
-        if (_weight != weight) {
-            _weight = weight;
-            Managers.ambient.SetRegionWeight(region, _weight);
-        }
+        // Reported every frame, changed or not, since the manager resets weights after each push.
+        _weight = weight;
+        Managers.ambient.SetRegionWeight(region, _weight);
     }
 }

@@ -78,6 +78,7 @@ public class BlenderStateFader {
         }
         else {
             weight = targetWeight;
+            _animating = false;
         }
     }
 

@@ -159,6 +159,7 @@ public class Director : Manager, IPersistent {
     AddDay(PickDays(regularDays, 1)[0], expoWave);
     AddFirstDayOfSeason(Season.Winter, expoWave);
     AddDay(PickDays(bossDays, 1)[0], expoBossWave);
+    _expoCycleAdded = true;
   }
 
   private void AddDay(Day day, Wave wave) {
@@ -236,8 +237,8 @@ public class Director : Manager, IPersistent {
     // starts at 4, and a negative result wraps to the previous evening.
     float trackAnchorInHours = track.trackAnchorInSeconds / secondsPerInGameHour;
     float timeBeforeTimeAnchor = track.anchorTime - trackAnchorInHours;
-    if (timeBeforeTimeAnchor < 0f) timeBeforeTimeAnchor += 24f;
     int dayDiff = Mathf.FloorToInt(timeBeforeTimeAnchor / 24f);
+    if (timeBeforeTimeAnchor < 0f) timeBeforeTimeAnchor += 24f;
     AddEvent(DirectorEvent.PlayTrack(_lastDayAdded + dayDiff,
     Util.Time24(timeBeforeTimeAnchor), track.soundTrack));
   }

@@ -49,8 +49,13 @@ public class WavesTests
         Assert.False(NightFireBurning());
         Assert.True(sky.Find("Sun").position.y > sky.Find("Moon").position.y);
         Assert.True(GameBoot.RunUntil(() => !Object.FindObjectOfType<Stars>().on, 10f));
-        Managers.blender.AddState(Managers.holder.GetBlenderWeatherState(BlenderState.Weather.Precipitation, Season.Summer, BlenderState.PartOfDay.Day), 1f);
+        var rain = Managers.holder.GetBlenderWeatherState(BlenderState.Weather.Precipitation, Season.Summer, BlenderState.PartOfDay.Day);
+        Managers.blender.AddState(rain, 1f);
         Assert.True(GameBoot.RunUntil(() => Object.FindObjectsOfType<Precipitation>().Single(p => p.type == Precipitation.Type.Rain).GetComponent<ParticlePlayground.PlaygroundParticlesC>().emit, 5f));
+        var fader = Managers.blender.AddState(rain, 2f, 0f, 0f);
+        Managers.blender.AddState(rain);
+        EngineHost.Step();
+        Assert.Equal(1f, fader.weight);
         Assert.DoesNotContain(EngineHost.Exceptions, e => e.StackTrace.Contains("Director") || e.StackTrace.Contains("Blender"));
     }
 
@@ -78,6 +83,14 @@ public class WavesTests
         Assert.InRange(director.currentDay, config.winterStart.min + 1, config.winterStart.max + 12);
         Assert.True(GameBoot.RunUntil(() => Weather().season == Season.Winter, 10f));
         Assert.NotNull(Managers.blender.FindState(DayContent.winterForestState));
+
+        director.doExpoRun = true;
+        foreach (bool expo in new[] { true, false }) {
+            director.ClearAllEvents();
+            director.AdvanceTime(24f);
+            EngineHost.Step();
+            Assert.Equal(expo, director.events.Any(e => e.type == DirectorEvent.Type.StartSeason));
+        }
         Assert.DoesNotContain(EngineHost.Exceptions, e => e.StackTrace.Contains("Director") || e.StackTrace.Contains("World"));
     }
 
@@ -200,6 +213,11 @@ public class WavesTests
         var portal = Object.FindObjectsOfType<Portal>().First();
         Camera.main.GetComponent<MainCamera>().SetTarget(portal.transform.position.x, true);
         Assert.True(GameBoot.RunUntil(() => forest.weight > 0.5f, 2f));
+        EngineHost.Run(1f);
+        Assert.True(forest.weight > 0.5f);
+        Managers.world.GoToSeason(Season.Winter, true);
+        EngineHost.Run(11f);
+        Assert.True(Managers.blender.FindState(DayContent.winterForestState).weight > 0.5f);
     }
 
     [Fact]
