@@ -88,7 +88,7 @@ public class BoatPart : MonoBehaviour {
         collider.gameObject.layer = LayerMask.NameToLayer(Random.value < 0.5f ? "Debris1" : "Debris2");
 
         renderer.sprite = _renderer.sprite;
-        renderer.transform.position = -centroid;
+        renderer.transform.localPosition = -centroid;
 
         rigidbody.centerOfMass = Vector2.zero;
         rigidbody.isKinematic = false;

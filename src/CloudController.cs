@@ -106,6 +106,9 @@ public class CloudController : MonoBehaviour
 				float scaleFactor = scaleCurve.Evaluate(progress);
 				Vector3 scale;
 				scale.x = scale.y = scale.z = scaleFactor;
+				// Keeps any horizontal mirroring, as SetRandomPosition does.
+				if (cloud.transform.localScale.x < 0)
+					scale.x = -scaleFactor;
 				cloud.transform.localScale = scale;
 			}
 
@@ -165,7 +168,7 @@ public class CloudController : MonoBehaviour
 	private void OnDrawGizmos ()
 	{
 		Gizmos.color = new Color(0, 0.2f, 0.9f, 1);
-		float bottom = Mathf.Min(yCurve.Evaluate(0), yCurve.Evaluate(depth));
+		float bottom = Mathf.Min(yCurve.Evaluate(0), yCurve.Evaluate(1));
 		Gizmos.DrawWireCube(transform.position + new Vector3(0, bottom / 2, depth / 2), new Vector3(width, bottom, depth));
 	}
 }

@@ -127,16 +127,16 @@ public class CoatOfArms
             string emblem = blazonMatch.Groups["e"].Value;
             string emblemColor = blazonMatch.Groups["ce"].Value;
 
-            // Pattern and emblem lookups compare against the holder's descriptions exactly, while
-            // the regex matched lower-cased keys, so a description with capitals yields -1 here.
+            // Pattern and emblem lookups compare against the holder's descriptions lower-cased,
+            // as the regex matched lower-cased keys.
             return new CoatOfArms
             {
                 randomlyGenerated = false,
                 primaryColor = ColorFunctions.HexToColor(_colors[primaryColor]),
                 secondaryColor = ColorFunctions.HexToColor(_colors[secondaryColor]),
                 emblemColor = ColorFunctions.HexToColor(_colors[emblemColor]),
-                patternIndex = Managers.holder.patterns.FindIndex(pat => pat.description == pattern),
-                emblemIndex = Managers.holder.emblems.FindIndex(emb => emb.description == emblem)
+                patternIndex = Managers.holder.patterns.FindIndex(pat => pat.description.ToLower() == pattern),
+                emblemIndex = Managers.holder.emblems.FindIndex(emb => emb.description.ToLower() == emblem)
             };
         }
 

@@ -63,6 +63,8 @@ public class Debris : MonoBehaviour
         // Kinematic marks a piece as intact; Crumble and the collision handler both key off this
         // flag.
         _rigidbody.isKinematic = true;
+        _rigidbody.velocity = Vector2.zero;
+        _rigidbody.angularVelocity = 0f;
         _spriteFX.alpha = 1f;
     }
 

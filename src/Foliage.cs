@@ -82,6 +82,8 @@ public class Foliage : MonoBehaviour
 			if (_shouldBeVisible != _visible)
 			{
 				_fading = true;
+				// Shown again before a fade-in, so the leaf fades in instead of popping in at its end.
+				_spriteRenderer.enabled = true;
 				_tween = _spriteRenderer.DOFade(_shouldBeVisible ? 1 : 0, 0.4f).
 					OnComplete(OnFadeComplete);
 			}

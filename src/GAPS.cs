@@ -62,9 +62,9 @@ public class GAPS : MonoBehaviour
         {
             foreach (GameObject go in _projections)
             {
-                // Collider offsets are not updated; they stay at the centre only because the
-                // region is kept centred.
+                // The offset returns to the centre, where the region now is.
                 if (go != null) (go.GetComponent<Collider2D>() as BoxCollider2D).size = region.size;
+                if (go != null) (go.GetComponent<Collider2D>() as BoxCollider2D).offset = region.position + region.size / 2;
             }
         }
     }

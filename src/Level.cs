@@ -232,10 +232,11 @@ public class Level : MonoBehaviour
         }
 
         // The parameters are swapped on purpose, so the list ends up sorted by spacing from
-        // largest to smallest. Wide objects are placed first, before smaller ones fill the gaps.
+        // largest to smallest. Wide objects are placed first, before smaller ones fill the gaps;
+        // empty slots sort last.
         scatterableObjects.Sort(delegate(ScatteredObject  y, ScatteredObject  x)
         {
-            return x.spacing.CompareTo(y.spacing);
+            return (x == null ? float.MinValue : x.spacing).CompareTo(y == null ? float.MinValue : y.spacing);
         });
 
         foreach (var prefab in scatterableObjects)

@@ -19,6 +19,7 @@ public class Parallax2D : Dejiggler {
 
 	private void Start() {
 		_maincamTrans = Camera.main.transform;
+		cameraLastPosition = _maincamTrans.position;
 	}
 
 	private void Update() {

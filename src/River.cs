@@ -16,7 +16,8 @@ public class River : MonoBehaviour
 
 	public void Start()
 	{
-		if (sound != null)
+		// A river already frozen when enabled, as in a winter save, stays silent.
+		if (sound != null && Managers.world.winterness < 0.5f)
 			_soundEmitter = sound.Play(transform.position);
 	}
 

@@ -87,7 +87,7 @@ public class TeleporterExit : MonoBehaviour, IControllable {
   private void FadeOutAndDestroy() {
     maskGroup.DOScaleX(2f, 1.5f);
     maskGroup.DOScaleY(2f, 1.5f);
-    _tweener = holeSprite.DOFade(0f, 0.4f).From().OnComplete(() => { _tweener = null; });
+    _tweener = holeSprite.DOFade(0f, 0.4f).OnComplete(() => { _tweener = null; });
 
     _tweenerRings = new Tweener[rings.Length];
     

@@ -19,6 +19,7 @@ public class TimeBasedAudio : MonoBehaviour {
   private AudioSource _audioSource;
   private bool _playing;
   private float _maxVolume;
+  private Coroutine _fade;
 
   private void Awake() {
     _audioSource = Require.Component<AudioSource>(this);
@@ -54,14 +55,16 @@ public class TimeBasedAudio : MonoBehaviour {
   private void StartPlaying() {
     _playing = true;
     _audioSource.Play();
-    StartCoroutine(FadeRoutine(_audioSource.volume, _maxVolume, fadeDuration));
+    if (_fade != null) StopCoroutine(_fade);
+    _fade = StartCoroutine(FadeRoutine(_audioSource.volume, _maxVolume, fadeDuration));
   }
 
   private void StopPlaying() {
     _playing = false;
     // The source is never stopped, only faded to zero. Fading from the current volume lets a fade
     // that reverses partway avoid a jump.
-    StartCoroutine(FadeRoutine(_audioSource.volume, 0f, fadeDuration));
+    if (_fade != null) StopCoroutine(_fade);
+    _fade = StartCoroutine(FadeRoutine(_audioSource.volume, 0f, fadeDuration));
   }
 
   private IEnumerator FadeRoutine(float from, float to, float duration) {
