@@ -84,8 +84,12 @@ public class Loader : MonoBehaviour {
 			SceneManager.UnloadScene(MainScene);
 		}
 		gameObject.SetActive(true);
-		// This coroutine is not stored in _loadCoroutine, so a later Load cannot stop it.
-		StartCoroutine(LoadSequence(allowLoad: false));
+		// Kept in _loadCoroutine as in Load, so a load still running is stopped first and a later
+		// Load can stop this one.
+		if (_loadCoroutine != null) {
+			StopCoroutine(_loadCoroutine);
+		}
+		_loadCoroutine = StartCoroutine(LoadSequence(allowLoad: false));
 	}
 
 	public void Load(bool allowLoad = true) {
@@ -284,7 +288,8 @@ public class Loader : MonoBehaviour {
 		loaderPlayer.FadeIn();
 
 		float playerActivateTime = 0.5f;
-		yield return new WaitForSeconds(playerActivateTime);
+		// Real time, since the time scale may still be 0 from a pause or an interrupted load.
+		yield return new WaitForSecondsRealtime(playerActivateTime);
 
 		// Finish load
 		_finishLoading = true;

@@ -51,6 +51,13 @@ public class MenuTests
         Assert.NotNull(GameObject.FindGameObjectWithTag("Campfire"));
         Assert.Null(GameObject.FindGameObjectWithTag("TriggerGameStart"));
 
+        // A load of the save begun while the menu has paused the game (time scale 0) finishes too.
+        GameBoot.Press(KeyCode.Escape);
+        Assert.Equal(0f, Time.timeScale);
+        Loader.instance.Load(true);
+        Assert.True(GameBoot.RunUntil(Started, 40f));
+        Assert.Equal(time, Managers.director.currentTime, 0.1f);
+
         File.WriteAllText(Path.Combine(dir, SaveName), "{ not a save");
         GameBoot.Start(0, dir);
         Assert.True(GameBoot.RunUntil(Started, 40f));
