@@ -28,9 +28,9 @@ public class ObjectData
         {
             this.parentObject = new PersistentObjectLink(parentPersist);
             this.hierarchyPath = GetPath(persistent.transform, parentPersist.transform);
-            // Creation order is path depth below the nearest saved ancestor, so parents sort
-            // first; objects with no saved ancestor use -1 and come before all others.
-            this.createOrder = this.hierarchyPath.Split('/').Length;
+            // Creation order is path depth below the scene root, so parents sort first at any
+            // nesting; objects with no saved ancestor use -1 and come before all others.
+            this.createOrder = GetPath(persistent.transform).Split('/').Length;
         }
         else
         {

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
 
 /// <summary>
 /// What the game keeps between sessions and the small rules behind it: the preferences file, the
@@ -112,5 +113,20 @@ public class SavingTests
 
         PersistentManager.CheckAndReadySave("Empty");
         Assert.Null(PersistentManager.readySave);
+    }
+
+    [Fact]
+    public void TheRulerSavedOnTheSailingBoatsDeckIsLoadedThereOnTheSteed()
+    {
+        var dir = GameBoot.Play();
+        var boat = Object.Instantiate(Resources.Load<Boat>("Prefabs/Objects/Boat"), Managers.world.gameLayer);
+        boat.SailAway();
+        Managers.saves.Save();
+
+        GameBoot.Start(0, dir);
+        Assert.True(GameBoot.RunUntil(() => GameBoot.InPlay(), 40f));
+        var player = Managers.kingdom.player;
+        Assert.True(player.transform.IsChildOf(Object.FindObjectOfType<Boat>().body));
+        Assert.True(player.steed.transform.parent == player.transform);
     }
 }
