@@ -173,14 +173,14 @@ public class Pool : MonoBehaviour
                 origin[clone] = pool;
             }
         }
-        else if (allowInstantiate)
+        if (clone == null && allowInstantiate)
         {
-            // Instantiated clones are never in origin, so despawning them falls back to Destroy in
-            // DespawnOrDestroy.
+            // Made when there is no pool or it is at capacity. Instantiated clones are never in
+            // origin, so despawning them falls back to Destroy in DespawnOrDestroy.
             clone = GameObject.Instantiate(prefab, position, rotation);
             clone.transform.SetParent(parent, false);
         }
-        else
+        else if (pool == null)
         {
             Debug.LogErrorFormat("Pool not found for {0} but allowCreatePool/allowInstantiate is false.", prefab);
         }
@@ -277,6 +277,9 @@ public class Pool : MonoBehaviour
         else if (expendable)
         {
             GameObject clone = _cycledCache[_cycleIndex];
+            // A delayed despawn still pending for the reused clone would hide it during its new use.
+            int index = _delayedDestructions.FindIndex(m => m.clone == clone);
+            if (index > -1) RemoveDelayedDestruction(index);
 
             Transform t = clone.transform;
             t.localPosition = position;
@@ -321,7 +324,8 @@ public class Pool : MonoBehaviour
             int index = _delayedDestructions.FindIndex(m => m.clone == clone);
             if (index > -1) RemoveDelayedDestruction(index);
 
-            _cache.Add(clone);
+            // A second despawn of a cached clone (found again by its persistent path) adds nothing.
+            if (!_cache.Contains(clone)) _cache.Add(clone);
             origin.Remove(clone);
             clone.SetActive(false);
             // Reparented under the pool so Reset can destroy it with the other children.
@@ -486,7 +490,7 @@ public class Pool : MonoBehaviour
     // ------------
     private void OnValidate()
     {
-        SetName();
+        if (prefab != null) SetName();
     }
 
     public void SetName()

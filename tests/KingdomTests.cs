@@ -104,4 +104,20 @@ public class KingdomTests
         Assert.True(GameBoot.RunUntil(() => Object.FindObjectOfType<Archer>() == null, 5f));
         Assert.Empty(EngineHost.Exceptions);
     }
+
+    [Fact]
+    public void AnExpendablePoolAtCapacityReusesAPersonWhoseDelayedDespawnThenNoLongerHidesHim()
+    {
+        GameBoot.Play();
+        var pool = Managers.pools.GetComponentsInChildren<Pool>().Single(p => p.prefab == Managers.holder.beggarPrefab.gameObject);
+        pool.expendable = true;
+        pool.capacity = 1;
+        pool.Reset();
+        var beggar = SpawnAt<Beggar>(Managers.holder.beggarPrefab, 2f).gameObject;
+        Pool.Despawn(beggar, 1f);
+
+        Assert.Same(beggar, SpawnAt<Beggar>(Managers.holder.beggarPrefab, 3f).gameObject);
+        EngineHost.Run(2f);
+        Assert.True(beggar.activeSelf);
+    }
 }

@@ -137,8 +137,12 @@ public class LandsTests
         var wharf = Object.FindObjectOfType<Wharf>();
         for (int i = 0; i < 3; i++)
             Pool.SpawnOrInstantiate(Managers.holder.workerPrefab, wharf.transform.position + new Vector3(i, 1f, 0f), Quaternion.identity, Managers.world.gameLayer);
+        // Past its pool's capacity an archer is instantiated instead.
+        var archers = Managers.pools.GetComponentsInChildren<Pool>().Single(p => p.prefab == Managers.holder.archerPrefab.gameObject);
+        archers.capacity = archers.total + 1;
         for (int i = 0; i < 3; i++)
-            Pool.SpawnOrInstantiate(Managers.holder.archerPrefab, wharf.transform.position + new Vector3(-1f - i, 1f, 0f), Quaternion.identity, Managers.world.gameLayer);
+            Assert.NotNull(Pool.SpawnOrInstantiate(Managers.holder.archerPrefab, wharf.transform.position + new Vector3(-1f - i, 1f, 0f), Quaternion.identity, Managers.world.gameLayer));
+        archers.capacity = 0;
 
         // The portal between the wharf and the beach falls.
         var beach = Object.FindObjectOfType<Beach>();
