@@ -94,9 +94,11 @@ public class LoaderPlayer : MonoBehaviour {
 	}
 
 	public void FadeIn() {
-		// This can happen if the player just reloads.
+		// This can happen if the player just reloads. The rider and crown are found on the new
+		// steed too, so the fade never reaches missing or destroyed ones.
 		if (_steed == null) {
 			SetSteed(defaultHorse);
+			SetModel(_steed.king.activeSelf ? Player.Model.King : Player.Model.Queen, Player.Hat.Crown);
 		}
 		StartCoroutine(FadeTo(1, 0.3f));
 	}

@@ -197,7 +197,8 @@ public class PersistentManager : Manager
             else
             {
                 //No searching the hierarchy needed
-                parent = GameObject.Find(objectData.hierarchyPath).transform;
+                var parentObject = GameObject.Find(objectData.hierarchyPath);
+                parent = parentObject != null ? parentObject.transform : null;
             }
             if (parent == null)
                 throw new System.Exception(string.Format("{0}: Parent not found at {1}:{2}", this, objectData.parentObject.linkedObjectID, objectData.hierarchyPath));
@@ -210,8 +211,12 @@ public class PersistentManager : Manager
             Log("Finding {0} (ID: {1}) @{2}", objectData.name, objectData.uniqueID, objectData.hierarchyPath);
             // The path ends with a slash, so joining it with the name gives the full object path.
             var foundObject = GameObject.Find(objectData.hierarchyPath + objectData.name);
+            // A missing object is skipped, and the rest of the save still loads.
             if (foundObject == null)
+            {
                 Debug.LogFormat("object not found at {0}{1}", objectData.hierarchyPath, objectData.name);
+                return null;
+            }
             loadInto = foundObject.GetComponent<Persistent>();
         }
         loadInto.transform.localScale = objectData.localScale;
@@ -296,6 +301,8 @@ public class PersistentManager : Manager
             // Components are applied only after every object exists, so links made between objects
             // can resolve.
             var loadInto = CreateOrFind(objectData);
+            if (loadInto == null)
+                continue;
             allObjects.Add(loadInto);
             foreach (var componentData in objectData.componentData2)
             {
@@ -327,9 +334,9 @@ public class PersistentManager : Manager
                 catch (System.Exception e)
                 {
                     Debug.LogException(e, loadInfo.persistent.gameObject);
-                    // The first failing component stops every remaining component from being
+                    // A failing component is logged and the remaining components are still
                     // applied.
-                    break;
+                    continue;
                 }
             }
         }

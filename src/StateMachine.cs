@@ -107,7 +107,10 @@ public class StateMachine
 		if(actionCoroutine != null && _owner == null) {
 			throw new Exception("Pass an owner (MonoBehaviour) in FSM Constructor to use Coroutines");
 		}
-		_transitions[state] = new List<Transition>();
+		// Transitions added for this state before it was registered are kept.
+		if(!_transitions.ContainsKey(state)) {
+			_transitions[state] = new List<Transition>();
+		}
 		_states[state] = new State(actionFunction, actionCoroutine, nextState, interruptable);
 	}
 	

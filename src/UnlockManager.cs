@@ -279,7 +279,7 @@ public class UnlockManager : Manager, IPersistent {
 
     // The result is the average of the unlock fraction and the land fraction. For example, 3 of 12
     // unlocks at land index 2 gives (0.25 + 0.5) / 2 = 0.375.
-    float progressInUnlocks = (float)_unlocks.unlocked.Count / _allUnlockables.Count;
+    float progressInUnlocks = (float)_unlocks.unlocked.Count / allUnlockables.Count;
     float progressInLands = (int)_unlocks.land / 4f;
 
     Managers.stats.SetStat(Stat.GameProgress, (progressInUnlocks + progressInLands) / 2);
@@ -363,7 +363,7 @@ public class UnlockManager : Manager, IPersistent {
   }
 
   public void UnlockAll() {
-    foreach (Unlockable u in _allUnlockables) {
+    foreach (Unlockable u in allUnlockables) {
       if (!_unlocks.unlocked.Contains(u)) {
         _unlocks.unlocked.Add(u);
       }
