@@ -680,7 +680,7 @@ public class Player : MonoBehaviour, IPersistent, IControllable {
 			// payable is gone by then, the coins are returned through cancelling.
 			if(_payTimer > timeBeforeTransaction) {
 				if(_completingPayable == null) {
-					CancelTransaction();
+					SetPayState(PayState.Cancelling);
 				} else {
 					_completingPayable.TransactionComplete();
 					_completingPayable = null;
