@@ -56,7 +56,7 @@ public class Merchant : Payable,IPersistent {
 		// The third argument of AddState is the state entered when that state's coroutine
 		// finishes, so Halt and ReadyToDrop both fall back to WaitForPayment.
 		_fsm = new StateMachine(State.GoToCastle,this,false);
-		_fsm.AddState(State.GoToCastle,null,GoToCastle,null);
+		_fsm.AddState(State.GoToCastle,null,GoToCastle,State.ReadyToDrop);
 		_fsm.AddState(State.Halt,null,Halt,State.WaitForPayment);
 		_fsm.AddState(State.WaitForPayment,null,WaitForPayment,null);
 		_fsm.AddState(State.GoToSpawner,null,GoToSpawner,State.GoToCastle);
