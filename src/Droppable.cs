@@ -166,6 +166,8 @@ public class Droppable : MonoBehaviour
     fake = false;
     pickedUp = false;
     dropper = null;
+    droppedByPlayer = false;
+    droppedByWildlife = false;
     friendlyClaimer = null;
     enemyClaimer = null;
   }
