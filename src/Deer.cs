@@ -67,6 +67,7 @@ public class Deer : MonoBehaviour {
     _fsm.AddTransition(State.Look, ShouldRunAway, State.RunAway);
     _fsm.AddTransition(State.Eat, ShouldRunAway, State.RunAway);
     _fsm.AddTransition(State.WalkAway, ShouldRunAway, State.RunAway);
+    _fsm.AddTransition(State.FollowPlayer, ShouldRunAway, State.RunAway);
 
     // Order matters: following the player is tested before eating and walking away, so an
     // attracting rider wins over the coin-flip to eat.
@@ -78,6 +79,7 @@ public class Deer : MonoBehaviour {
   private void OnEnable()
   {
     _fsm.GoToState(State.Wander);
+    isRunningAway = false;
     _damageable.OnReceiveDamage += HandleOnReceiveDamage;
     _damageable.OnDeath += HandleOnDeath;
     // The habitat is recomputed on each enable because pooled deer can be reused at a different
@@ -222,8 +224,8 @@ public class Deer : MonoBehaviour {
     yield return new WaitForSeconds(1.5f);
     float playerDist = Mathf.Abs(player.transform.position.x -
     transform.position.x);
-    // Then follow loosely
-    while (true)
+    // Then follow loosely, while the rider's steed attracts deer and the rider does not gallop off
+    while (player.steed.attractsDeer && !player.isRunning)
     {
       // A random point within 3 units of the player; runs to catch up when more than 3 units
       // behind.
