@@ -207,7 +207,7 @@ public class Portal : MonoBehaviour, IPersistent
 
 	/// <summary>
 	/// Polls once per second. When a threat nears an open portal, it waits a random delay, then
-	/// sends a wave every defenseSpawnCooldown while any threat remains.
+	/// sends a wave every defenseSpawnCooldown while any threat remains and it has hit points.
 	/// </summary>
 	IEnumerator SpawnCheck()
 	{
@@ -218,7 +218,7 @@ public class Portal : MonoBehaviour, IPersistent
 				provokedSound.Play(transform.position);
 				yield return new WaitForSeconds(defenseSpawnDelay.Random());
 
-				while (_threatScanner.IsAny())
+				while (_damageable.hitPoints > 0 && _threatScanner.IsAny())
 				{
 					SpawnDefenseWave();
 					yield return new WaitForSeconds(defenseSpawnCooldown);
