@@ -615,6 +615,7 @@ public class Archer : MonoBehaviour, IPersistent {
         }
         if (this._knight != null) {
             this._knight.RemoveArcher(this);
+            this._knight = null;
         }
     }
 

@@ -72,6 +72,7 @@ public class Character : MonoBehaviour, IPersistent
 	void OnEnable()
 	{
 		isGrabbed = false;
+		inert = false;
 		_rigidbody.isKinematic = false;
 		_damageable.OnReceiveDamage += HandleOnReceiveDamage;
 

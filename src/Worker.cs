@@ -230,10 +230,11 @@ public class Worker : MonoBehaviour
                 timeToWork -= Time.deltaTime;
                 yield return null;
 
-                // Losing the job or being picked up ends work without calling FinishWork or
-                // CancelWork.
+                // Losing the job ends work without calling FinishWork or CancelWork; being picked
+                // up cancels it.
                 if (_currentWork == null || _character.isGrabbed)
                 {
+                    if (_currentWork != null) _currentWork.CancelWork(this);
                     _currentWork = null;
                     interrupted = true;
                     break;
