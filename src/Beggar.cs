@@ -96,6 +96,7 @@ public class Beggar : MonoBehaviour, IPersistent
         if (camp != null)
         {
             camp.RemoveBeggar(this);
+            camp = null;
         }
     
         if (_baker != null)

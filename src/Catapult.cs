@@ -190,6 +190,9 @@ public class Catapult : Workable, IPersistent {
 	private void SetState(State newState)
 	{
 		_state = newState;
+		// The looping winding sound lasts only while cranking.
+		if (_windingUpEmitter != null) _windingUpEmitter.Stop();
+		_windingUpEmitter = null;
 
 		// Firing does not call AddWork, so workers are not offered this job while the animation
 		// plays.
@@ -363,5 +366,6 @@ public class Catapult : Workable, IPersistent {
 	{
 		_damageable.OnDeath -= HandleOnDeath;
 		Managers.kingdom.RemoveWork(this);
+		if (_windingUpEmitter != null) _windingUpEmitter.Stop();
 	}
 }

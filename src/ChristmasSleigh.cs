@@ -110,6 +110,7 @@ public class ChristmasSleigh : MonoBehaviour, IPersistent
 				{
 					_mover.Stop();
 					_following = false;
+					_particles.emit = false;
 				}
 				else if (_remainingPresents > 0 && _player.hat == Player.Hat.Santa && _citizenScanner.GetAny())
 				{
@@ -122,6 +123,7 @@ public class ChristmasSleigh : MonoBehaviour, IPersistent
 		}
 		_mover.Stop();
 		_following = false;
+		_particles.emit = false;
 	}
 
 	private IEnumerator DropPresents ()

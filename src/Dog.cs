@@ -301,8 +301,8 @@ public class Dog : MonoBehaviour, IPersistent
   {
     _mover.Stop();
     _animator.SetFloat(APSpeed, 0);
-    // APBarking is a bool parameter elsewhere in this file. Here it is set as a trigger.
-    _animator.SetTrigger(APBarking);
+    // A dog picked up mid-bark stops barking.
+    _animator.SetBool(APBarking, false);
 
     while (_droppable.pickedUp)
     {

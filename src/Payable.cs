@@ -132,7 +132,7 @@ public abstract class Payable : MonoBehaviour {
 
 		// Indicators are rebuilt lazily when the price has changed since they were made.
 		if(_coinIndicators == null || _coinIndicators.Count != price) {
-			AddCoinIndicators();
+			RepositionCoinIndicators();
 		}
 
 		if(DebugDisableHighlights) { return; }

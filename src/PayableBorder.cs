@@ -123,8 +123,11 @@ public class PayableBorder : Payable
     {
         base.OnDestroy();
         
-        // Kills the popup tween so it does not keep driving a destroyed transform.
+        // Kills the popup tween and the banner sequence so they do not keep driving a destroyed
+        // transform.
         if(_popup != null)
             _popup.Kill(false);
+        if(_sequence != null)
+            _sequence.Kill(false);
     }
 }

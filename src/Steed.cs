@@ -368,7 +368,8 @@ public class Steed : Payable, IPersistent
                 // Sparkles are spawned once per steed and then only toggled by footSparklesActive.
                 _sparklesFront = Pool.Spawn(footSparklesPrefab, offset, Quaternion.identity, frontFoot);
                 _sparklesBack = Pool.Spawn(footSparklesPrefab, offset, Quaternion.identity, backFoot);
-                // Sparkles spawn emitting, so the setter is forced off here.
+                // Sparkles spawn emitting, so the flag is marked on and the setter turns them off.
+                _footSparklesActive = true;
                 footSparklesActive = false;
             }
         }
@@ -572,10 +573,10 @@ public class Steed : Payable, IPersistent
     void IPersistent.ApplyData(object data)
     {
         SteedData steedData = data as SteedData;
-        _homePosition = steedData.homePosition;
-        // The home position is set before SetMode, because Free mode overwrites it with the
+        // The home position is set after SetMode, because Free mode overwrites it with the
         // current x position.
         SetMode(steedData.mode);
+        _homePosition = steedData.homePosition;
     }
 
     #endregion

@@ -8,10 +8,10 @@ public class TriggerRearing : MonoBehaviour
 
 	public void OnTriggerStay2D(Collider2D other)
 	{
-		// The collider may sit on a child of the player, so the parent is checked too; this
-		// assumes the collider has a parent.
+		// The collider may sit on a child of the player, so the parent is checked too when there
+		// is one.
 		var player = other.GetComponent<Player>() 
-			?? other.transform.parent.GetComponent<Player>();
+			?? (other.transform.parent != null ? other.transform.parent.GetComponent<Player>() : null);
 		
 		if (player != null)
 		{

@@ -220,8 +220,8 @@ public class Wall : Workable
         Managers.kingdom.RemoveWall(this);
         Managers.kingdom.RemoveWork(this);
 
-        // remove debris
-        if (_debrisGroup != null)
+        // remove debris, unless death already gave it its 8 seconds
+        if (_debrisGroup != null && !_damageable.isDead)
         {
             Destroy(_debrisGroup.gameObject, 5f);
         }
