@@ -201,6 +201,13 @@ public class RulerTests
         Assert.True(GameBoot.RunUntil(() => player.coins == coins, 5f));
         Assert.Equal(0, Managers.stats.GetInt(Stat.CoinsSpent));
         Assert.NotSame(steed, player.steed);
+
+        // Paid in full, but gone before the purchase completes: the coins come back.
+        EngineHost.SetKey(KeyCode.DownArrow, true);
+        Assert.True(GameBoot.RunUntil(() => player.coins == coins - steed.price, 5f));
+        EngineHost.SetKey(KeyCode.DownArrow, false);
+        Object.Destroy(steed.gameObject);
+        Assert.True(GameBoot.RunUntil(() => player.coins == coins, 5f));
     }
 
     /// <summary>The screen point (pixels from the bottom left) that a touch there lands on in the world.</summary>

@@ -150,13 +150,11 @@ public class SpecialsTests
         RideTo(campfire);
         Assert.True(PayUntil(() => Managers.kingdom.castleBuilt));
 
-        // The merchant walks in, and drops his cargo by the ruler once the kingdom is safe again.
+        // The merchant walks in, and drops his cargo by the ruler in the safe kingdom.
         Assert.True(GameBoot.RunUntil(() => Find<Merchant>() != null, 5f));
         var merchant = Find<Merchant>();
         Assert.True(GameBoot.RunUntil(() => Mathf.Abs(merchant.transform.position.x - campfire) < 1.5f, 60f));
-        float day = Managers.director.secondsPerInGameHour * 24f;
-        Assert.True(GameBoot.RunUntil(() => !Managers.kingdom.isSafe, day));
-        Assert.True(GameBoot.RunUntil(() => Managers.kingdom.isSafe, day));
+        Assert.True(Managers.kingdom.isSafe);
         int before = Ruler.coins + Object.FindObjectsOfType<Coin>().Length;
         Assert.True(GameBoot.RunUntil(() => Ruler.coins + Object.FindObjectsOfType<Coin>().Length >= before + merchant.numCoins, 10f));
 
