@@ -374,6 +374,10 @@ public class RulerTests
         }
         else if (steed.poopCoinsWhenEating > 0)
         {
+            // A coin the ruler drops goes back to the pool once taken; pooped out again, it is not the ruler's.
+            GameBoot.Press(KeyCode.DownArrow);
+            var dropped = Object.FindObjectsOfType<Coin>().Single(c => c.droppedByPlayer);
+            Assert.True(GameBoot.RunUntil(() => !dropped.gameObject.activeInHierarchy, 20f));
             // Eating on grass once the ability is ready: coins fall behind, and the ruler takes them.
             var grass = GrownGrassAhead(player);
             Wait(steed.abilityCooldown);
@@ -381,6 +385,7 @@ public class RulerTests
             Assert.True(HoldUntil(KeyCode.RightArrow, () => player.transform.position.x + 0.5f > grass.bounds.center.x - 0.3f, 30f));
             Func<int> pooped = () => Object.FindObjectsOfType<Coin>().Count(c => c.friendlyClaimer == player.gameObject);
             Assert.True(GameBoot.RunUntil(() => pooped() == steed.poopCoinsWhenEating, 8f));
+            Assert.DoesNotContain(Object.FindObjectsOfType<Coin>(), c => c.friendlyClaimer == player.gameObject && c.droppedByPlayer);
             // Eating on while the ability cools down drops no more.
             Wait(10f);
             Assert.Equal(coins + steed.poopCoinsWhenEating, player.coins + pooped());
