@@ -371,6 +371,12 @@ public class RulerTests
             HoldUntil(key, () => false, 4f);
             Wait(3f);
             Assert.InRange(Mathf.Abs(deer.transform.position.x - player.transform.position.x), 0f, 4f);
+            // Galloping off: the deer stops following and stays behind.
+            DoublePress(key);
+            Assert.True(GameBoot.RunUntil(() => !player.isRunning, 10f));
+            EngineHost.SetKey(key, false);
+            Wait(10f);
+            Assert.True(Mathf.Abs(deer.transform.position.x - player.transform.position.x) > 4f);
         }
         else if (steed.poopCoinsWhenEating > 0)
         {
