@@ -224,7 +224,7 @@ public class Deer : MonoBehaviour {
     yield return new WaitForSeconds(1.5f);
     float playerDist = Mathf.Abs(player.transform.position.x -
     transform.position.x);
-    // Then follow loosely, while the rider's steed attracts deer and the rider does not gallop off
+    // Then follow loosely while the steed attracts deer and the rider does not gallop off
     while (player.steed.attractsDeer && !player.isRunning)
     {
       // A random point within 3 units of the player; runs to catch up when more than 3 units
