@@ -201,6 +201,13 @@ public class RulerTests
         Assert.True(GameBoot.RunUntil(() => player.coins == coins, 5f));
         Assert.Equal(0, Managers.stats.GetInt(Stat.CoinsSpent));
         Assert.NotSame(steed, player.steed);
+
+        // Paid in full, but gone before the purchase completes: the coins come back.
+        EngineHost.SetKey(KeyCode.DownArrow, true);
+        Assert.True(GameBoot.RunUntil(() => player.coins == coins - steed.price, 5f));
+        EngineHost.SetKey(KeyCode.DownArrow, false);
+        Object.Destroy(steed.gameObject);
+        Assert.True(GameBoot.RunUntil(() => player.coins == coins, 5f));
     }
 
     /// <summary>The screen point (pixels from the bottom left) that a touch there lands on in the world.</summary>
@@ -364,9 +371,19 @@ public class RulerTests
             HoldUntil(key, () => false, 4f);
             Wait(3f);
             Assert.InRange(Mathf.Abs(deer.transform.position.x - player.transform.position.x), 0f, 4f);
+            // Galloping off: the deer stops following and stays behind.
+            DoublePress(key);
+            Assert.True(GameBoot.RunUntil(() => !player.isRunning, 10f));
+            EngineHost.SetKey(key, false);
+            Wait(10f);
+            Assert.True(Mathf.Abs(deer.transform.position.x - player.transform.position.x) > 4f);
         }
         else if (steed.poopCoinsWhenEating > 0)
         {
+            // A coin the ruler drops goes back to the pool once taken; pooped out again, it is not the ruler's.
+            GameBoot.Press(KeyCode.DownArrow);
+            var dropped = Object.FindObjectsOfType<Coin>().Single(c => c.droppedByPlayer);
+            Assert.True(GameBoot.RunUntil(() => !dropped.gameObject.activeInHierarchy, 20f));
             // Eating on grass once the ability is ready: coins fall behind, and the ruler takes them.
             var grass = GrownGrassAhead(player);
             Wait(steed.abilityCooldown);
@@ -374,6 +391,7 @@ public class RulerTests
             Assert.True(HoldUntil(KeyCode.RightArrow, () => player.transform.position.x + 0.5f > grass.bounds.center.x - 0.3f, 30f));
             Func<int> pooped = () => Object.FindObjectsOfType<Coin>().Count(c => c.friendlyClaimer == player.gameObject);
             Assert.True(GameBoot.RunUntil(() => pooped() == steed.poopCoinsWhenEating, 8f));
+            Assert.DoesNotContain(Object.FindObjectsOfType<Coin>(), c => c.friendlyClaimer == player.gameObject && c.droppedByPlayer);
             // Eating on while the ability cools down drops no more.
             Wait(10f);
             Assert.Equal(coins + steed.poopCoinsWhenEating, player.coins + pooped());
