@@ -144,8 +144,8 @@ public class DebugTools : MonoBehaviour {
 	void InitializeMultiButtonPanel<T>(Button prototype, List<T> options, Action<T> onClick) where T : UnityEngine.Object
 	{
 		// Options are sorted by ToString before buttons are made, so the buttons appear in that
-		// order; this also reorders the caller's list.
-		options.Sort((T x, T y) => x.ToString().CompareTo(y.ToString()));
+		// order; this also reorders the caller's list. Empty slots sort first and get no button.
+		options.Sort((T x, T y) => string.Compare(x == null ? null : x.ToString(), y == null ? null : y.ToString()));
 		foreach (var option in options)
 		{
 			if (option != null)
@@ -283,9 +283,9 @@ public class DebugTools : MonoBehaviour {
 			gyroGravityX.value = gyro.gravity.x;
 			gyroGravityY.value = gyro.gravity.y;
 			gyroGravityZ.value = gyro.gravity.z;
-			gyroRotX.value = gyro.userAcceleration.x;
-			gyroRotY.value = gyro.userAcceleration.y;
-			gyroRotZ.value = gyro.userAcceleration.z;
+			gyroRotX.value = gyro.rotationRate.x;
+			gyroRotY.value = gyro.rotationRate.y;
+			gyroRotZ.value = gyro.rotationRate.z;
 		}
 
 		// Panels that need updates
@@ -652,6 +652,9 @@ public class DebugTools : MonoBehaviour {
 	}
 
 	public void OnButtonControlLastSpawn() {
+		if (_lastSpawned == null) {
+			return;
+		}
 		IControllable controllable = _lastSpawned.GetComponent<IControllable>();
 		if (controllable != null) {
 			Managers.game.SendInputTo(controllable);
@@ -716,7 +719,10 @@ public class DebugTools : MonoBehaviour {
 	}
 
 	public void OnButtonLoadCamPos (int slot) {
-		_camera.SetTarget(_camPos[slot], true);
+		// The camera is looked up when the menu first opens; until then the keys do nothing.
+		if (_camera != null) {
+			_camera.SetTarget(_camPos[slot], true);
+		}
 	}
 
 	public void OnButtonTeleportPlayerHere () {

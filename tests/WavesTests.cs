@@ -207,6 +207,9 @@ public class WavesTests
     {
         var dataPath = GameBoot.Play();
         var tools = Object.FindObjectOfType<DebugTools>();
+        // A camera key before the panel was ever opened does nothing.
+        GameBoot.Press(KeyCode.Alpha1);
+        Assert.Empty(EngineHost.Exceptions);
         for (int i = 0; i < 7; i++) {
             GameBoot.Press(KeyCode.F1);
         }
@@ -249,6 +252,7 @@ public class WavesTests
         GameBoot.Press(KeyCode.U);
         Assert.Null(Camera.main.GetComponent<MainCamera>().cameraTarget);
 
+        Find("Control Last Spawn").onClick.Invoke();
         Find("Actions").onClick.Invoke();
         int boats = Object.FindObjectsOfType<Boat>().Length;
         Find("Teleport To Beach").onClick.Invoke();
@@ -257,6 +261,11 @@ public class WavesTests
         Assert.Equal(beach.transform.position.x + 9f * beach.transform.localScale.x, Managers.kingdom.player.transform.position.x, 1);
         Assert.All(Object.FindObjectsOfType<Portal>(), p => Assert.Equal(Portal.Type.Cliff, p.type));
         Assert.True(GameBoot.RunUntil(() => Object.FindObjectsOfType<Boat>().Length == boats + 1, 3f));
+
+        // An empty slot in the spawn list gets no button and stops no panel.
+        tools.spawnablePrefabs.Add(null);
+        Object.Instantiate(tools);
+        Assert.Empty(EngineHost.Exceptions);
     }
 
     [Fact]

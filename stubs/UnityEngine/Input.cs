@@ -54,7 +54,7 @@ namespace UnityEngine
             get { return new Vector3(0f, -1f, 0f); }
         }
 
-        public Vector3 userAcceleration
+        public Vector3 rotationRate
         {
             get { return new Vector3(0f, 0f, 0f); }
         }
