@@ -29,10 +29,10 @@ public class MapCloud : MonoBehaviour {
 
 	/// <summary>
 	/// A random start delay staggers the clouds; they fade out and drift up to 10 units sideways
-	/// over the duration.
+	/// over the duration, then turn off.
 	/// </summary>
 	IEnumerator Reveal(float duration) {
-		yield return new WaitForSeconds(UnityEngine.Random.Range(0f, duration));
+		yield return new WaitForSecondsRealtime(UnityEngine.Random.Range(0f, duration));
 
 		var offset = UnityEngine.Random.Range(-10f, 10f);
 		float elapsed = 0;
@@ -48,6 +48,7 @@ public class MapCloud : MonoBehaviour {
 
 			yield return null;
 		}
+		gameObject.SetActive(false);
 	}
 
 }

@@ -210,6 +210,10 @@ public class LandsTests
         var lands = map.GetComponentsInChildren<MapLand>().ToDictionary(l => l.land);
         Assert.True(lands[Land.Two].selectable);
         Assert.False(lands[Land.One].selectable);
+        // The unveiled land's clouds fade and go, also while the pause key stops game time.
+        GameBoot.Press(KeyCode.P);
+        Assert.True(GameBoot.RunUntil(() => lands[Land.Two].GetComponentsInChildren<MapCloud>().Length == 0, 10f));
+        GameBoot.Press(KeyCode.P);
         GameBoot.Press(KeyCode.Return);
 
         Assert.True(GameBoot.RunUntil(() => InGame() && Managers.game.currentLand == Land.Two));
