@@ -61,8 +61,8 @@ public class MockUserProfile : MonoBehaviour, IUserProfilePlatform
 
     public void Logout()
     {
-        // Only restarts engagement; _username stays set, so IsUserSignedIn still returns true
-        // afterward.
+        // The name is cleared, so IsUserSignedIn returns false afterward; engagement restarts.
+        _username = null;
         Engagement.instance.StartEngagement(false, true);
     }
 

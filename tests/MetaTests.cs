@@ -240,6 +240,11 @@ public class MetaTests
         Assert.Contains("Showing user profile...", shown);
         Assert.Equal("User B", Menu.instance.usernameText.textComponent.text);
         Assert.Equal(saved, Managers.kingdom.player.transform.position.x, 1);
+
+        var profile = Object.FindObjectOfType<MockUserProfile>();
+        profile.Logout();
+        Assert.Null(Engagement.instance.GetUsername());
+        Assert.False(profile.NeedsAchievementsButton());
     }
 
     [Fact]
