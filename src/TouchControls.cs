@@ -102,8 +102,18 @@ public class TouchControls : Manager {
   private void Update() {
     if (!_initialized || !touchEnabled) return;
     // The values from the last frame are kept while the menu or map is open, because the reset
-    // below is skipped.
-    if (Managers.game.menuState == Game.MenuState.Menu || Managers.game.menuState == Game.MenuState.ModalMap) return;
+    // below is skipped; a touch that ends meanwhile still ends its gesture.
+    if (Managers.game.menuState == Game.MenuState.Menu || Managers.game.menuState == Game.MenuState.ModalMap) {
+      foreach (var touch in Input.touches) {
+        Gesture ended;
+        if ((touch.phase == TouchPhase.Canceled || touch.phase == TouchPhase.Ended) && _swipes.TryGetValue(touch.fingerId, out ended)) {
+          ClassPool<Gesture>.Despawn(ended);
+          _swipes.Remove(touch.fingerId);
+          if (ended == _moveGesture) _moveGesture = null;
+        }
+      }
+      return;
+    }
 
     _horizontalInput = 0;
     _payInput = false;

@@ -288,6 +288,19 @@ public class RulerTests
         // The top-left corner opens the menu.
         Tap(new Vector2(10f, Screen.height - 10f));
         Assert.Equal(Game.MenuState.Menu, Managers.game.menuState);
+
+        // A riding finger lifted while the app is paused leaves the next swipe free to ride.
+        Managers.game.menu.OnButtonContinue();
+        int frames = 0;
+        Swipe(middle, new Vector2(40f, 0f), () => {
+            if (++frames < 30) return false;
+            Game.ShowMenuIfInGame();
+            return true;
+        });
+        Managers.game.menu.OnButtonContinue();
+        start = player.transform.position.x;
+        Swipe(middle, new Vector2(40f, 0f), () => false, 2f);
+        Assert.True(player.transform.position.x > start + 1f);
     }
 
     /// <summary>
