@@ -82,7 +82,11 @@ public class AchievementManager : Manager
 			logText.color = Color.white;
 			logText.text = str;
 			Debug.Log(str);
-			// Text stays 15 s, then fades over 2 s.
+			// Text stays 15 s, then fades over 2 s; an older fade is dropped.
+			if (_tweener != null)
+			{
+				_tweener.Kill();
+			}
 			_tweener = logText.DOFade(0f, 2f).SetDelay(15f).OnComplete(() =>
 			{
 				_tweener = null;

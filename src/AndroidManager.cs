@@ -130,6 +130,7 @@ public class AndroidManager : MonoBehaviour, IUserDataPlatform, IUserProfilePlat
 				if(savedImage != null)
 				{
 					byte[] pngData = savedImage.EncodeToPNG();
+					Destroy(savedImage);
 					builder = builder.WithUpdatedPngCoverImage(pngData);
 				}
 				

@@ -59,6 +59,10 @@ public class Engagement : MonoBehaviour {
         StartCoroutine(LoadIfNoEngagement());
     }
 
+    private void OnDestroy() {
+        Language.OnLanguageChanged -= HandleOnLanguageChanged;
+    }
+
     private void Update() {
         if (_visible) {
             // Keep this effect seamless over time so there's not a pop.

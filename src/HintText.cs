@@ -10,7 +10,7 @@ public class HintText : MonoBehaviour {
     /// Where the input glyph goes; OnPayable applies only with touch controls.
     /// </summary>
     public enum GlyphPlacement { None, Under, Over, OnPayable }
-    enum State { Hidden, ShowingHint, ShowingStandHere }
+    enum State { Hidden, ShowingHint, ShowingStandHere, Swapping }
 
     // in per-object inspector
 
@@ -126,8 +126,7 @@ public class HintText : MonoBehaviour {
             bool inRange = Mathf.Abs(Managers.kingdom.player.transform.position.x - transform.position.x) < 1.0f;
 
             if (inRange && _state == State.ShowingStandHere) {
-                // The state only changes once the 0.2 s swap ends, so the swap can start again on
-                // each frame until then.
+                // The state is Swapping until the 0.2 s swap ends, so only one swap runs at a time.
                 StartCoroutine(SwapToHint());
             } else if (!inRange && _state == State.ShowingHint) {
                 StartCoroutine(SwapToStandHere());
@@ -170,6 +169,7 @@ public class HintText : MonoBehaviour {
     }
 
     IEnumerator SwapToHint() {
+        _state = State.Swapping;
         _label.CrossFadeAlpha(0, 0.2f, false);
         yield return new WaitForSeconds(0.2f);
         localizedText.SetKey(_currentHintTextKey);
@@ -179,6 +179,7 @@ public class HintText : MonoBehaviour {
     }
 
     IEnumerator SwapToStandHere() {
+        _state = State.Swapping;
         _label.CrossFadeAlpha(0, 0.2f, false);
         _tweener = glyph.DOFade(0, 0.2f).OnComplete(() => _tweener = null);
         yield return new WaitForSeconds(0.2f);

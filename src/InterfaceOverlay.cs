@@ -63,6 +63,9 @@ public class InterfaceOverlay : MonoBehaviour
             return;
         }
         gameObject.SetActive(true);
+        // A day counter still showing fades now, and its pending deactivation is dropped.
+        StopAllCoroutines();
+        dayCounter.CrossFadeAlpha(0, 1, false);
         // The tween is kept so OnDestroy can kill it if the overlay dies mid-fade.
         _tweener = vignette.DOFade(0.6f, 1).OnComplete(() =>
         {

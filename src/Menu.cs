@@ -628,8 +628,8 @@ public class Menu : MonoBehaviour
     }
     panel.alpha = targetAlpha;
 
-    // Deactivates the panel only when the fade-out has fully finished.
-    if (targetAlpha == 0)
+    // Deactivates the panel only when the fade-out has fully finished and it was not opened again.
+    if (targetAlpha == 0 && panel != _openPanel)
     {
       panel.gameObject.SetActive(false);
       panel.interactable = false;
