@@ -62,9 +62,13 @@ public class GAPS : MonoBehaviour
         {
             foreach (GameObject go in _projections)
             {
-                // The offset returns to the centre, where the region now is.
-                if (go != null) (go.GetComponent<Collider2D>() as BoxCollider2D).size = region.size;
-                if (go != null) (go.GetComponent<Collider2D>() as BoxCollider2D).offset = region.position + region.size / 2;
+                if (go != null)
+                {
+                    // The offset returns to the centre, where the region now is.
+                    BoxCollider2D col = go.GetComponent<Collider2D>() as BoxCollider2D;
+                    col.size = region.size;
+                    col.offset = region.position + region.size / 2;
+                }
             }
         }
     }
