@@ -155,16 +155,14 @@ public struct PersistentObjectLink
         if (string.IsNullOrEmpty(linkedObjectID))
             return null;
         var gameObject = Managers.saves.GetGameObject(linkedObjectID);
-        T component = gameObject.GetComponent<T>();
-        return component;
+        return gameObject.GetComponent<T>();
     }
 
     public GameObject Get()
     {
         if (string.IsNullOrEmpty(linkedObjectID))
             return null;
-        var gameObject = Managers.saves.GetGameObject(linkedObjectID);
-        return gameObject;
+        return Managers.saves.GetGameObject(linkedObjectID);
     }
 
     public bool IsNotNull()

@@ -69,8 +69,7 @@ public class PersistentManager : Manager
     {
         // Pads the version to two digits, e.g. version 34 with slot AUTO gives
         // "storage_v34_AUTO.dat".
-        var saveName = string.Format("storage_v{0,2:00}_{1}.dat", Version, slotName);
-        return saveName;
+        return string.Format("storage_v{0,2:00}_{1}.dat", Version, slotName);
     }
 
     public static void CheckAndReadySave(string slotName = AutoSaveSlotName)
@@ -119,8 +118,7 @@ public class PersistentManager : Manager
     public string GetID(Persistent forObject)
     {
         string id;
-        var foundIt = _objectIDs.TryGetValue(forObject, out id);
-        if (foundIt)
+        if (_objectIDs.TryGetValue(forObject, out id))
             return id;
         int i = 0;
         // IDs are "name-1", "name-2" and so on; the first free suffix is used, so objects with the
