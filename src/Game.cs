@@ -249,8 +249,7 @@ public class Game : Manager, IPersistent
             var joysticks = _rewired.controllers.Joysticks;
             if (joysticks.Count > 0)
             {
-                var joystick = joysticks[0];
-                Language.SetController(joystick);
+                Language.SetController(joysticks[0]);
             }
 
             _controllersChecked = true;
@@ -337,8 +336,7 @@ public class Game : Manager, IPersistent
                 else
                 {
                     _curtain.gameObject.SetActive(true);
-                    var alpha = _skipHoldDuration / _introSequence.skipButtonHoldDuration;
-                    _curtain.alpha = alpha;
+                    _curtain.alpha = _skipHoldDuration / _introSequence.skipButtonHoldDuration;
                     _curtain.FadeOut(1.0f, SpriteFX.EndAction.Deactivate);
                 }
             }

@@ -212,7 +212,7 @@ public class Pool : MonoBehaviour
 
     public static void Despawn(GameObject clone, float delay)
     {
-        bool b = TryDespawn(clone, delay);
+        TryDespawn(clone, delay);
     }
 
     public static bool TryDespawn(GameObject clone, float delay)
@@ -271,8 +271,7 @@ public class Pool : MonoBehaviour
         }
         else if (capacity <= 0 || _total < capacity)
         {
-            GameObject clone = FastClone(position, rotation, parent);
-            return clone;
+            return FastClone(position, rotation, parent);
         }
         else if (expendable)
         {

@@ -200,8 +200,7 @@ public static class Util
     /// </summary>
     public static float Time24(float time)
     {
-        float value = time - 24f * Mathf.Floor(time / 24f);
-        return value;
+        return time - 24f * Mathf.Floor(time / 24f);
     }
 
     /// <summary>
@@ -417,8 +416,7 @@ public static class Util
     {
         IntPtr clazz = AndroidJNI.FindClass("android.os.Build$VERSION");
         IntPtr field = AndroidJNI.GetStaticFieldID(clazz, "SDK_INT", "I");
-        int sdkLevel = AndroidJNI.GetStaticIntField(clazz, field);
-        return sdkLevel;
+        return AndroidJNI.GetStaticIntField(clazz, field);
     }
 
     /// <summary>
