@@ -172,9 +172,9 @@ public static class Util
         foreach (T monoBehaviour in list)
         {
             float x = monoBehaviour.transform.position.x;
-            float dist = x - cutoff;
+            float offsetFromCutoff = x - cutoff;
             float distance = Mathf.Abs(x - closeTo);
-            if (dist * direction > 0f && distance < minDistanceSoFar && distance < maxDistance)
+            if (offsetFromCutoff * direction > 0f && distance < minDistanceSoFar && distance < maxDistance)
             {
                 closestObject = monoBehaviour;
                 minDistanceSoFar = distance;
@@ -370,11 +370,11 @@ public static class Util
         for (int i = 0, j = poly.Length - 1; i < poly.Length; j = i++)
         {
             //j is previous vertex to i
-            float temp = poly[i].x * poly[j].y - poly[j].x * poly[i].y;
-            accumulatedArea += temp;
+            float cross = poly[i].x * poly[j].y - poly[j].x * poly[i].y;
+            accumulatedArea += cross;
 
-            centerX += (poly[i].x + poly[j].x) * temp;
-            centerY += (poly[i].y + poly[j].y) * temp;
+            centerX += (poly[i].x + poly[j].x) * cross;
+            centerY += (poly[i].y + poly[j].y) * cross;
         }
 
         // A degenerate polygon (collinear or empty) has near-zero area, so the origin is returned.
@@ -392,14 +392,14 @@ public static class Util
         return string.Join(separator, new List<string>(dict.Keys).ToArray());
     }
 
-    public static void SetLayerRecursively(GameObject obj, int newLayer)
+    public static void SetLayerRecursively(GameObject gameObject, int newLayer)
     {
-        if (null == obj)
+        if (null == gameObject)
         {
             return;
         }
-        obj.layer = newLayer;
-        foreach (Transform child in obj.transform)
+        gameObject.layer = newLayer;
+        foreach (Transform child in gameObject.transform)
         {
             if (null == child)
             {
