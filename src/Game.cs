@@ -471,9 +471,9 @@ public class Game : Manager, IPersistent
                 if (player.selectedPayable != null)
                 {
                     var payable = player.selectedPayable;
-                    Vector2 deltaPos = payable.transform.TransformPoint(payable.floatingCoinPosition);
+                    Vector2 coinSlotPosition = payable.transform.TransformPoint(payable.floatingCoinPosition);
 
-                    if ((position - deltaPos).magnitude < 1.5f)
+                    if ((position - coinSlotPosition).magnitude < 1.5f)
                     {
                         player.AddCoinToSelectedPayable();
                         return WorldTapObject.Payable;
@@ -772,16 +772,16 @@ public class Game : Manager, IPersistent
         }
     }
 
-    void HandleControllerConnectedEvent(Rewired.ControllerStatusChangedEventArgs obj)
+    void HandleControllerConnectedEvent(Rewired.ControllerStatusChangedEventArgs args)
     {
-        var controller = Rewired.ReInput.controllers.GetController(obj.controllerType, obj.controllerId);
+        var controller = Rewired.ReInput.controllers.GetController(args.controllerType, args.controllerId);
         // Every new controller is assigned to player 0. Hint glyphs follow the first detected
         // device, or any device while one joystick is attached.
         Rewired.ReInput.players.Players[0].controllers.AddController(controller, false);
 
         if (!_inputDeviceIdentified || _rewired.controllers.Joysticks.Count == 1)
         {
-            Language.SetController(Rewired.ReInput.controllers.GetJoystick(obj.controllerId));
+            Language.SetController(Rewired.ReInput.controllers.GetJoystick(args.controllerId));
             _inputDeviceIdentified = true;
         }
     }
