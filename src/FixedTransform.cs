@@ -50,19 +50,19 @@ public class FixedTransform : MonoBehaviour
         _fixOnEnable = false;
         if (symmetric)
         {
-            float cp = 0;
+            float campfireX = 0;
             if (Managers.kingdom != null)
             {
-                cp = Managers.kingdom.campfirePosition;
+                campfireX = Managers.kingdom.campfirePosition;
             }
             // Facing is +1 to the right of the campfire x and -1 at or left of it, inverted when
             // flipped. Campfire x defaults to 0 with no kingdom.
-            float s = transform.localPosition.x > cp ? 1 : -1;
+            float facing = transform.localPosition.x > campfireX ? 1 : -1;
             if (flipped)
             {
-                s *= -1;
+                facing *= -1;
             }
-            transform.localScale = new Vector3(s, 1, 1);
+            transform.localScale = new Vector3(facing, 1, 1);
         }
         Vector3 lp = transform.localPosition;
         if (fixZ)
