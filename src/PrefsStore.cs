@@ -71,12 +71,12 @@ public static class PrefsStore
 			{
 				if (exists)
 				{
-					string s = null;
+					string content = null;
 					try
 					{
-						s = (new StreamReader(stream, Encoding.UTF8)).ReadToEnd();
-						var ds = JsonUtility.FromJson<PrefsStoreData>(s);
-						foreach (var p in ds.pairs)
+						content = (new StreamReader(stream, Encoding.UTF8)).ReadToEnd();
+						var prefsData = JsonUtility.FromJson<PrefsStoreData>(content);
+						foreach (var p in prefsData.pairs)
 						{
 							// Keys set while the file was loading keep their new value. For
 							// duplicate keys in the file, the first one wins.
@@ -89,7 +89,7 @@ public static class PrefsStore
 						// A file that fails to parse leaves only the keys set during loading. The
 						// next write overwrites the file.
 						Debug.LogException(exception);
-						Debug.LogWarningFormat("Preferences file corrupted. Preferences reset.\nContent: {0}", s);
+						Debug.LogWarningFormat("Preferences file corrupted. Preferences reset.\nContent: {0}", content);
 					}
 				}
 				else
@@ -166,14 +166,14 @@ public static class PrefsStore
 	{
 		if (_dirty)
 		{
-			var ds = new PrefsStoreData();
+			var prefsData = new PrefsStoreData();
 			foreach (var p in _data)
 			{
-				ds.pairs.Add(new PrefsStorePair(p.Key, p.Value));
+				prefsData.pairs.Add(new PrefsStorePair(p.Key, p.Value));
 			}
-			var s = JsonUtility.ToJson(ds);
+			var json = JsonUtility.ToJson(prefsData);
 
-			Filer.Write(PrefsFilename, s, (success) =>
+			Filer.Write(PrefsFilename, json, (success) =>
 			{
 			});
 		}
