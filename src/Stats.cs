@@ -142,16 +142,16 @@ public class Stats : Manager, IPersistent
     public string[] GetStatDisplayValues()
     {
         var enums = Enum.GetValues(typeof(Stat));
-        string[] names = new string[enums.Length];
+        string[] displayValues = new string[enums.Length];
 
         for (int i=0; i<enums.Length; i++)
         {
             // Casting the index to Stat assumes the enum values run 0, 1, 2 and so on without
             // gaps, matching the order of GetStatDisplayNames.
-            names[i] = GetStat((Stat)i).ToString("0.##");
+            displayValues[i] = GetStat((Stat)i).ToString("0.##");
         }
 
-        return names;
+        return displayValues;
     }
 
     #region Data
