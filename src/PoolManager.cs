@@ -58,10 +58,10 @@ public class PoolManager : Manager
         // Erase when finished.
         poolRequests.requestedPrefabs.Clear();
 
-        List<Pool> pools2 = new List<Pool>(GetComponentsInChildren<Pool>());
+        List<Pool> sortedPools = new List<Pool>(GetComponentsInChildren<Pool>());
         // Reorders the pools alphabetically by name in the hierarchy.
-        pools2.Sort((a, b) => a.name.CompareTo(b.name));
-        foreach (Pool pool in pools2)
+        sortedPools.Sort((a, b) => a.name.CompareTo(b.name));
+        foreach (Pool pool in sortedPools)
         {
             pool.transform.SetAsLastSibling();
         }
