@@ -663,7 +663,7 @@ public class Game : Manager, IPersistent
         if (result == Result.Lost)
         {
             // Delete the auto save when player loses
-            Managers.saves.DeleteSavedGame("AUTO");
+            Managers.saves.DeleteSavedGame(PersistentManager.AutoSaveSlotName);
 
             gameOverSound.Play();
             

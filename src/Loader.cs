@@ -120,7 +120,7 @@ public class Loader : MonoBehaviour {
 		ShowProgress(Step.CheckSave, 0);
 		PrefsStore.Reload();
 		if (allowLoad) {
-			PersistentManager.CheckAndReadySave("AUTO");
+			PersistentManager.CheckAndReadySave(PersistentManager.AutoSaveSlotName);
 		}
         
 		UnlockManager.LoadUnlocks();
