@@ -202,7 +202,7 @@ public class Loader : MonoBehaviour {
 				yield return null;
 			}
 			ShowProgress(Step.GenerateOrLoad, 1);
-			_loadFinishTimeout = 3;
+			_loadFinishTimeout = RerollPlayerTimeout;
 		} else if (_task == Task.LoadGame) {
 			// Load the level
 			var saves = FindObjectOfType<PersistentManager>();
