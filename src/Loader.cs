@@ -378,7 +378,7 @@ public class Loader : MonoBehaviour {
 
 	void ShowProgress(Step step, float progress) {
 		// Each step fills a third of the bar, e.g. LoadScene at 0.5 gives (1 + 0.5) / 3 = 0.5.
-		progressFill.fillAmount = ((int)step + progress) / (float)TotalLoadSteps;
+		progressFill.fillAmount = ((int)step + progress) / TotalLoadSteps;
 	}
 
 	// Choose the player's model, skin color and coat of arms
