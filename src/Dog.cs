@@ -387,14 +387,14 @@ public class Dog : MonoBehaviour, IPersistent
   {
     return new DogData()
     {
-      color = (SerializableColor)_spriteFX.recolorB
+      color = _spriteFX.recolorB
     };
   }
 
   void IPersistent.ApplyData(object data)
   {
     var dogData = (DogData)data;
-    _spriteFX.recolorB = (Color)dogData.color;
+    _spriteFX.recolorB = dogData.color;
   }
 
   #endregion

@@ -96,7 +96,7 @@ public class DogSpawn : MonoBehaviour, IPersistent
     return new DogSpawnData
     {
       dogFreed = _dogFreed,
-      dogColor = (SerializableColor)_dogColor
+      dogColor = _dogColor
     };
   }
 
@@ -105,7 +105,7 @@ public class DogSpawn : MonoBehaviour, IPersistent
     var dogData = data as DogSpawnData;
 
     _dogFreed = dogData.dogFreed;
-    trappedDog.recolorB = _dogColor = (Color)dogData.dogColor;
+    trappedDog.recolorB = _dogColor = dogData.dogColor;
 
     // A dog freed earlier is not respawned here. It is expected to be restored separately, and
     // this only clears the cage.

@@ -47,14 +47,14 @@ public class Peasant : MonoBehaviour
         _toolScanner = new Scanner(transform, LayerMask.GetMask("Tools"), toolSpotRange, 1f, 1f);
         _toolScanner.SetTags("Bow", "Shield", "Scythe", "Hammer");
 
-        _fsm = new StateMachine((int)State.Idle, this);
-        _fsm.AddState((int)State.Idle, null, Idle, (int)State.Idle);
-        _fsm.AddState((int)State.GrabTool, null, GrabTool, (int)State.Idle);
-        _fsm.AddState((int)State.Flee, null, Flee, (int)State.Idle);
+        _fsm = new StateMachine(State.Idle, this);
+        _fsm.AddState(State.Idle, null, Idle, State.Idle);
+        _fsm.AddState(State.GrabTool, null, GrabTool, State.Idle);
+        _fsm.AddState(State.Flee, null, Flee, State.Idle);
         // A null source state makes this transition apply from any state, so fleeing outranks
         // idling and tool grabbing.
-        _fsm.AddTransition(null, ShouldFlee, (int)State.Flee);
-        _fsm.AddTransition((int)State.Idle, ShouldGrabTool, (int)State.GrabTool);
+        _fsm.AddTransition(null, ShouldFlee, State.Flee);
+        _fsm.AddTransition(State.Idle, ShouldGrabTool, State.GrabTool);
 
         // Enemy scanner is built after the state machine but before first use; fleeRange is read
         // here, so later changes to the field do not resize it.
@@ -65,7 +65,7 @@ public class Peasant : MonoBehaviour
     {
         // Re-entering Idle on enable restarts behaviour for pooled instances that are despawned
         // and spawned again.
-        _fsm.GoToState((int)State.Idle);
+        _fsm.GoToState(State.Idle);
         Managers.stats.Increment(Stat.Peasants);
         // Delays the first world-wide tool search by a full globalScanInterval after enabling.
         _lastGlobalScan = Time.time;
