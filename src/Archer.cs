@@ -258,9 +258,7 @@ public class Archer : MonoBehaviour, IPersistent {
         if (!this._hasPickedSide) {
             float x = transform.position.x;
             if (Mathf.Abs(Managers.kingdom.campfirePosition - x) < 10f) {
-                // The cast assumes Side uses -1 and 1 for its two values, the same way it is
-                // multiplied as (int) elsewhere.
-                this._guardSide = (Side)(Random.value < 0.5f ? -1 : 1);
+                this._guardSide = Random.value < 0.5f ? Side.Left : Side.Right;
             } else if (x > Managers.kingdom.campfirePosition) {
                 this._guardSide = Side.Right;
             } else {

@@ -49,7 +49,7 @@ public class Ghost : MonoBehaviour
 
         _fsm = new StateMachine(State.WaitForPlayer, this, false);
         _fsm.AddState(State.WaitForPlayer, null);
-        _fsm.AddState(State.ShowGoal, ShowGoal, null, 1);
+        _fsm.AddState(State.ShowGoal, ShowGoal, null, State.ShowGoal);
         _fsm.AddState(State.GoToPlayer, null, GoToPlayer, State.GoToPlayer);
         _fsm.AddState(State.Fade, Fade);
 
@@ -58,9 +58,9 @@ public class Ghost : MonoBehaviour
         _fsm.AddTransition(State.GoToPlayer, ShouldFade, State.Fade, false);
         _fsm.AddTransition(State.ShowGoal, ShouldFade, State.Fade, false);
 
-        // With no stored previous player, model 1 or 2 is picked at random with a random banner
-        // colour. After a loss the last ruler's look is reused.
-        var player = (Player.Model) (UnityEngine.Random.value < 0.5f ? 1 : 2);
+        // With no stored previous player, the king or queen model is picked at random with a random
+        // banner colour. After a loss the last ruler's look is reused.
+        var player = UnityEngine.Random.value < 0.5f ? Player.Model.King : Player.Model.Queen;
         var color = ColorFunctions.RandomBannerColor();
         
         if (PrefsStore.GetInt(Game.PPPreviousPlayerStored) == 1)

@@ -67,8 +67,8 @@ public class Hermit : Payable {
         _fsm = new StateMachine(State.GoToCastle, this, false);
 
         _fsm.AddState(State.GoToCastle, null, GoToCastle, State.SearchPickupSpot);
-        _fsm.AddState(State.Halt, null, Halt, 0);
-        _fsm.AddState(State.Building, null, Building, 0);
+        _fsm.AddState(State.Halt, null, Halt, State.GoToCastle);
+        _fsm.AddState(State.Building, null, Building, State.GoToCastle);
         _fsm.AddState(State.Riding, Ride);
         // SearchPickupSpot chains back to itself, so the hermit keeps searching until a transition
         // leaves it.
