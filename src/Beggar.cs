@@ -183,11 +183,9 @@ public class Beggar : MonoBehaviour, IPersistent
 
     bool ShouldDuck()
     {
-        bool seesEnemy = true;
-
         // The _ducking check keeps the transition from restarting Duck while it is already
         // running.
-        return !_ducking && SeesEnemy() == seesEnemy;
+        return !_ducking && SeesEnemy();
     }
 
     bool SeesEnemy()

@@ -79,8 +79,7 @@ public class JobAssigner
         // Core logic.
         Run();
 
-        int[] assignments = GetAssignments();
-        return assignments;
+        return GetAssignments();
     }
 
     private void Run()

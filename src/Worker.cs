@@ -415,8 +415,7 @@ public class Worker : MonoBehaviour
         int distance = (int)Mathf.Abs(workable.transform.position.x - transform.position.x);
         int workerCost = (workersNeeded - 1) * 10;
         int prioritizationFactor = workable.GetWorkPriority();
-        int cost = distance - workerCost - prioritizationFactor;
-        return cost;
+        return distance - workerCost - prioritizationFactor;
     }
 
     void OnAnimHammerHit()
