@@ -315,8 +315,8 @@ public class Boss : MonoBehaviour, IPersistent
 
     void IPersistent.ApplyData(object data)
     {
-        BossData state = data as BossData;
+        BossData bossData = data as BossData;
         // Throws if the saved data is not BossData.
-        _hasReachedCenter = state.hasReachedCenter;
+        _hasReachedCenter = bossData.hasReachedCenter;
     }
 }

@@ -13,19 +13,19 @@ class GroundData {
 public class Ground : MonoBehaviour, IPersistent {
     // retrieve data that needs to be preserved
     System.Object IPersistent.RetrieveData() {
-        var c = GetComponent<BoxCollider2D>();
+        var boxCollider = GetComponent<BoxCollider2D>();
         return new GroundData() {
-            colliderOffset = c.offset,
-            colliderSize = c.size
+            colliderOffset = boxCollider.offset,
+            colliderSize = boxCollider.size
         };
     }
     
     // apply the data that needs to be preserved
     void IPersistent.ApplyData(System.Object data) {
-        var c = GetComponent<BoxCollider2D>();
+        var boxCollider = GetComponent<BoxCollider2D>();
         var groundData = data as GroundData;
         // Throws if data is not GroundData, since the 'as' cast gives null.
-        c.offset = groundData.colliderOffset;
-        c.size = groundData.colliderSize;
+        boxCollider.offset = groundData.colliderOffset;
+        boxCollider.size = groundData.colliderSize;
     }
 }

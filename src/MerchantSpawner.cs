@@ -45,8 +45,8 @@ public class MerchantSpawner : MonoBehaviour, IPersistent {
 	}
 
 	void IPersistent.ApplyData(object data) {
-		MerchantSpawnerData mspd = data as MerchantSpawnerData;
-		_hasSpawned = mspd.hasSpawned;
+		MerchantSpawnerData spawnerData = data as MerchantSpawnerData;
+		_hasSpawned = spawnerData.hasSpawned;
 	}
 	#endregion
 

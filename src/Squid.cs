@@ -396,12 +396,12 @@ public class Squid : MonoBehaviour, IPersistent
 
     void IPersistent.ApplyData(object data)
     {
-        var result = data as SquidData;
+        var squidData = data as SquidData;
 
-        // Assumes data is SquidData; anything else makes result null and throws here.
-        for (int i = 0; i < result.victims.Length; ++i)
+        // Assumes data is SquidData; anything else makes squidData null and throws here.
+        for (int i = 0; i < squidData.victims.Length; ++i)
         {
-            var character = result.victims[i].GetComponent<Character>();
+            var character = squidData.victims[i].GetComponent<Character>();
             _victims.Add(character);
         }
 
@@ -412,7 +412,7 @@ public class Squid : MonoBehaviour, IPersistent
             if (!_victims.Contains(character))
                 Pool.Despawn(character.gameObject);
 
-        if (result.state == State.Retreat)
-            _fsm.GoToState(result.state);
+        if (squidData.state == State.Retreat)
+            _fsm.GoToState(squidData.state);
     }
 }
