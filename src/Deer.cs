@@ -276,11 +276,11 @@ public class Deer : MonoBehaviour {
       Rect region = forest.GetRegion();
       // Distance from the forest edge, negative when inside it; the forest with the smallest value
       // becomes the habitat.
-      float distToCenter = Mathf.Max(pos - region.xMax,
+      float distToEdge = Mathf.Max(pos - region.xMax,
       region.xMin - pos);
-      if (distToCenter < minDist)
+      if (distToEdge < minDist)
       {
-        minDist = distToCenter;
+        minDist = distToEdge;
         _habitat.min = region.xMin;
         _habitat.max = region.xMax;
       }

@@ -325,14 +325,14 @@ public class Troll : MonoBehaviour, IPersistent
 
 	bool ShouldGrabLoot()
 	{
-		foreach (var gameObject in _lootScanner.GetAll())
+		foreach (var lootObject in _lootScanner.GetAll())
 		{
-			var droppable = gameObject.GetComponent<Droppable>();
+			var droppable = lootObject.GetComponent<Droppable>();
 			if (droppable != null)
 			{
 				// Loot already claimed by another troll is skipped so two trolls don't go for the
 				// same item.
-				if (droppable.enemyClaimer == null || droppable.enemyClaimer == base.gameObject)
+				if (droppable.enemyClaimer == null || droppable.enemyClaimer == gameObject)
 				{
 					_targetLoot = droppable;
 					return true;

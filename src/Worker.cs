@@ -242,11 +242,11 @@ public class Worker : MonoBehaviour
 
                 if (_currentWork.GetFixedWorkPosition())
                 {
-                    float otherWorkerX = _currentWork.transform.position.x;
+                    float workX = _currentWork.transform.position.x;
 
                     _rigidbody.velocity = Vector2.zero;
                     pos = transform.position;
-                    pos.x = otherWorkerX + currentWorkPosition;
+                    pos.x = workX + currentWorkPosition;
                     pos.y = _currentWork.GetWorkHeight();
 
                     if (_currentWork.GetAdjustZ() == Workable.AdjustZ.Behind)
