@@ -57,9 +57,9 @@ public class BeggarCamp : MonoBehaviour
                 // close by.
                 if (closeBeggars.Count > maxBeggars)
                 {
-    				var b = closeBeggars[0];
-                    _beggars.Remove(b);
-                    Pool.Despawn(b.gameObject);
+    				var beggar = closeBeggars[0];
+                    _beggars.Remove(beggar);
+                    Pool.Despawn(beggar.gameObject);
                 }
             }
         }

@@ -250,9 +250,9 @@ public class Merchant : Payable,IPersistent {
 	}
 
 	private bool IsSpotFree(float center) {
-		float half_width = _collider.size.x / 2;
-		var p1 = new Vector2(center - half_width,transform.position.y);
-		var p2 = new Vector2(center + half_width,transform.position.y + 0.5f);
+		float halfWidth = _collider.size.x / 2;
+		var p1 = new Vector2(center - halfWidth,transform.position.y);
+		var p2 = new Vector2(center + halfWidth,transform.position.y + 0.5f);
 		var count = Physics2D.OverlapAreaNonAlloc(p1,p2,_overlaps,_payableLayer);
 
 		// Two hits always include something else; one hit is free only if it is the merchant's own

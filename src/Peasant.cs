@@ -168,13 +168,13 @@ public class Peasant : MonoBehaviour
         if (!Managers.kingdom.isDaytime)
             return false;
         var tools = FindObjectsOfType<DroppableTool>();
-        foreach (var t in tools)
+        foreach (var tool in tools)
         {
             // Only the first tool this peasant can claim is taken, so two peasants are not sent to
             // the same abandoned tool.
-            if (!t.pickedUp && t.tag != "Crown" && t.TryFriendlyClaim(gameObject, 60f))
+            if (!tool.pickedUp && tool.tag != "Crown" && tool.TryFriendlyClaim(gameObject, 60f))
             {
-                _target = t.gameObject;
+                _target = tool.gameObject;
                 return true;
             }
         }

@@ -42,21 +42,21 @@ public class PopulationController : MonoBehaviour
 			if(_elapsedTime >= _actualUpdateInterval)
 			{
 				_elapsedTime = 0;
-				Rect r = _gaps.GetRegion();
+				Rect region = _gaps.GetRegion();
 
 				// Regions of this width or less are never populated.
-				if(r.width > minimumRegionSize)
+				if(region.width > minimumRegionSize)
 				{
 					int total;
 					// Winterness at 0.5 or above switches to winterDensity; a width of 25 at
 					// density 0.1 gives a target of 3.
 					if(Managers.world.winterness < 0.5f)
 					{
-						total = Mathf.CeilToInt(r.width * density);
+						total = Mathf.CeilToInt(region.width * density);
 					}
 					else
 					{
-						total = Mathf.CeilToInt(r.width * winterDensity);
+						total = Mathf.CeilToInt(region.width * winterDensity);
 					}
 
 					int diff = total - PopulationCount();
@@ -80,11 +80,11 @@ public class PopulationController : MonoBehaviour
 
 	void SpawnCreature()
 	{
-		Rect r = _gaps.GetRegion();
-		Vector3 v = new Vector3(randomPositionSpawn ? UnityEngine.Random.Range(r.xMin, r.xMax) : transform.localPosition.x, spawnHeight, prefab.transform.localPosition.z);
+		Rect region = _gaps.GetRegion();
+		Vector3 position = new Vector3(randomPositionSpawn ? UnityEngine.Random.Range(region.xMin, region.xMax) : transform.localPosition.x, spawnHeight, prefab.transform.localPosition.z);
 		GameObject go = Pool.SpawnGO(prefab);
 		go.transform.parent = transform.parent;
-		go.transform.localPosition = v;
+		go.transform.localPosition = position;
 
 		_population.Add(go);
 	}

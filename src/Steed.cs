@@ -511,11 +511,11 @@ public class Steed : Payable, IPersistent
 
             for (int i=0; i<numColliders; ++i)
             {
-                Damageable dmg = _hitColliders[i].GetComponent<Damageable>();
-                if (dmg != null && dmg.IsDamagedBy(DamageSource.PlayerSteed))
+                Damageable damageable = _hitColliders[i].GetComponent<Damageable>();
+                if (damageable != null && damageable.IsDamagedBy(DamageSource.PlayerSteed))
                 {
                     hit = true;
-                    dmg.ReceiveDamage(attackDamage, gameObject, DamageSource.PlayerSteed);
+                    damageable.ReceiveDamage(attackDamage, gameObject, DamageSource.PlayerSteed);
                 }
             }
 
