@@ -203,7 +203,7 @@ public class Merchant : Payable,IPersistent {
 		var coin = Pool.Spawn<Coin>(Managers.holder.coinPrefab);
 		// Nobody may pick the coin up by the default policy; friendlyClaimer is set next so the
 		// player can claim it.
-		coin.Drop(_mule.gameObject,force,new Vector2(0,0.25f),global::Droppable.PickUpPolicy.Nobody);
+		coin.Drop(_mule.gameObject,force,new Vector2(0,0.25f),Droppable.PickUpPolicy.Nobody);
 		coin.friendlyClaimer = Managers.kingdom.player.gameObject;
 	}
 

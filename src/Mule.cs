@@ -49,6 +49,6 @@ public class Mule : MonoBehaviour {
 	}
 
 	public void FadeOut(float duration) {
-		_spriteFX.FadeOut(duration,global::SpriteFX.EndAction.None);
+		_spriteFX.FadeOut(duration,SpriteFX.EndAction.None);
 	}
 }
