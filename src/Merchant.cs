@@ -203,7 +203,7 @@ public class Merchant : Payable,IPersistent {
 		var coin = Pool.Spawn<Coin>(Managers.holder.coinPrefab);
 		// Nobody may pick the coin up by the default policy; friendlyClaimer is set next so the
 		// player can claim it.
-		coin.Drop(_mule.gameObject,force,new Vector2(0,0.25f),global::Droppable.PickUpPolicy.Nobody);
+		coin.Drop(_mule.gameObject,force,new Vector2(0,0.25f),Droppable.PickUpPolicy.Nobody);
 		coin.friendlyClaimer = Managers.kingdom.player.gameObject;
 	}
 
@@ -250,9 +250,9 @@ public class Merchant : Payable,IPersistent {
 	}
 
 	private bool IsSpotFree(float center) {
-		float half_width = _collider.size.x / 2;
-		var p1 = new Vector2(center - half_width,transform.position.y);
-		var p2 = new Vector2(center + half_width,transform.position.y + 0.5f);
+		float halfWidth = _collider.size.x / 2;
+		var p1 = new Vector2(center - halfWidth,transform.position.y);
+		var p2 = new Vector2(center + halfWidth,transform.position.y + 0.5f);
 		var count = Physics2D.OverlapAreaNonAlloc(p1,p2,_overlaps,_payableLayer);
 
 		// Two hits always include something else; one hit is free only if it is the merchant's own

@@ -242,11 +242,11 @@ public class Worker : MonoBehaviour
 
                 if (_currentWork.GetFixedWorkPosition())
                 {
-                    float otherWorkerX = _currentWork.transform.position.x;
+                    float workX = _currentWork.transform.position.x;
 
                     _rigidbody.velocity = Vector2.zero;
                     pos = transform.position;
-                    pos.x = otherWorkerX + currentWorkPosition;
+                    pos.x = workX + currentWorkPosition;
                     pos.y = _currentWork.GetWorkHeight();
 
                     if (_currentWork.GetAdjustZ() == Workable.AdjustZ.Behind)
@@ -415,8 +415,7 @@ public class Worker : MonoBehaviour
         int distance = (int)Mathf.Abs(workable.transform.position.x - transform.position.x);
         int workerCost = (workersNeeded - 1) * 10;
         int prioritizationFactor = workable.GetWorkPriority();
-        int cost = distance - workerCost - prioritizationFactor;
-        return cost;
+        return distance - workerCost - prioritizationFactor;
     }
 
     void OnAnimHammerHit()
