@@ -355,7 +355,7 @@ public class Catapult : Workable, IPersistent {
 
 	private void HandleOnDeath(GameObject damager)
 	{
-		GameObject wreck = (GameObject)Instantiate(wreckPrefab, transform.position, transform.rotation); ;
+		GameObject wreck = Instantiate(wreckPrefab, transform.position, transform.rotation);
 		wreck.transform.localScale = new Vector3(direction, 1f, 1f);
 		Destroy(gameObject);
 	}

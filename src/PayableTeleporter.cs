@@ -76,7 +76,7 @@ public class PayableTeleporter : Payable, IPersistent
         {
             // No partner yet, so an exit is spawned here; this teleporter and the player are
             // handed over to it.
-            TeleporterExit entrance = Instantiate(teleporterExitPrefab) as TeleporterExit;
+            TeleporterExit entrance = Instantiate(teleporterExitPrefab);
             entrance.transform.SetParent(transform.parent);
             entrance.transform.position = transform.position;
             entrance.Initialize(Managers.kingdom.player, this);

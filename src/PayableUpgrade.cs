@@ -83,7 +83,7 @@ public class PayableUpgrade : Payable, IPersistent
     {
         // The passenger is consumed only on the paid lookup, not in CanPay.
         GameObject upgradePrefab = GetUpgradePrefab(true);
-        GameObject newObject = Instantiate(upgradePrefab) as GameObject;
+        GameObject newObject = Instantiate(upgradePrefab);
         float z = newObject.transform.position.z;
         newObject.transform.parent = transform.parent;
         // Keeps the new prefab's own z so its draw depth is kept.

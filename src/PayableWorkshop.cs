@@ -22,7 +22,7 @@ public class PayableWorkshop : Payable
         // Side's integer value sets the direction, so the catapult sits 1.2 units toward that
         // side.
         float offset = (int) side * 1.2f;
-        _catapult = Instantiate(catapultPrefab) as Catapult;
+        _catapult = Instantiate(catapultPrefab);
         _catapult.side = side;
         _catapult.transform.parent = transform.parent.parent;
         _catapult.transform.position = new Vector3(transform.position.x + offset, 1f, _catapult.GetComponent<FixedTransform>().z);
