@@ -92,8 +92,8 @@ public class Catapult : Workable, IPersistent {
 			_direction = value;
 			flippable.localScale = new Vector3(_direction, 1f, 1f);
 			//center the rigidbody under the weight so the catapult rocks a little
-			if(direction == 1) _rigidbody.centerOfMass = (Vector2)frontWheel.transform.localPosition;
-			else _rigidbody.centerOfMass = (Vector2)rearWheel.transform.localPosition;
+			if(direction == 1) _rigidbody.centerOfMass = frontWheel.transform.localPosition;
+			else _rigidbody.centerOfMass = rearWheel.transform.localPosition;
 		}
 	}
 	
@@ -104,7 +104,7 @@ public class Catapult : Workable, IPersistent {
 		_rigidbody = Require.Component<Rigidbody2D>(this);
 
 		//center the rigidbody under the weight so the catapult rocks a little
-		_rigidbody.centerOfMass = (Vector2)frontWheel.transform.localPosition;
+		_rigidbody.centerOfMass = frontWheel.transform.localPosition;
 		//find in front and just a little behind
 		_enemyScanner = new Scanner(flippable, LayerMask.GetMask("Enemies"), scanRange.max, 2f,8f);
 		// Negative so the scan also reaches scanRange.min behind the catapult.
@@ -153,8 +153,7 @@ public class Catapult : Workable, IPersistent {
 		if (_state == State.Moving){
 			// Workers line up behind the catapult, one sprite width apart: with two workers facing
 			// right the offset is -(0.125 + 1.5) = -1.625.
-			float offset = -direction * (0.125f+0.75f*_currentWorkers.Count);
-			return offset;
+			return -direction * (0.125f+0.75f*_currentWorkers.Count);
 		}
 		if (_state == State.Reloading){
 			return -direction * 0.875f;
