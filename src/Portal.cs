@@ -496,7 +496,7 @@ public class Portal : MonoBehaviour, IPersistent
 			foreach (var d in debris)
 			{
 				// E.g. 30 of 100 hit points left crumbles each debris group by 0.7.
-				d.CrumblePercentage((1f - (float)_damageable.hitPoints / (float)_damageable.initialHitPoints));
+				d.CrumblePercentage((1f - (float)_damageable.hitPoints / _damageable.initialHitPoints));
 			}
 		}
 	}

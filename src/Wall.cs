@@ -133,7 +133,7 @@ public class Wall : Workable
             _debrisGroup.gameObject.SetActive(true);
 
             // Fraction lost, e.g. 3 of 10 hit points gives 0.7 crumbled.
-            float amount = 1f - (float)_damageable.hitPoints / (float)_damageable.initialHitPoints;
+            float amount = 1f - (float)_damageable.hitPoints / _damageable.initialHitPoints;
             _debrisGroup.CrumblePercentage(amount);
         }
         else
