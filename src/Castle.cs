@@ -303,8 +303,7 @@ public class Castle : MonoBehaviour, IPersistent
 
     object IPersistent.RetrieveData()
     {
-        CastleData state = new CastleData ();
-        return state;
+        return new CastleData ();
     }
 
     void IPersistent.ApplyData(object data)

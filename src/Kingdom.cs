@@ -748,8 +748,7 @@ public class Kingdom : Manager, IPersistent
             // worker i, job j
             Workable jobWorkable = _workJobs[j].workable;
             Worker worker = _availableWorkersCache[i];
-            int cost = worker.GetTaskCost(jobWorkable, _workJobs[j].workersNeeded);
-            return cost;
+            return worker.GetTaskCost(jobWorkable, _workJobs[j].workersNeeded);
         });
 
         for (int i = 0; i < numWorkers; i++)

@@ -123,8 +123,7 @@ public abstract class Payable : MonoBehaviour {
 		float x = -0.5f * sec + index * floatingCoinSpacing;
 		// Cosine dip curves the row into an arc that sags toward the edges, snapped to the pixel
 		// grid.
-		Vector3 result = Dejiggler.RoundToPixels(new Vector3(x,0.3f * (Mathf.Cos(x) - 1),- 0.01f));
-		return result;
+		return Dejiggler.RoundToPixels(new Vector3(x,0.3f * (Mathf.Cos(x) - 1),- 0.01f));
 	}
 
 	public void Select() {

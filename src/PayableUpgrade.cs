@@ -128,8 +128,7 @@ public class PayableUpgrade : Payable, IPersistent
             }
         }
 
-        upgradePrefab = nextPrefab;
-        return upgradePrefab;
+        return nextPrefab;
     }
 
     public void ApplyData(object data)
