@@ -302,8 +302,8 @@ public class Kingdom : Manager, IPersistent
         FetchArchersForJob(slot.gameObject, 1);
     }
 
-    public void RemoveGuardSlot(GuardSlot position) {
-        _guardSlots.Remove(position);
+    public void RemoveGuardSlot(GuardSlot slot) {
+        _guardSlots.Remove(slot);
     }
 
     private void FindPortals()
@@ -813,9 +813,8 @@ public class Kingdom : Manager, IPersistent
         }
     }
 
-    static Comparison<Archer> aap = delegate (Archer x, Archer y) {
-        Vector3 p = x.transform.position;
-        return (p.x).CompareTo(y.transform.position.x);
+    static Comparison<Archer> _compareByX = delegate (Archer x, Archer y) {
+        return x.transform.position.x.CompareTo(y.transform.position.x);
     };
 
     private void DistributeFreeArchers()
@@ -829,7 +828,7 @@ public class Kingdom : Manager, IPersistent
             }
         }
 
-        _availableArchersCache.Sort(aap);
+        _availableArchersCache.Sort(_compareByX);
 
         // The available archers are sorted by x, and the left half guards the left side. With an
         // odd count the extra archer goes right: 5 archers give 2 left and 3 right.
@@ -855,9 +854,7 @@ public class Kingdom : Manager, IPersistent
 
         float jobPosition = jobObject.transform.position.x;
         Comparison<Archer> distanceComparison = delegate (Archer a, Archer b) {
-            Vector3 p = a.transform.position;
-            float ad = Mathf.Abs(p.x - jobPosition);
-            return ad.CompareTo(Mathf.Abs(b.transform.position.x - jobPosition));
+            return Mathf.Abs(a.transform.position.x - jobPosition).CompareTo(Mathf.Abs(b.transform.position.x - jobPosition));
         };
 
         _availableArchersCache.Sort(distanceComparison);
