@@ -110,19 +110,19 @@ public class Boat : Workable, IPersistent {
             // Within 0.125 units the boat counts as arrived.
             if (Mathf.Abs(deltaX) > 0.125f) {
                 // how many will push the boat?
-                var numCaptains = 0;
+                var numPushers = 0;
 
                 for (var i = 0; i < _pushPositions.Length; i++) {
                     if (_pushPositions[i].beingPushed) {
-                        numCaptains += 1;
+                        numPushers += 1;
                     }
                 }
 
-                if (numCaptains > 0) {
+                if (numPushers > 0) {
                     // Speed grows with the number of occupied push positions, for example two
                     // pushers at 0.2 give 0.4. Over forest it is cut by the multiplier, to 0.24 at
                     // 0.6.
-                    _speed = numCaptains * pushSpeed;
+                    _speed = numPushers * pushSpeed;
 
                     // Forest is probed 3 units above the boat's origin.
                     var point = new Vector2(transform.position.x, transform.position.y + 3f);

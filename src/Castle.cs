@@ -234,13 +234,13 @@ public class Castle : MonoBehaviour, IPersistent
         bool success = false;
         if (currentWall != null)
         {
-            int wallIndex = 0;
+            int newLevel = 0;
             PayableUpgrade payableUpgrade = currentWall.GetComponent<PayableUpgrade>() ??
                                             currentWall.GetComponentInParent<PayableUpgrade>();
             switch(currentWall.tag)
             {
                 case "WallFoundation":
-                    wallIndex = level;
+                    newLevel = level;
                     success = true;
                     break;
                 case "WallWreck":
@@ -249,7 +249,7 @@ public class Castle : MonoBehaviour, IPersistent
                         var wall = payableUpgrade.nextPrefab.GetComponent<Wall>();
                         // A wreck is rebuilt at the higher of the requested level and the wall it
                         // would become.
-                        wallIndex = Mathf.Max(level, wall.level);
+                        newLevel = Mathf.Max(level, wall.level);
                         success = true;
                     }
                     break;
@@ -257,7 +257,7 @@ public class Castle : MonoBehaviour, IPersistent
                     var wallComponent = payableUpgrade.GetComponent<Wall>();
                     if (level > wallComponent.level)
                     {
-                        wallIndex = level;
+                        newLevel = level;
                         success = true;
                     }
                     break;
@@ -269,7 +269,7 @@ public class Castle : MonoBehaviour, IPersistent
                     payableUpgrade = parentWall.GetComponent<PayableUpgrade>();
                     if (level > parentWall.level)
                     {
-                        wallIndex = level;
+                        newLevel = level;
                         success = true;
                     }
                     break;
@@ -277,7 +277,7 @@ public class Castle : MonoBehaviour, IPersistent
             if (success)
             {
                 // wallPrefabs is indexed from level 1; for a level-1 wall that is index 0.
-                Wall wall = Instantiate(Managers.holder.wallPrefabs[wallIndex - 1]);
+                Wall wall = Instantiate(Managers.holder.wallPrefabs[newLevel - 1]);
                 wall.transform.SetParent(payableUpgrade.transform.parent);
                 wall.transform.position = payableUpgrade.transform.position;
                 Destroy(payableUpgrade.gameObject);

@@ -371,12 +371,12 @@ public class Droppable : MonoBehaviour
       if (transform.position.y < waterLine)
       {
         // Create a splash in place of the droppable
-        var icePuff = Pool.SpawnGO(
+        var splash = Pool.SpawnGO(
           Managers.holder.splashMidPrefab,
           transform.position + new Vector3(0, 0.125f, -.01f),
           Quaternion.identity,
           Managers.world.gameLayer);
-        icePuff.GetComponent<Animator>().Play(APSplash, -1, 0);
+        splash.GetComponent<Animator>().Play(APSplash, -1, 0);
         if (splashSound != null)
         {
           splashSound.Play(transform.position);

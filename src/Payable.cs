@@ -119,8 +119,8 @@ public abstract class Payable : MonoBehaviour {
 	}
 
 	private Vector3 FloatingCoinInRow(int index,int numInRow) {
-		float sec = floatingCoinSpacing * (numInRow - 1);
-		float x = -0.5f * sec + index * floatingCoinSpacing;
+		float rowWidth = floatingCoinSpacing * (numInRow - 1);
+		float x = -0.5f * rowWidth + index * floatingCoinSpacing;
 		// Cosine dip curves the row into an arc that sags toward the edges, snapped to the pixel
 		// grid.
 		return Dejiggler.RoundToPixels(new Vector3(x,0.3f * (Mathf.Cos(x) - 1),- 0.01f));

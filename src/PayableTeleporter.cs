@@ -76,10 +76,10 @@ public class PayableTeleporter : Payable, IPersistent
         {
             // No partner yet, so an exit is spawned here; this teleporter and the player are
             // handed over to it.
-            TeleporterExit entrance = Instantiate(teleporterExitPrefab);
-            entrance.transform.SetParent(transform.parent);
-            entrance.transform.position = transform.position;
-            entrance.Initialize(Managers.kingdom.player, this);
+            TeleporterExit exit = Instantiate(teleporterExitPrefab);
+            exit.transform.SetParent(transform.parent);
+            exit.transform.position = transform.position;
+            exit.Initialize(Managers.kingdom.player, this);
         }
 
         ResetCooldown(cooldown);

@@ -514,24 +514,24 @@ public class Portal : MonoBehaviour, IPersistent
 
 	void IPersistent.ApplyData(object data)
 	{
-		var portal = (PortalData)data;
+		var portalData = (PortalData)data;
 
 		// --- restore spawning
-		SpawnEnemies(portal.spawnQueue, true);
+		SpawnEnemies(portalData.spawnQueue, true);
 
 		// --- restore state
-		if (portal.state == State.Open) {
+		if (portalData.state == State.Open) {
 			Open();
 		}
-		else if (portal.state == State.Closed) {
+		else if (portalData.state == State.Closed) {
 			// Close only affects open regular portals.
 			Close();
 		}
-		else if (portal.state == State.Rebuilding) {
+		else if (portalData.state == State.Rebuilding) {
 			// The state and the remaining time must be set before SetCrumbleState, which reads
 			// _rebuildTimeRemaining.
 			state = State.Rebuilding;
-			_rebuildTimeRemaining = portal.rebuildTimeRemaining;
+			_rebuildTimeRemaining = portalData.rebuildTimeRemaining;
 			SetCrumbleState();
 		}
 	}

@@ -148,12 +148,12 @@ public class TeleporterExit : MonoBehaviour, IControllable {
 
     Camera.main.GetComponent<MainCamera>().SetTarget(_player.gameObject, false, true);
 
-    Vector3 offsetA = transform.position - new Vector3(1f, 0);
-    Vector3 offsetB = transform.position + new Vector3(1f, 1f);
+    Vector3 cornerA = transform.position - new Vector3(1f, 0);
+    Vector3 cornerB = transform.position + new Vector3(1f, 1f);
 
     // This checks a box from one unit left to one unit right and up to one unit above the exit. A
     // rift is left only when no Payable is there, so the two never overlap.
-    Collider2D collider = Physics2D.OverlapArea(offsetA, offsetB, LayerMask.GetMask("Payable"));
+    Collider2D collider = Physics2D.OverlapArea(cornerA, cornerB, LayerMask.GetMask("Payable"));
 
     if (collider == null) {
       TeleporterRift rift = Instantiate(teleporterRiftPrefab);

@@ -146,11 +146,11 @@ public class WorkableTree : Workable, IPersistent
 
     void IPersistent.ApplyData(object data)
     {
-        var wtData = data as WorkableTreeData;
+        var treeData = data as WorkableTreeData;
 
         // Re-marking through MarkForChopping also restores the mark sprite, the moss fade and the
         // work listing.
-        if (wtData.marked)
+        if (treeData.marked)
         {
             MarkForChopping();
         }
