@@ -45,8 +45,7 @@ public class Level : MonoBehaviour
                 var layerName = layer.ToString();
                 // Every ContentLayers value needs a direct child with the same name, or Find
                 // returns null and this throws.
-                var gameObject = transform.Find(layerName).gameObject;
-                _contentLayers[layerName] = gameObject;
+                _contentLayers[layerName] = transform.Find(layerName).gameObject;
             }
         }
     }
@@ -198,8 +197,7 @@ public class Level : MonoBehaviour
         // Tiles are sorted by X so that GetContiguousRegions sees neighbors in order.
         System.Array.Sort(tiles, delegate(Tile x, Tile y)
         {
-            var xp = x.transform.localPosition;
-            return xp.x.CompareTo(y.transform.localPosition.x);
+            return x.transform.localPosition.x.CompareTo(y.transform.localPosition.x);
         });
         AddScatteredObjects(tiles);
 
@@ -322,7 +320,7 @@ public class Level : MonoBehaviour
     void ScatterObjectsInRegion(ScatteredObject prefab, Rect region, float start, float end)
     {
         var x = start;
-        var direcion = end > start ? 1 : -1;
+        var direction = end > start ? 1 : -1;
         var spacing = prefab.spacing;
         if (prefab.adjacent)
         {
@@ -335,9 +333,9 @@ public class Level : MonoBehaviour
             }
         }
 
-        while (direcion * x < direcion*end)
+        while (direction * x < direction*end)
         {
-            x += spacing * direcion;
+            x += spacing * direction;
             ScatterObjectAround(prefab, region, ref x, ScatterAttempts);
         }
     }
@@ -349,19 +347,19 @@ public class Level : MonoBehaviour
         while (attempts-- > 0)
         {
             float irregularity = prefab.spacing * UnityEngine.Random.Range(-prefab.irregularity, prefab.irregularity);
-            float width = prefab.GetHalfWidth();
+            float halfWidth = prefab.GetHalfWidth();
             //Clamp irregularity so that objects can't go beyond the region width, 
             //and lean more towards the center of the region if too large
-            float hr = region.size.x / 2 - width;
-            // When the region is narrower than the object, hr is negative and the clamp limits are
-            // reversed.
-            irregularity = Mathf.Clamp(irregularity, -hr, hr);
+            float maxIrregularity = region.size.x / 2 - halfWidth;
+            // When the region is narrower than the object, maxIrregularity is negative and the clamp
+            // limits are reversed.
+            irregularity = Mathf.Clamp(irregularity, -maxIrregularity, maxIrregularity);
             float finalX = x + irregularity;
 
             //collision with region edges
-            if (finalX - width < region.xMin + prefab.distFromRegionEdge)
+            if (finalX - halfWidth < region.xMin + prefab.distFromRegionEdge)
                 break;
-            if (finalX + width > region.xMax - prefab.distFromRegionEdge)
+            if (finalX + halfWidth > region.xMax - prefab.distFromRegionEdge)
                 break;
 
             var pos = prefab.transform.localPosition;
