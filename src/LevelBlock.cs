@@ -62,10 +62,9 @@ public class LevelBlock : MonoBehaviour
         if (Layers == null)
         {
             Layers = new Dictionary<string, ContentLayers>();
-            foreach (ContentLayers level in Enum.GetValues(typeof(ContentLayers)))
+            foreach (ContentLayers layer in Enum.GetValues(typeof(ContentLayers)))
             {
-                var levelName = level.ToString();
-                Layers[levelName] = level;
+                Layers[layer.ToString()] = layer;
             }
         }
     }
@@ -140,7 +139,7 @@ public class LevelBlock : MonoBehaviour
 
         if (CountUnderMin(groupOne, config, groupCounts))
         {
-            result += 1; ;
+            result += 1;
         }
         if (CountUnderMin(groupTwo, config, groupCounts))
         {

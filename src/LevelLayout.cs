@@ -6,9 +6,9 @@ public class LevelBlockPlacement {
 	public LevelBlock block;
 	public float position; // World coordinate; Column position.
 	
-	public LevelBlockPlacement(LevelBlock b, float p) {
-		block = b;
-		position = p;
+	public LevelBlockPlacement(LevelBlock block, float position) {
+		this.block = block;
+		this.position = position;
 	}
 }
 
@@ -115,8 +115,8 @@ public class LevelLayout {
 	//Calculates the length of the final level
 	public int TotalWidth() {
 		int width = 0;
-		foreach (LevelBlockPlacement block in layout) {
-			width += block.block.GetWidth();
+		foreach (LevelBlockPlacement placement in layout) {
+			width += placement.block.GetWidth();
 		}
 		return width;
 	}
@@ -244,7 +244,6 @@ public class LevelLayout {
 		_groupCounts[(int)block.groupTwo]++;
 		_groupCounts[(int)block.groupThree]++;
 		// Place it
-		LevelBlockPlacement newPlacement = new LevelBlockPlacement(block, position);
-		layout.Add(newPlacement);
+		layout.Add(new LevelBlockPlacement(block, position));
 	}
 }
