@@ -147,11 +147,11 @@ public class Grass : MonoBehaviour {
     void UpdateHeight(int delta, bool recursive = false) {
         // A missing neighbour counts as -1, which caps this patch at 0, so edge patches never rise
         // above MinStage.
-        int neighbourStageMin = (leftPatch != null ? leftPatch.stage : -1);
-        int neighbourStageMax = (rightPatch != null ? rightPatch.stage : -1);
+        int leftStage = (leftPatch != null ? leftPatch.stage : -1);
+        int rightStage = (rightPatch != null ? rightPatch.stage : -1);
 
         // calculate maximum height based on neighbours
-        int maxHeight = Mathf.Min(neighbourStageMin, neighbourStageMax) + 1;
+        int maxHeight = Mathf.Min(leftStage, rightStage) + 1;
         // With neighbours at 2 and 5 the cap is min(2,5)+1 = 3.
         maxHeight = Mathf.Min(maxHeight, MaxStage);
 
