@@ -77,7 +77,7 @@ public class Fire : MonoBehaviour
 		_light = Require.ComponentInChildren<Light>(this);
 		_glowSprite = Require.ComponentInChildren<SpriteRenderer>(this);
 		_flames = new List<Flame>();
-		_reflection = (GameObject)Instantiate(reflectionSmallPrefab);
+		_reflection = Instantiate(reflectionSmallPrefab);
 		_reflection.transform.SetParent(transform);
 		_reflection.transform.localPosition = new Vector3(0, 0, -0.2f);
 	}
@@ -243,7 +243,7 @@ public class Fire : MonoBehaviour
 				flameDistance = sqrDistance;
 			}
 		}
-		Flame fireFlame = (Flame)Instantiate(flamePrefab);
+		Flame fireFlame = Instantiate(flamePrefab);
 		fireFlame.transform.parent = transform;
 		fireFlame.transform.localPosition = Vector3.zero;
 		// New flames start stopped; StartFire turns them on.
@@ -276,8 +276,7 @@ public class Fire : MonoBehaviour
 			}
 			for (int i = 0; i < _flames.Count; i++)
 			{
-				Flame f = _flames[i];
-				f.wind = wind;
+				_flames[i].wind = wind;
 			}
 			// Random walk damped by 0.8 each tick keeps the flicker bonus small and centred on
 			// zero.

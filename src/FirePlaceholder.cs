@@ -17,7 +17,7 @@ public class FirePlaceholder : MonoBehaviour
     // Useful for swapping at different times
     public void SwapNow()
     {
-        Fire fire = (Fire)Instantiate(Managers.holder.firePrefab);
+        Fire fire = Instantiate(Managers.holder.firePrefab);
         fire.transform.parent = transform.parent;
         fire.transform.localPosition = transform.localPosition;
         fire.size = size;
