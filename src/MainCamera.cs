@@ -142,7 +142,7 @@ public class MainCamera : MonoBehaviour {
 
 		// Height in pixels over 32 gives world units, halved because orthographicSize is half the
 		// view height: a 256-pixel-high render gives 4.
-		_camera.orthographicSize = (height / 32f) / 2f;
+		_camera.orthographicSize = (height / Dejiggler.pixelsPerUnit) / 2f;
 		_interfaceCamera.orthographicSize = _camera.orthographicSize;
 		reflectionCamera.orthographicSize = _camera.orthographicSize;
 
@@ -159,7 +159,7 @@ public class MainCamera : MonoBehaviour {
 	// Update is called once per frame
 	void Update() {
 		if (shakeNow) {
-			Shake((Vector2)transform.position);
+			Shake(transform.position);
 			shakeNow = false;
 		}
 
@@ -201,15 +201,13 @@ public class MainCamera : MonoBehaviour {
 			_leadTime = 0f;
 		}
 
-		float newX = _targetX + _seekOffset + _leadOffset;
-		_rawPosition.x = newX;
+		_rawPosition.x = _targetX + _seekOffset + _leadOffset;
 
 		Vector3 roundedPosition = Dejiggler.RoundToPixels(_rawPosition);
 		// Bounds are reported only when the rounded X changes, and use the position from before
 		// this frame's move.
 		if (roundedPosition.x != transform.position.x && OnActiveBoundsChanged != null) {
-			Bounds newActiveBounds = new Bounds(transform.position, _activeBoundsSize);
-			OnActiveBoundsChanged(newActiveBounds);
+			OnActiveBoundsChanged(new Bounds(transform.position, _activeBoundsSize));
 		}
 		// Shake is rounded separately so it cannot break pixel alignment.
 		transform.position = roundedPosition + Dejiggler.RoundToPixels(_shakeOffset.localPosition);

@@ -40,31 +40,31 @@ public class Water : MonoBehaviour
         // x and y turn the displacement from pixels into UV units of the buffer. z and w are set
         // per frame in Update.
         _maxDisplacement = _material.GetVector(SPMaxDisplacement);
-        _maxDisplacement.x = maxDisplacement.x / (float)_material.mainTexture.width;
-        _maxDisplacement.y = maxDisplacement.y / (float)_material.mainTexture.height;
+        _maxDisplacement.x = maxDisplacement.x / _material.mainTexture.width;
+        _maxDisplacement.y = maxDisplacement.y / _material.mainTexture.height;
         _material.SetVector(SPMaxDisplacement, _maxDisplacement);
 
         _reflectionProperties = _material.GetVector(SPReflectionProperties);
 
         // buffer uv mapping
         // exagerate u offset
-        float xOffset = (((float)transform.localScale.x * 32f / (float)reflectionBuffer.width) - 1f) / 2f;
+        float xOffset = ((transform.localScale.x * Dejiggler.pixelsPerUnit / reflectionBuffer.width) - 1f) / 2f;
         var mesh = Require.Component<MeshFilter>(this).mesh;
-        var buffers = new Vector2[4];
-        buffers[0].x = buffers[3].x = -xOffset;
-        buffers[1].x = buffers[2].x = 1f + xOffset;
+        var uvs = new Vector2[4];
+        uvs[0].x = uvs[3].x = -xOffset;
+        uvs[1].x = uvs[2].x = 1f + xOffset;
         // determine how far we are from the bottom of the screen
         var camera = Camera.main;
         var bottomOfScreen = camera.transform.position.y - camera.orthographicSize;
         var topOfBuffer = transform.position.y - (transform.localScale.y / 2f);
-        var pixelsPerUnit = reflectionBuffer.height / 32f;
+        var bufferHeight = reflectionBuffer.height / Dejiggler.pixelsPerUnit;
         // The v range starts at the water's top edge measured from the bottom of the screen and
         // extends down by its height divided by reflectionScale.
-        var top = (topOfBuffer - bottomOfScreen) / pixelsPerUnit;
-        var bottom = top - ((transform.localScale.y / pixelsPerUnit) / reflectionScale);
-        buffers[0].y = buffers[2].y = top;
-        buffers[1].y = buffers[3].y = bottom;
-        mesh.uv2 = buffers;
+        var top = (topOfBuffer - bottomOfScreen) / bufferHeight;
+        var bottom = top - ((transform.localScale.y / bufferHeight) / reflectionScale);
+        uvs[0].y = uvs[2].y = top;
+        uvs[1].y = uvs[3].y = bottom;
+        mesh.uv2 = uvs;
     }
 
     private void Update()
