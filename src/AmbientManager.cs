@@ -38,9 +38,9 @@ public class AmbientManager : Manager {
         _forestFader = Managers.blender.AddState(forestState, 0f, 1f, 1f);
         var transform_ambients = Require.UniqueGameObjectWithTag("AmbientEmitters").transform;
         foreach (var ambient in ambientEmitters) {
-            var a = Object.Instantiate(ambient);
-            a.transform.SetParent(transform_ambients);
-            a.transform.position = Vector3.zero;
+            var emitter = Object.Instantiate(ambient);
+            emitter.transform.SetParent(transform_ambients);
+            emitter.transform.position = Vector3.zero;
         }
     }
 
@@ -75,22 +75,22 @@ public class AmbientManager : Manager {
             if (_winterForest) {
                 // Winter fades in over 10 and back out over 5, starting at the current forest
                 // weight so the mix doesn't jump.
-                _forestFader = Managers.blender.AddState(winterForestState, 10f, 0f, _weights[1]);
+                _forestFader = Managers.blender.AddState(winterForestState, 10f, 0f, _weights[(int)Region.Forest]);
             }
             else {
-                _forestFader = Managers.blender.AddState(forestState, 5f, 0f, _weights[1]);
+                _forestFader = Managers.blender.AddState(forestState, 5f, 0f, _weights[(int)Region.Forest]);
             }
         }
 
         if (_weightUpdated) {
             // Default gets whatever Forest and Castle leave over; if their weights sum past 1 it
             // goes negative.
-            _weights[0] = 1f - _weights[1] - _weights[2];
+            _weights[(int)Region.Default] = 1f - _weights[(int)Region.Forest] - _weights[(int)Region.Castle];
             ambientMixer.TransitionToSnapshots(snapshots, _weights, 0f);
-            _forestFader.weight = _weights[1];
+            _forestFader.weight = _weights[(int)Region.Forest];
             // Weights are cleared after each push so regions must report again; SetRegionWeight
             // keeps the max, so overlapping regions of one kind don't add up.
-            _weights[1] = _weights[2] = 0f;
+            _weights[(int)Region.Forest] = _weights[(int)Region.Castle] = 0f;
             _weightUpdated = false;
         }
     }
