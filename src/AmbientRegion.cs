@@ -35,9 +35,8 @@ public class AmbientRegion : MonoBehaviour {
     }
 
     void Update() {
-        var weight = GetWeight();
         // Reported every frame, changed or not, since the manager resets weights after each push.
-        _weight = weight;
+        _weight = GetWeight();
         Managers.ambient.SetRegionWeight(region, _weight);
     }
 }

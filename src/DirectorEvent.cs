@@ -120,8 +120,8 @@ using UnityEngine;
         else if (type == Type.PlayTrack)
             Managers.audioManager.QueueTrack(track);
         else if (type == Type.PushBlenderState) {
-            float d = duration * currentSecondsPerInGameHour;
-            Managers.blender.AddState(blenderState, d);
+            float durationInSeconds = duration * currentSecondsPerInGameHour;
+            Managers.blender.AddState(blenderState, durationInSeconds);
         }
         else if (type == Type.SpawnWave)
             Managers.enemies.SpawnWave(wave, waveTargetDay, side);
@@ -134,12 +134,12 @@ using UnityEngine;
 
     #region Display
     public override string ToString() {
-        string t = Util.TimeToString(startTime);
-        if (duration > 0f) t += "-" + Util.TimeToString(startTime + duration);
+        string time = Util.TimeToString(startTime);
+        if (duration > 0f) time += "-" + Util.TimeToString(startTime + duration);
 
         // Shows whichever names are set, side always included.
         return string.Format("D{0} {1} {2} ({3}{4}{5}) {6}",
-          startDay, t, type, waveName, trackName, blenderStateName, side);
+          startDay, time, type, waveName, trackName, blenderStateName, side);
     }
     #endregion
 }

@@ -32,8 +32,7 @@ public class Forest : MonoBehaviour
     public void Add(ForestItem forestItem)
     {
         // The region grows even before Awake, through the lazy GAPS lookup in GetRegion.
-        Rect r = Util.RectUnion(GetRegion(), forestItem.rect);
-        SetRegion(r);
+        SetRegion(Util.RectUnion(GetRegion(), forestItem.rect));
         if (_forestItems != null)
         {
             // SetRegion happens later in the initialization of the Forest item,

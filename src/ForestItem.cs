@@ -31,12 +31,12 @@ public class ForestItem : MonoBehaviour
             size = new Vector2(0, 2);
         }
         size.x += 2 * sizePadding;
-        var par = GetComponentInParent<Parallax2D>();
-        if (par != null)
+        var parallax = GetComponentInParent<Parallax2D>();
+        if (parallax != null)
         {
             // Dividing by the parallax ratio puts x into forest space; a ratio of 0.5 turns x 3
             // into 6.
-            x /= par.ratio.x;
+            x /= parallax.ratio.x;
         }
         // The rectangle always starts at y 0 and is centred on x.
         rect = new Rect(x - size.x / 2, 0, size.x, size.y);
@@ -98,8 +98,7 @@ public class ForestItem : MonoBehaviour
 	        // Distance is to the nearer edge, minus the padding; it is negative when the item
 	        // sticks out. With no forest it is float.MaxValue, so the item never counts as near an
 	        // edge.
-	        float dist = Mathf.Min(rect.xMin - r.xMin, r.xMax - rect.xMax) - sizePadding;
-	        return dist;
+	        return Mathf.Min(rect.xMin - r.xMin, r.xMax - rect.xMax) - sizePadding;
 		}
         return float.MaxValue;
     }

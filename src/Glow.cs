@@ -27,7 +27,7 @@ public class Glow : MonoBehaviour
     {
         _time += Time.deltaTime;
 
-        var v = Mathf.Sin(_time / period) * 0.3f + 0.7f;
+        var intensityFactor = Mathf.Sin(_time / period) * 0.3f + 0.7f;
         
         // Any SpriteFX on the same object makes Update throw every frame.
         if (_spriteFX != null)
@@ -36,7 +36,7 @@ public class Glow : MonoBehaviour
         }
         if (_light != null)
         {
-            _light.intensity = _lightOriginalIntensity * v;
+            _light.intensity = _lightOriginalIntensity * intensityFactor;
         }
     }
 }

@@ -37,9 +37,9 @@ public class Popup : MonoBehaviour
 		_sequence = DOTween.Sequence().OnComplete(() => _sequence = null);
 		_sequence.PrependInterval(delay);
 		// From() makes the object start offset by startAt on Y and move back to where it is now.
-		Tween tw = transform.DOMoveY(transform.position.y + startAt, duration).From();
-		tw.SetEase(curve);
-		_sequence.Append(tw);
+		Tween move = transform.DOMoveY(transform.position.y + startAt, duration).From();
+		move.SetEase(curve);
+		_sequence.Append(move);
 	}
 
 	void OnDestroy()

@@ -34,10 +34,10 @@ public class RandomizeSprite : MonoBehaviour, IRandomizer
 		{
 			// The search starts at the parent so it does not find itself. An unrandomized parent
 			// is randomized first, so both share index and flip.
-			var rsp = transform.parent.GetComponentInParent<RandomizeSprite>();
-			if (rsp.randomPick == -1) rsp.Randomize();
-			randomPick = rsp.randomPick;
-			flip = rsp.flip;
+			var parentRandomizer = transform.parent.GetComponentInParent<RandomizeSprite>();
+			if (parentRandomizer.randomPick == -1) parentRandomizer.Randomize();
+			randomPick = parentRandomizer.randomPick;
+			flip = parentRandomizer.flip;
 		}
 		else
 		{
