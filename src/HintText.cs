@@ -225,9 +225,9 @@ public class HintText : MonoBehaviour {
     //
     // helpers
 
-    void SetGlyphAction(int action) {
+    void SetGlyphAction(GlyphAction action) {
         if (glyphPlacement != GlyphPlacement.None) {
-            _glyphAnimator.SetInteger(AnimatorParam.Action, action);
+            _glyphAnimator.SetInteger(AnimatorParam.Action, (int)action);
         }
     }
 
@@ -280,7 +280,7 @@ public class HintText : MonoBehaviour {
         switch (hint) {
             case Hint.Move:
                 _currentHintTextKey = string.Empty; // no text
-                SetGlyphAction(0);
+                SetGlyphAction(GlyphAction.Move);
                 break;
 
             case Hint.Introduction:
@@ -296,32 +296,32 @@ public class HintText : MonoBehaviour {
 
             case Hint.LightFire:
                 _currentHintTextKey = "hintLightCampfire";
-                SetGlyphAction(2);
+                SetGlyphAction(GlyphAction.Pay);
                 break;
 
             case Hint.PromoteBeggar:
                 _currentHintTextKey = "hintPromoteBeggar";
-                SetGlyphAction(1);
+                SetGlyphAction(GlyphAction.Throw);
                 break;
 
             case Hint.BuyBow:
                 _currentHintTextKey = "hintBuyBow";
-                SetGlyphAction(2);
+                SetGlyphAction(GlyphAction.Pay);
                 break;
 
             case Hint.BuyHammer:
                 _currentHintTextKey = "hintBuyHammer";
-                SetGlyphAction(6);
+                SetGlyphAction(GlyphAction.PayAlt);
                 break;
 
             case Hint.Run:
                 _currentHintTextKey = "hintRun";
-                SetGlyphAction(4);
+                SetGlyphAction(GlyphAction.Run);
                 break;
 
             case Hint.BuildWall:
                 _currentHintTextKey = "hintBuildWall";
-                SetGlyphAction(2);
+                SetGlyphAction(GlyphAction.Pay);
                 break;
 
             case Hint.FinalHint:
@@ -330,17 +330,17 @@ public class HintText : MonoBehaviour {
 
             case Hint.SkipIntro:
                 _currentHintTextKey = "hintSkipIntro";
-                SetGlyphAction(5); // deploy/eat
+                SetGlyphAction(GlyphAction.SkipIntro); // deploy/eat
                 break;
 
             case Hint.RecruitAnotherBeggar:
                 _currentHintTextKey = "hintRecruitAnotherBeggar";
-                SetGlyphAction(1);
+                SetGlyphAction(GlyphAction.Throw);
                 break;
 
             case Hint.GetAnotherArcher:
                 _currentHintTextKey = "hintGetAnotherArcher";
-                SetGlyphAction(6);
+                SetGlyphAction(GlyphAction.PayAlt);
                 break;
         }
 
