@@ -61,7 +61,7 @@ public class HintText : MonoBehaviour {
 
         _tweener = glyph.DOFade(0, 0).OnComplete(() => _tweener = null);
 
-        Language.OnLanguageChanged += HandleOnLanguagechanged;
+        Language.OnLanguageChanged += HandleOnLanguageChanged;
 
         // disable script at start, the parent script will then enable it when the day arrives
         enabled = false;
@@ -72,7 +72,7 @@ public class HintText : MonoBehaviour {
     }
 
     void OnDestroy() {
-        Language.OnLanguageChanged -= HandleOnLanguagechanged;
+        Language.OnLanguageChanged -= HandleOnLanguageChanged;
 
         // The glyph may be outside this object's hierarchy, so it is destroyed explicitly.
         Destroy(glyph.gameObject);
@@ -88,7 +88,7 @@ public class HintText : MonoBehaviour {
         }
     }
 
-    void HandleOnLanguagechanged() {
+    void HandleOnLanguageChanged() {
         SetControlScheme(Language.controlScheme);
     }
 
