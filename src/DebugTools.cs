@@ -58,7 +58,7 @@ public class DebugTools : MonoBehaviour {
 	EventSystem _eventSystem;
 	float[] _fps;
 	const int MaxFPSSamples = 90;
-	const int OpenDebugToolsAction = 10;
+	const int OpenDebugToolsAction = RewiredAxis.Debug;
 	int _fpsArrayIndex;
 	int _timeScaleIndex;
 	GameObject _openPanel;

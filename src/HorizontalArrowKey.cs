@@ -44,12 +44,12 @@ public class HorizontalArrowKey : MonoBehaviour, ISelectHandler, IDeselectHandle
         // Checking the partner lets one selected arrow of a pair drive both directions.
         if (_selected || other._selected)
         {
-            // Axis 0 negative means left and positive means right.
-            if (direction == Direction.Left && _rewired.GetNegativeButtonDown(0))
+            // The horizontal axis negative means left and positive means right.
+            if (direction == Direction.Left && _rewired.GetNegativeButtonDown(RewiredAxis.Horizontal))
             {
                 StartCoroutine(Press());
             }
-            else if (direction == Direction.Right && _rewired.GetButtonDown(0))
+            else if (direction == Direction.Right && _rewired.GetButtonDown(RewiredAxis.Horizontal))
             {
                 StartCoroutine(Press());
             }
