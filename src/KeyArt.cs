@@ -12,7 +12,7 @@ public class KeyArt : MonoBehaviour
     {
         // Throws if no object named BackdropNearLayer exists.
         var backdropNearLayer = GameObject.Find("BackdropNearLayer");
-        var backdropNear = Instantiate(backdropNearPrefab) as GameObject;
+        var backdropNear = Instantiate(backdropNearPrefab);
         backdropNear.transform.parent = backdropNearLayer.transform;
         var pos = transform.position;
         pos.z = backdropNearLayer.transform.position.z;

@@ -96,7 +96,7 @@ public class Map : MonoBehaviour {
 
 			// A land being unveiled this time starts clouded so Reveal can clear it.
 			var unveilLand = Managers.unlocks.landWasUnlocked && land == Managers.unlocks.unlockedLand;
-			mapLand.SetUnlocked((int)land <= (int)Managers.unlocks.UnlockedLand() && !unveilLand);
+			mapLand.SetUnlocked(land <= Managers.unlocks.UnlockedLand() && !unveilLand);
 
 			if (_mode == Mode.Continue) {
 				// When continuing, the land already being played cannot be picked again.
