@@ -64,9 +64,7 @@ public static class Language
        
         // Reads from the resolved copy, so the result already reflects the control scheme and
         // gender.
-        string result = (string)field.GetValue(current);
-
-        return result;
+        return (string)field.GetValue(current);
     }
 
     /// <summary>
