@@ -275,18 +275,18 @@ public static class Language
                 var schemeField = field;
                 if (scheme == ControlScheme.Touch)
                 {
-                    var e = typeof(Texts).GetField(field.Name + "_Touch");
-                    if (e != null)
+                    var variantField = typeof(Texts).GetField(field.Name + "_Touch");
+                    if (variantField != null)
                     {
-                        schemeField = e;
+                        schemeField = variantField;
                     }
                 }
                 if (scheme == ControlScheme.SiriRemote)
                 {
-                    var e = typeof(Texts).GetField(field.Name + "_SiriRemote");
-                    if (e != null)
+                    var variantField = typeof(Texts).GetField(field.Name + "_SiriRemote");
+                    if (variantField != null)
                     {
-                        schemeField = e;
+                        schemeField = variantField;
                     }
                 }
 
