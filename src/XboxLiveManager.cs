@@ -8,9 +8,7 @@ public class XboxLiveManager : MonoBehaviour, IUserDataPlatform, IUserProfilePla
 {
 	public bool IsUserDataAvailable()
 	{
-		bool retVal = false;
-
-		return retVal;
+		return false;
 	}
 	
 	public void ReadUserFile(string filename, Filer.ReadCallback callback)
@@ -36,9 +34,7 @@ public class XboxLiveManager : MonoBehaviour, IUserDataPlatform, IUserProfilePla
 
 	public bool IsUserSignedIn()
 	{
-		bool success = false;
-
-		return success;
+		return false;
 	}
 
 	public void InitiateSignIn()
@@ -48,15 +44,12 @@ public class XboxLiveManager : MonoBehaviour, IUserDataPlatform, IUserProfilePla
 
 	public string GetUsername()
 	{
-		string success = null;
-
-		return success;
+		return null;
 	}
 
 	public string GetUserID()
 	{
-		string success = null;
-		return success;
+		return null;
 	}
 
 	public void ShowAchievements()
