@@ -423,13 +423,13 @@ public class TutorialManager : Manager {
   private void StartNextStep() {
     // True when any non-optional step is in progress. Only then is no new step started, so
     // optional steps run alongside required ones.
-    bool allOptionalAreInProgress = false;
+    bool requiredStepInProgress = false;
     foreach (Step step in _inProgress) {
       if (!optional.Contains(step)) {
-        allOptionalAreInProgress = true;
+        requiredStepInProgress = true;
       }
     }
-    if (!allOptionalAreInProgress) {
+    if (!requiredStepInProgress) {
       foreach (Step step in System.Enum.GetValues(typeof(Step))) {
         if (!_completed.Contains(step) && !optional.Contains(step)) {
           StartStep(step);
