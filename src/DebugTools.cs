@@ -726,9 +726,9 @@ public class DebugTools : MonoBehaviour {
 	}
 
 	public void OnButtonTeleportPlayerHere () {
-		Vector3 oldPlayerPos = Managers.kingdom.player.transform.position;
-		oldPlayerPos.x = _camera.transform.position.x;
-		Managers.kingdom.player.transform.position = oldPlayerPos;
+		Vector3 playerPos = Managers.kingdom.player.transform.position;
+		playerPos.x = _camera.transform.position.x;
+		Managers.kingdom.player.transform.position = playerPos;
 	}
 
 	public void OnButtonResetAchievements () {
