@@ -58,7 +58,7 @@ public class DebugTools : MonoBehaviour {
 	EventSystem _eventSystem;
 	float[] _fps;
 	const int MaxFPSSamples = 90;
-	const int OpenDebugToolsAction = 10;
+	const int OpenDebugToolsAction = RewiredAxis.Debug;
 	int _fpsArrayIndex;
 	int _timeScaleIndex;
 	GameObject _openPanel;
@@ -726,9 +726,9 @@ public class DebugTools : MonoBehaviour {
 	}
 
 	public void OnButtonTeleportPlayerHere () {
-		Vector3 oldPlayerPos = Managers.kingdom.player.transform.position;
-		oldPlayerPos.x = _camera.transform.position.x;
-		Managers.kingdom.player.transform.position = oldPlayerPos;
+		Vector3 playerPos = Managers.kingdom.player.transform.position;
+		playerPos.x = _camera.transform.position.x;
+		Managers.kingdom.player.transform.position = playerPos;
 	}
 
 	public void OnButtonResetAchievements () {
