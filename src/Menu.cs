@@ -772,7 +772,7 @@ public class Menu : MonoBehaviour
     {
       // The game exits only after a successful save. When the game has already ended, nothing
       // happens beyond the sound.
-      Managers.saves.Save("AUTO", (bool success) => { if (success) Managers.game.Exit(); });
+      Managers.saves.Save(PersistentManager.AutoSaveSlotName, (bool success) => { if (success) Managers.game.Exit(); });
     }
   }
 
